@@ -1,0 +1,11 @@
+using System;
+
+namespace VelriRen.Data
+{
+	public class TransactionException : Exception
+	{
+		public TransactionException(string message) : base(message)
+		{
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace VelriRen.Data {
+
+  public enum BooleanOp {
+    Equals, NotEquals, Greater, Less, LessEq, GreaterEq
+  }
+
+  public enum DataNodeType {
+    NONE, GROUP, VALUE
+  }
+}

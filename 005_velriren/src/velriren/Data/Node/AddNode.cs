@@ -1,0 +1,25 @@
+using VelriRen.Log;
+
+namespace VelriRen.Data.Node
+{
+    public class AddNode : ITransaction
+    {
+        private readonly IGroupNode target;
+        private readonly IDataNode newNode;
+        private bool internl;
+        private int unknownPolicy;
+
+        public AddNode(IGroupNode target, IDataNode newNode, int unknownPolicy)
+        {
+            this.target = target;
+            this.newNode = newNode;
+            this.unknownPolicy = unknownPolicy;
+        }
+
+        public TransactionResult Execute(Logger log = null)
+        {
+            target.AddNode(newNode, this.internl, unknownPolicy);
+            return TransactionResult.NODE;
+        }
+    }
+}
