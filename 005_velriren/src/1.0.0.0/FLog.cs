@@ -133,7 +133,7 @@ namespace VelriRen.Log
                 minLevel = int.MaxValue;
                 foreach (var lo in logger.outputs)
                 {
-                    if (lo.GetLogLevel() < minLevel)
+                    if (lo.GetLogLevel() >= 0 && lo.GetLogLevel() < minLevel)
                     {
                         minLevel = lo.GetLogLevel();
                     }

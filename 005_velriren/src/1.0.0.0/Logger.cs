@@ -205,7 +205,7 @@ namespace VelriRen.Log
             {
                 foreach (var output in outputs)
                 {
-                    output.Log(name, level, false, category, evnt, content, code, e);
+                    output.Log(name, level, true, category, evnt, content, code, e);
                 }
             }
         }

@@ -4,11 +4,6 @@ using VelriRen.UI;
 
 namespace VelriRen.App
 {
-    public enum BrowserResultType
-    {
-        CANCELED, LOGIN, SUCCESS, HTTPERROR, TIMEOUT, HTTP403, WEBPROTOCOLERROR, UNKNOWNHTTPSTATUSCODE, UNKNOWNERROR, UNDEFINED
-    }
-
     public class BrowserResult
     {
         public BrowserResultType ResultType { get; set; }

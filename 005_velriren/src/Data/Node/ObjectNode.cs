@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using VelriRen.Data.Store;
 using VelriRen.Log;
 
 namespace VelriRen.Data.Node

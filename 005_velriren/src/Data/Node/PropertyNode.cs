@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using VelriRen.Data.Store;
 
 namespace VelriRen.Data.Node
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VelriRen.Data.Store;
 using VelriRen.Log;
 
 namespace VelriRen.Data.Node

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using VelriRen.Data.Store;
 using VelriRen.Log;
 
 namespace VelriRen.Data.Node

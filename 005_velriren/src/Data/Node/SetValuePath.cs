@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using VelriRen.Data.Store;
 using VelriRen.Log;
 
 namespace VelriRen.Data.Node
@@ -59,7 +58,7 @@ namespace VelriRen.Data.Node
                     while (node.Parent != null)
                     {
                         if (instance && node.Meta != null &&
-                            node.Meta.Cardinality == Cardinality.Instance)
+                            node.Meta.Cardinality == MetaNode.CARD_INSTANCE)
                         {
                             break;
                         }

@@ -21,6 +21,7 @@ class DiagnosticsOutput : LogOutput {
 		if (category != null && content != null) {
 			evnt += " - " + content;
 		}
+		Debug.WriteLine(evnt);
 	}
 
 }

@@ -57,7 +57,7 @@ namespace VelriRen.Mes
             MemoryStream datastr = new MemoryStream();
             var strw = new StreamWriter(datastr);
             jsonSerializer.Serialize(item.Data, strw);
-            datastr.Flush();
+            strw.Flush();
             datastr.Seek(0, SeekOrigin.Begin);
             var strr = new StreamReader(datastr);
             

@@ -91,7 +91,7 @@ namespace VelriRen.Data
             int len = 0;
             bool stop = true;
             int min = (Flags & PathFlags.Root) == 0 ? 0 : 1; // Skip the root character
-            while (index > min & stop)
+            while (index >= min & stop)
             {
                 if (path[index] == '/')
                 {

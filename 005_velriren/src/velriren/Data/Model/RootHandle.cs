@@ -25,7 +25,7 @@ namespace VelriRen.Data.Model
     protected IDictionary<string, DataProcessor> processors;
 
 
-    public RootHandle(IGroupNode rootNode, Logger logger=null) : base(new List<IDataNode> { rootNode }, null) {
+    public RootHandle(IGroupNode rootNode, Logger logger=null) : base(new List<IDataNode> { rootNode }, null, "") {
       log = logger == null ? FLog.GetDefaultLogger() : logger;
       transactions = new Queue<HandleTransaction>(32);
       data = rootNode;
@@ -270,7 +270,7 @@ namespace VelriRen.Data.Model
         processors.Add(proc.Id, proc);
         foreach(var p in subscrPaths) {
           if ((p.Flags & PathFlags.Root) >0) {
-            MakeSubHandle(p.ToString(), proc);
+            MakeSubHandle(p.ToString(), proc, null, null, DataNodeType.NONE);
           } else if (objNode!=null) {
             proc.modelHandle.AddSubscription(objNode, proc, p.ToString(), null);
           } else {

@@ -9,7 +9,7 @@ namespace VelriRen.Data.Node
         private bool internl;
         private int unknownPolicy;
 
-        public AddNode(IGroupNode target, IDataNode newNode, int unknownPolicy)
+        public AddNode(IGroupNode target, IDataNode newNode, int unknownPolicy = 0)
         {
             this.target = target;
             this.newNode = newNode;

@@ -222,7 +222,7 @@ namespace VelriRen.Data.Node
 
         public IGroupNode GetRoot() //return current root of node (so that traverser should know everything)
         {
-            IGroupNode result = Parent;
+            IGroupNode result = this;
             while(result.Parent != null && result.Meta?.Cardinality != 5) //Don't step over MetaGroup with cardinality EXTERNAL (e.g., DataObject)
             {
                 result = result.Parent;

@@ -345,7 +345,7 @@ namespace VelriRen.Data.Model {
 
         public DateTime GetDateTime(string path, DateTime defaultVal) {
             IValueNode valueNode = GetValueNode(path);
-            if(valueNode != null) return valueNode.GetDateTime();
+            if(valueNode != null) return valueNode.GetDateTime(defaultVal);
             else return defaultVal;
         }
 

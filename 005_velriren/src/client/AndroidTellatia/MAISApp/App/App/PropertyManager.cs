@@ -53,7 +53,7 @@ namespace VelriRen.App {
 
     protected override TextWriter GetOutputWriter(string instanceName) {
       FileInfo fi = new FileInfo(FileSystem.AppDataDirectory + '/' + FILENAME);
-      return new StreamWriter(fi.OpenWrite());
+      return new StreamWriter(fi.Open(FileMode.Create, FileAccess.Write));
     }
 
   }

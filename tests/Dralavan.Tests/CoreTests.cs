@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using VelriRen.App;
+using VelriRen.Data;
+using VelriRen.Data.Model;
+using VelriRen.Data.Node;
+using VelriRen.Log;
+using VelriRen.Util;
+using Xamarin.Essentials;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Dralavan.Tests
+{
+    /// <summary>Jobs and rules of the VelriRen core: logging, data model, state machine, properties.</summary>
+    public class CoreTests
+    {
+        private class Capture : LogOutput
+        {
+            public readonly List<(int level, bool error, string evnt)> Events = new List<(int, bool, string)>();
+
+            public override void Log(string module, int level, bool error, string category, string evnt, string content, int code, Exception ex)
+            {
+                if (level >= this.level)
+                    Events.Add((level, error, evnt));
+            }
+        }
+
+        private class Subscriber : IDataUpdateSubscriber
+        {
+            public readonly List<int> Levels = new List<int>();
+
+            public void OnDataValueUpdate(IModelHandle handle) => Levels.Add(handle.GetInt("level", -1));
+        }
+
+        private class Machine : StateMachine
+        {
+            public readonly List<string> Trace = new List<string>();
+
+            public Machine() : base(8)
+            {
+                State a = Track(new State(1, "a"));
+                a.AddChild(Track(new State(2, "a1")));
+                a.AddChild(Track(new State(3, "a2")));
+                DefineState(a);
+                DefineState(Track(new State(4, "b")));
+            }
+
+            private State Track(State s)
+            {
+                s.OnEnter = x => Trace.Add("+" + x.Name);
+                s.OnExit = x => Trace.Add("-" + x.Name);
+                return s;
+            }
+
+            public void Go(int id) => SetState(id);
+        }
+
+        [Fact]
+        public void LoggerWritesAtAndAboveItsLevelAndMemoryLogKeepsTheLastLines()
+        {
+            FLog.Reset();
+            var memory = new MemoryLog(2);
+            memory.SetLogLevel(Logger.INFO);
+            var disabled = new Capture();
+            disabled.SetLogLevel(-1);
+            FLog.AddLogOutput(memory);
+            FLog.AddLogOutput(disabled);
+            Logger log = FLog.GetLogger("core");
+            FLog.SetLevelsFromOutputs();
+
+            log.Debug("hidden");
+            log.Info("first");
+            log.Warn("second $", "two", 0);
+            log.Error("third #", null, 3);
+
+            var text = new StringWriter();
+            memory.WriteLog(text);
+            string[] lines = text.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(2, lines.Length);
+            Assert.Contains("second two", lines[0]);
+            Assert.Contains("third 3", lines[1]);
+            Assert.DoesNotContain("hidden", text.ToString());
+        }
+
+        [Fact]
+        public void ErrorWithLevelIsMarkedAsError()
+        {
+            var log = new Logger("err");
+            var capture = new Capture();
+            log.AddOutput(capture);
+            log.SetLogLevel(Logger.DEBUG);
+
+            log.Error(Logger.WARN, "failed", new IOException("disk"));
+            log.Log(Logger.INFO, "fine");
+
+            Assert.Equal(new[] { true, false }, capture.Events.Select(e => e.error));
+        }
+
+        private static ModelHandle NewDeviceModel()
+        {
+            var device = new MetaGroupNode("Device", MetaNode.CARD_ONE, false, false);
+            device.PutNode(new MetaNumberNode("level", 1, 0, 10));
+            var model = new ModelHandle(FLog.GetLogger("model"));
+            model.AddMetaNode(null, device);
+            model.InitFromMeta();
+            return model;
+        }
+
+        [Fact]
+        public void ModelTakesValuesInTransactionRejectsBrokenRuleNotifiesAndEvaluates()
+        {
+            ModelHandle model = NewDeviceModel();
+            var sub = new Subscriber();
+            model.AddSubscription("Device", sub);
+            ExprNode high = new ExprParser().Parse("Device/level > 3");
+
+            Assert.Equal(false, model.Eval(high));
+            model.StartTransaction();
+            model.SetValue("Device/level", 5);
+            Assert.Empty(sub.Levels);
+            model.CommitTransaction();
+
+            Assert.Equal(new[] { 5 }, sub.Levels);
+            Assert.Equal(true, model.Eval(high));
+
+            model.StartTransaction();
+            model.SetValue("Device/level", "high");
+            model.SetValue("Device/colour", "red");
+            model.CommitTransaction();
+            Assert.Equal(5, model.GetInt("Device/level"));
+            Assert.Null(model.GetHandle("Device/colour"));
+            Assert.Single(sub.Levels);
+        }
+
+        [Fact]
+        public void StateMachineEntersAndExitsNestedStatesInOrder()
+        {
+            var m = new Machine();
+            m.Go(2);
+            m.Go(3);
+            m.Go(4);
+
+            Assert.Equal(new[] { "+a", "+a1", "-a1", "+a2", "-a2", "-a", "+b" }, m.Trace);
+            Assert.True(m.IsInState(4));
+            Assert.False(m.IsInState(1));
+        }
+
+        [Fact]
+        public void PropertyManagerPersistsAndReadsBackInNewInstance()
+        {
+            FileSystem.AppDataDirectory = Path.Combine(Path.GetTempPath(), "dralavan-props-" + Guid.NewGuid());
+            var first = new PropertyManager(FLog.GetLogger("props"));
+            first.AddMetaNode(null, new MetaItemNode("deplUrl", "https://default.example"));
+            first.Init();
+            first.SetValueTrans("deplUrl", "https://a-rather-long-deployment-url.example/path");
+            first.SetValueTrans("deplUrl", "https://b.example");
+
+            var second = new PropertyManager(FLog.GetLogger("props"));
+            second.AddMetaNode(null, new MetaItemNode("deplUrl", "https://default.example"));
+            second.Init();
+
+            Assert.Equal("https://b.example", second.GetString("deplUrl"));
+        }
+
+        [Fact]
+        public void PathsAndNodesKeepTheirNamesAndRoots()
+        {
+            var root = new DataGroupNode("root");
+            var child = new DataGroupNode("ab");
+            root.Add(child);
+            root.Add(new DataGroupNode("b"));
+
+            Assert.Same(root, root.GetRoot());
+            Assert.Same(root, child.GetRoot());
+            new RemoveNodes(root, new DataPath("/ab")).Execute();
+            Assert.Equal("b", Assert.Single(root).Name);
+        }
+
+        [Fact]
+        public void TypedGetterWithDefaultReturnsDefaultForMissingOrWrongValue()
+        {
+            var group = new DataGroupNode("g");
+            group.Add(new DataValueNode("when", "not a date"));
+            var handle = new BasicHandle(group);
+            var fallback = new DateTime(2020, 1, 2);
+
+            Assert.Equal(fallback, handle.GetDateTime("when", fallback));
+            Assert.Equal(fallback, handle.GetDateTime("missing", fallback));
+        }
+    }
+}
