@@ -132,7 +132,7 @@ namespace Dralavan.Tests
             model.SetValue("Device/colour", "red");
             model.CommitTransaction();
             Assert.Equal(5, model.GetInt("Device/level"));
-            Assert.Null(model.GetHandle("Device/colour"));
+            Assert.False(model.GetHandle("Device/colour").HasNode);
             Assert.Single(sub.Levels);
         }
 
