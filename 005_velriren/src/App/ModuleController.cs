@@ -9,6 +9,8 @@ namespace VelriRen.App
 {
     public class ModuleController : IDataUpdateSubscriber
     {
+        public const int STATUS_WAIT = ProcessState.VISIBLE | ProcessState.BUSY;
+
         public string ModuleId { get; }
         private int moduleStatus;
         public int ModuleStatus => moduleStatus;

@@ -13,6 +13,7 @@ namespace VelriRen.App
         public const int RESULT_AUTH_ERROR = 2;
         public const int RESULT_TEMP_ERROR = 3;
         public const int RESULT_ERROR = 4;
+        public const int TRANS_ERROR = 4;
 
         public const byte CACHE_NEVER = 0;
         public const byte CACHE_FINISHED = 1;

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials FileSystem and SecureStorage: files under the host's app-data folder.
+// Stand-in for Xamarin.Essentials FileSystem and SecureStorage: files under the host's app-data folder and the app package folder.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -23,6 +23,17 @@ namespace Xamarin.Essentials
                 Directory.CreateDirectory(value);
                 appData = value;
             }
+        }
+
+        /// <summary>The folder holding the files shipped with the app (Android assets); the host may set it,
+        /// by default the program's own folder.</summary>
+        public static string AppPackageDirectory { get; set; } = AppContext.BaseDirectory;
+
+        /// <summary>Opens a shipped file by its relative name; a missing file throws FileNotFoundException.</summary>
+        public static Task<Stream> OpenAppPackageFileAsync(string filename)
+        {
+            string path = Path.Combine(AppPackageDirectory, filename.Replace('/', Path.DirectorySeparatorChar));
+            return Task.FromResult<Stream>(File.OpenRead(path));
         }
     }
 

@@ -24,11 +24,11 @@ namespace VelriRen.Data
 
         IDataHandle GetHandle(string path);
 
-        IDataHandle GetChildHandle(string nodeName, string predicate = null);
+        IDataHandle GetChildHandle(string nodeName = null, string predicate = null);
 
         void Serialize(IDataSerializer ds, TextWriter tw, bool allNodes = false);
 
-        IList<IDataNode> GetClonedNodes(string path, bool modifiedOnly = false);
+        IList<IDataNode> GetClonedNodes(string path = null, bool modifiedOnly = false);
 
         MetaNode GetMeta(string path = null);
 
@@ -48,7 +48,7 @@ namespace VelriRen.Data
 
         void AddNode(IDataNode newNode);
 
-        void RemoveNodes(string path);
+        void RemoveNodes(string path = null);
 
         void MergeNode(IDataNode newNode);
 

@@ -9,7 +9,7 @@ namespace VelriRen.Data
 
         bool HasValue(string key);
 
-        IConvertible GetValue(string key);
+        IConvertible GetValue(string key = null);
 
         bool GetBoolean(string key);
 
@@ -19,7 +19,7 @@ namespace VelriRen.Data
 
         int GetInt(string key, int defaultVal);
 
-        long GetLong(string key);
+        long GetLong(string key = null);
 
         long GetLong(string key, long defaultVal);
 
@@ -31,11 +31,11 @@ namespace VelriRen.Data
 
         double GetDouble(string key, double defaultVal);
 
-        DateTime GetDateTime(string key);
+        DateTime GetDateTime(string key = null);
 
         DateTime GetDateTime(string key, DateTime defaultValue);
 
-        string GetString(string key);
+        string GetString(string key = null);
 
         string GetString(string key, string defaultVal);
 

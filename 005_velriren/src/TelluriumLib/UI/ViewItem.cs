@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using VelriRen.Data;
-using VelriRen.Data.Exp;
 using VelriRen.Data.Node;
 using VelriRen.UI.Model;
 

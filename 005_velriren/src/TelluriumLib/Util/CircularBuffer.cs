@@ -40,22 +40,4 @@ namespace VelriRen.Util
             return GetEnumerator();
         }
     }
-
-    /// <summary>
-    /// Maps service status flags (1 on, 2 ok, 4 error, 8 needs user, 16 working)
-    /// to a category: 0 off, 1 error (red), 2 pending (yellow), 3 ok (green).
-    /// </summary>
-    public static class ServiceStatus
-    {
-        public static int StatusCatFromFlags(byte flags)
-        {
-            if ((flags & 1) == 0)
-                return 0;
-            if ((flags & 4) != 0)
-                return 1;
-            if ((flags & 2) != 0)
-                return 3;
-            return 2;
-        }
-    }
 }

@@ -24,7 +24,7 @@ namespace VelriRen.Mes
         {
             get
             {
-                var basePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                var basePath = Xamarin.Essentials.FileSystem.AppDataDirectory;
                 return Path.Combine(basePath, Filename);
             }
         }

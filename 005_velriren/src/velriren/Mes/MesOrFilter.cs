@@ -23,11 +23,13 @@ namespace VelriRen.Mes {
 
 		public void GetSql(StringBuilder sb)
 		{
+			sb.Append('(');
 			for (int a = Filters.Count - 1; a >= 0; a--) {
 				Filters[a].GetSql(sb);
 				if (a > 0)
 					sb.Append(" OR ");
 			}
+			sb.Append(')');
 		}
 	}
 }

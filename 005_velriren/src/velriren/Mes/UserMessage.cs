@@ -45,7 +45,11 @@ public class UserMessage : LogEvent {
 		/// <summary>
 		/// Read, available in lists, after revoked from active notif/dialog, can be updated/removed
 		/// </summary>
-		Read = 2
+		Read = 2,
+
+		// Names used by the Android head: a new, untouched message is active
+		NEW = Active,
+		Pristine = Active
 	}
 
 

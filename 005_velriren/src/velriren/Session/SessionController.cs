@@ -130,7 +130,7 @@ namespace VelriRen.Session
             currentSession = CreateSessionObject();
 
             // Config we store in
-            confHandle = App.GetPersistentProperties().GetModelHandle(ModuleId, DataNodeType.NONE);
+            confHandle = App.GetPersistentProperties().GetModelHandle(ModuleId, DataNodeType.RECORD);
 
             // Stored Users
             IDataHandle dh = (IDataHandle)confHandle.GetHandle(CONF_SESSIONS);

@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using SQLite;
 
 using VelriRen.Data;
-using VelriRen.Data.Config;
-using VelriRen.IO;
 using VelriRen.App;
 using VelriRen.Log;
 using VelriRen.Session;

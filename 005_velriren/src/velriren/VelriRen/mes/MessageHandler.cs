@@ -1,6 +1,5 @@
 using VelriRen.Data;
 using VelriRen.Data.Model;
-using VelriRen.Data.Serialize;
 using VelriRen.App;
 
 namespace VelriRen.Mes

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using VelriRen.App;
 using VelriRen.Log;
-using VelriRen.Rest;
 
 namespace VelriRen.Session
 {

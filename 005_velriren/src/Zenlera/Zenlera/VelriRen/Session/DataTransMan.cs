@@ -180,12 +180,12 @@ namespace VelriRen.Session
 
                 if (t.IsActive())  // This is the active item in the q shouldn't happen!
                 {
-                    log.Warn("Attempt to execute active Transaction");
+                    this.log.Warn("Attempt to execute active Transaction");
                     return;
                 }
 
                 t.Attempts++;
-                log.Info("Executing transaction $, attempt #", t.LogString(), t.Attempts);
+                this.log.Info("Executing transaction $, attempt #", t.LogString(), t.Attempts);
                 t.Status |= 16;
                 t.StatusUpdated();
 

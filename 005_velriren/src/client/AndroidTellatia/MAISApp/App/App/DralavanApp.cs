@@ -5,7 +5,6 @@ using VelriRen.Data.Model;
 using VelriRen.Data.Node;
 using VelriRen.Log;
 using VelriRen.Mes;
-using VelriRen.Net;
 using VelriRen.XF;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -56,7 +55,8 @@ namespace VelriRen.App {
     protected List<DataMessage> messageStore;
 
     public enum BackgroundMode {
-      OFF, PASSIVE, ACTIVE
+      OFF, PASSIVE, ACTIVE,
+      Off = OFF, Active = ACTIVE
     }
 
     private static DralavanApp appInstance;

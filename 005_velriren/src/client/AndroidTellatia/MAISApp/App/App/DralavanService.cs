@@ -4,7 +4,8 @@ using VelriRen.Log;
 namespace VelriRen.App {
 
   public enum AppPlatform {
-    ANDROID, IOS
+    ANDROID, IOS,
+    DroidArm = ANDROID
   }
 
   public enum BrowserResultType {

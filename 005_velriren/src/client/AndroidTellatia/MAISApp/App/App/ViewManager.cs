@@ -8,11 +8,16 @@ using Xamarin.Forms;
 
 namespace VelriRen.App {
   public enum ViewMode {
-    SINGLE, STACK_START, STACK_STACK, STACK_TRANS
+    SINGLE, STACK_START, STACK_STACK, STACK_TRANS,
+    MAIN, Overlay, Full,
+    // Names of other generations: the new stack root, the replacing state view, views pushed on top
+    WORKBENCH = STACK_START, Default = STACK_TRANS, Top = Overlay, PARENT = Overlay, MODAL_OVERLAY = Overlay,
+    Modal = STACK_STACK, MODAL = STACK_STACK, Model = STACK_STACK, Push = STACK_STACK, Sheet = STACK_STACK, VIEW = STACK_STACK
   }
 
   public enum ViewExitMode {
-    NONE, BACK, CLOSE, CANCEL
+    NONE, BACK, CLOSE, CANCEL,
+    STACK = BACK, None = NONE, Back = BACK, Close = CLOSE, Keep = NONE, FALLBACK = BACK, NextPage = BACK, ViewClosed = CLOSE
   }
 
   public class ViewDef {

@@ -5,6 +5,7 @@ namespace VelriRen.Data {
   }
 
   public enum DataNodeType {
-    NONE, GROUP, VALUE
+    NONE, GROUP, VALUE,
+    RECORD = GROUP
   }
 }

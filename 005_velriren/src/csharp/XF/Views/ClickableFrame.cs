@@ -1,0 +1,49 @@
+using System;
+using Xamarin.Forms;
+
+namespace VelriRen.XF.Views {
+
+	/** A frame that acts as a button: the renderer reports press and release,
+	 * a release that did not move raises OnClick when the frame is enabled. */
+	public class ClickableFrame : Frame {
+
+		[Flags]
+		public enum Flags {
+			None = 0,
+			Enabled = 1,
+			Selected = 2,
+			IS_PRESSED = 4,
+			Visible = 8,
+			Button = 16 | Enabled,
+			ENABLED = Enabled,
+			VISIBLE = Visible
+		}
+
+		public delegate void ClickHandler(ClickableFrame sender);
+
+		public event ClickHandler OnClick;
+
+		public Flags StateFlags { get; set; } = Flags.Enabled;
+
+		public Color PressedColor { get; set; }
+
+		public double BorderWidth { get; set; } = 1;
+
+		private Color releasedColor;
+
+		public void OnPressed() {
+			StateFlags |= Flags.IS_PRESSED;
+			releasedColor = BackgroundColor;
+			if (PressedColor != default(Color))
+				BackgroundColor = PressedColor;
+		}
+
+		public void OnReleased(bool cancel) {
+			StateFlags &= ~Flags.IS_PRESSED;
+			if (PressedColor != default(Color))
+				BackgroundColor = releasedColor;
+			if (!cancel && (StateFlags & Flags.Enabled) != 0)
+				OnClick?.Invoke(this);
+		}
+	}
+}
