@@ -15,7 +15,7 @@ namespace Xamarin.Essentials
     {
         private readonly string name;
 
-        public DevicePlatform(string name)
+        private DevicePlatform(string name)
         {
             this.name = name;
         }

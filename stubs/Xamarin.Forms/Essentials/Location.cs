@@ -3,7 +3,6 @@ namespace Xamarin.Essentials
 {
     public enum GeolocationAccuracy
     {
-        Default,
         Medium
     }
 

@@ -11,9 +11,8 @@ namespace Xamarin.Forms
 {
     public enum BindingMode
     {
-        Default,
-        TwoWay,
-        OneWay
+        OneWay,
+        TwoWay
     }
 
     public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
@@ -32,19 +31,19 @@ namespace Xamarin.Forms
             ReturnType = returnType;
             DeclaringType = declaringType;
             DefaultValue = defaultValue ?? (returnType.IsValueType ? Activator.CreateInstance(returnType) : null);
-            DefaultBindingMode = defaultBindingMode == BindingMode.Default ? BindingMode.OneWay : defaultBindingMode;
+            DefaultBindingMode = defaultBindingMode;
             PropertyChanged = propertyChanged;
         }
 
         public string PropertyName { get; }
 
-        public Type ReturnType { get; }
+        internal Type ReturnType { get; }
 
-        public Type DeclaringType { get; }
+        internal Type DeclaringType { get; }
 
-        public object DefaultValue { get; }
+        internal object DefaultValue { get; }
 
-        public BindingMode DefaultBindingMode { get; }
+        internal BindingMode DefaultBindingMode { get; }
 
         internal BindingPropertyChangedDelegate PropertyChanged { get; }
 
@@ -103,6 +102,7 @@ namespace Xamarin.Forms
     {
         private readonly Dictionary<string, object> localValues = new Dictionary<string, object>();
         private readonly Dictionary<string, object> styleValues = new Dictionary<string, object>();
+        private readonly Dictionary<string, BindableProperty> styleProperties = new Dictionary<string, BindableProperty>();
         private readonly Dictionary<string, PathBinding> bindings = new Dictionary<string, PathBinding>();
         private object bindingContext;
         private bool bindingContextSet;
@@ -178,22 +178,22 @@ namespace Xamarin.Forms
         /// <summary>Sets the values of a Style (below local values); properties of a former style fall back.</summary>
         internal void ApplyStyleValues(IEnumerable<KeyValuePair<BindableProperty, object>> values)
         {
-            var olds = new Dictionary<string, (BindableProperty, object)>();
-            foreach (string name in styleValues.Keys)
-                olds[name] = (null, null);
-            var next = new Dictionary<string, (BindableProperty, object)>();
+            var next = new Dictionary<string, object>();
             foreach (KeyValuePair<BindableProperty, object> kv in values)
             {
                 BindableProperty bp = kv.Key.For(GetType());
-                next[bp.PropertyName] = (bp, bp.Coerce(kv.Value));
+                styleProperties[bp.PropertyName] = bp;
+                next[bp.PropertyName] = bp.Coerce(kv.Value);
             }
-            var changes = new List<(BindableProperty, object)>();
-            foreach (KeyValuePair<string, (BindableProperty, object)> kv in next)
-                changes.Add((kv.Value.Item1, GetValue(kv.Value.Item1)));
+            var olds = new List<(BindableProperty, object)>();
+            var names = new HashSet<string>(styleValues.Keys);
+            names.UnionWith(next.Keys);
+            foreach (string name in names)
+                olds.Add((styleProperties[name], GetValue(styleProperties[name])));
             styleValues.Clear();
-            foreach (KeyValuePair<string, (BindableProperty, object)> kv in next)
-                styleValues[kv.Key] = kv.Value.Item2;
-            foreach ((BindableProperty bp, object old) in changes)
+            foreach (KeyValuePair<string, object> kv in next)
+                styleValues[kv.Key] = kv.Value;
+            foreach ((BindableProperty bp, object old) in olds)
                 Changed(bp, old, GetValue(bp));
         }
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
@@ -110,16 +109,16 @@ namespace Xamarin.Forms
         public ImageSource Source { get; set; }
     }
 
-    /// <summary>Runs Clicked then Command when the host taps it (SendClicked); a disabled button ignores taps.</summary>
+    /// <summary>Raises Clicked when the host taps it (SendClicked); a disabled button ignores taps.</summary>
     public class Button : View
     {
         public static readonly BindableProperty FontSizeProperty = TextProperties.FontSize;
 
         public static readonly BindableProperty BorderWidthProperty =
-            BindableProperty.Create(nameof(BorderWidth), typeof(double), typeof(Button), -1.0);
+            BindableProperty.Create("BorderWidth", typeof(double), typeof(Button), -1.0);
 
         public static readonly BindableProperty CornerRadiusProperty =
-            BindableProperty.Create(nameof(CornerRadius), typeof(int), typeof(Button), -1);
+            BindableProperty.Create("CornerRadius", typeof(int), typeof(Button), -1);
 
         public static readonly BindableProperty PaddingProperty =
             BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Button), default(Thickness));
@@ -149,18 +148,6 @@ namespace Xamarin.Forms
             set => SetValue(FontSizeProperty, value);
         }
 
-        public double BorderWidth
-        {
-            get => (double)GetValue(BorderWidthProperty);
-            set => SetValue(BorderWidthProperty, value);
-        }
-
-        public int CornerRadius
-        {
-            get => (int)GetValue(CornerRadiusProperty);
-            set => SetValue(CornerRadiusProperty, value);
-        }
-
         public Thickness Padding
         {
             get => (Thickness)GetValue(PaddingProperty);
@@ -171,8 +158,6 @@ namespace Xamarin.Forms
 
         public ButtonContentLayout ContentLayout { get; set; }
 
-        public ICommand Command { get; set; }
-
         public object CommandParameter { get; set; }
 
         /// <summary>Host: a tap on the button.</summary>
@@ -181,8 +166,6 @@ namespace Xamarin.Forms
             if (!IsEnabled)
                 return;
             Clicked?.Invoke(this, EventArgs.Empty);
-            if (Command != null && Command.CanExecute(CommandParameter))
-                Command.Execute(CommandParameter);
         }
 
         public sealed class ButtonContentLayout
@@ -195,15 +178,12 @@ namespace Xamarin.Forms
 
             public enum ImagePosition
             {
-                Left,
-                Top,
-                Right,
-                Bottom
+                Top
             }
 
-            public ImagePosition Position { get; }
+            internal ImagePosition Position { get; }
 
-            public double Spacing { get; }
+            internal double Spacing { get; }
         }
     }
 
@@ -255,13 +235,10 @@ namespace Xamarin.Forms
 
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue)
+        internal TextChangedEventArgs(string newTextValue)
         {
-            OldTextValue = oldTextValue;
             NewTextValue = newTextValue;
         }
-
-        public string OldTextValue { get; }
 
         public string NewTextValue { get; }
     }
@@ -271,7 +248,7 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string),
             typeof(Entry), null, BindingMode.TwoWay,
-            (b, o, n) => ((Entry)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
+            (b, o, n) => ((Entry)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)n)));
 
         public static readonly BindableProperty FontSizeProperty = TextProperties.FontSize;
 
@@ -283,12 +260,6 @@ namespace Xamarin.Forms
         {
             get => (string)GetValue(TextProperty);
             set => SetValue(TextProperty, value);
-        }
-
-        public double FontSize
-        {
-            get => (double)GetValue(FontSizeProperty);
-            set => SetValue(FontSizeProperty, value);
         }
 
         public string Placeholder { get; set; }
@@ -317,7 +288,7 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string),
             typeof(Editor), null, BindingMode.TwoWay,
-            (b, o, n) => ((Editor)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
+            (b, o, n) => ((Editor)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)n)));
 
         public static readonly BindableProperty FontSizeProperty = TextProperties.FontSize;
 
@@ -327,12 +298,6 @@ namespace Xamarin.Forms
         {
             get => (string)GetValue(TextProperty);
             set => SetValue(TextProperty, value);
-        }
-
-        public double FontSize
-        {
-            get => (double)GetValue(FontSizeProperty);
-            set => SetValue(FontSizeProperty, value);
         }
 
         public string Placeholder { get; set; }
@@ -379,14 +344,6 @@ namespace Xamarin.Forms
             set => SetValue(SelectedItemProperty, value);
         }
 
-        public double FontSize
-        {
-            get => (double)GetValue(FontSizeProperty);
-            set => SetValue(FontSizeProperty, value);
-        }
-
-        public string Title { get; set; }
-
         private void IndexChanged()
         {
             int i = SelectedIndex;
@@ -402,13 +359,10 @@ namespace Xamarin.Forms
 
     public class DateChangedEventArgs : EventArgs
     {
-        public DateChangedEventArgs(DateTime oldDate, DateTime newDate)
+        internal DateChangedEventArgs(DateTime newDate)
         {
-            OldDate = oldDate;
             NewDate = newDate;
         }
-
-        public DateTime OldDate { get; }
 
         public DateTime NewDate { get; }
     }
@@ -418,7 +372,7 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime),
             typeof(DatePicker), DateTime.Today, BindingMode.TwoWay,
-            (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)));
+            (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)n)));
 
         public static readonly BindableProperty FontSizeProperty = TextProperties.FontSize;
 
@@ -428,12 +382,6 @@ namespace Xamarin.Forms
         {
             get => (DateTime)GetValue(DateProperty);
             set => SetValue(DateProperty, value.Date);
-        }
-
-        public double FontSize
-        {
-            get => (double)GetValue(FontSizeProperty);
-            set => SetValue(FontSizeProperty, value);
         }
 
         public string Format { get; set; } = "d";
@@ -457,18 +405,12 @@ namespace Xamarin.Forms
             set => SetValue(TimeProperty, value);
         }
 
-        public double FontSize
-        {
-            get => (double)GetValue(FontSizeProperty);
-            set => SetValue(FontSizeProperty, value);
-        }
-
         public string Format { get; set; } = "t";
     }
 
     public class CheckedChangedEventArgs : EventArgs
     {
-        public CheckedChangedEventArgs(bool value)
+        internal CheckedChangedEventArgs(bool value)
         {
             Value = value;
         }
@@ -496,7 +438,7 @@ namespace Xamarin.Forms
 
     public class ToggledEventArgs : EventArgs
     {
-        public ToggledEventArgs(bool value)
+        internal ToggledEventArgs(bool value)
         {
             Value = value;
         }

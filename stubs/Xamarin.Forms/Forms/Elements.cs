@@ -32,15 +32,9 @@ namespace Xamarin.Forms
 
     public class FocusEventArgs : EventArgs
     {
-        public FocusEventArgs(VisualElement visualElement, bool isFocused)
+        internal FocusEventArgs()
         {
-            VisualElement = visualElement;
-            IsFocused = isFocused;
         }
-
-        public VisualElement VisualElement { get; }
-
-        public bool IsFocused { get; }
     }
 
     /// <summary>An element that can be shown. Nothing is measured: Width/Height/X/Y stay at "not laid out".</summary>
@@ -110,8 +104,6 @@ namespace Xamarin.Forms
 
         public double Height => -1;
 
-        public double X => 0;
-
         public double Y => 0;
 
         /// <summary>Setting a style sets its setters' values (local values stay above them).</summary>
@@ -139,7 +131,7 @@ namespace Xamarin.Forms
             focused?.Unfocus();
             focused = this;
             SetValue(IsFocusedProperty, true);
-            Focused?.Invoke(this, new FocusEventArgs(this, true));
+            Focused?.Invoke(this, new FocusEventArgs());
             return true;
         }
 
@@ -154,7 +146,7 @@ namespace Xamarin.Forms
                 return;
             focused = null;
             SetValue(IsFocusedProperty, false);
-            Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+            Unfocused?.Invoke(this, new FocusEventArgs());
         }
     }
 
@@ -203,7 +195,7 @@ namespace Xamarin.Forms
             TargetType = targetType;
         }
 
-        public Type TargetType { get; }
+        internal Type TargetType { get; }
 
         public IList<Setter> Setters { get; } = new List<Setter>();
 
@@ -257,21 +249,16 @@ namespace Xamarin.Forms
     {
     }
 
-    /// <summary>Runs Tapped and Command when the host taps the element it belongs to (SendTapped).</summary>
+    /// <summary>Runs Command when the host taps the element it belongs to (SendTapped).</summary>
     public class TapGestureRecognizer : Element, IGestureRecognizer
     {
-        public event EventHandler Tapped;
-
         public ICommand Command { get; set; }
 
-        public object CommandParameter { get; set; }
-
         /// <summary>Host: a tap on the element carrying this recognizer.</summary>
-        public void SendTapped(object sender)
+        public void SendTapped()
         {
-            Tapped?.Invoke(sender, EventArgs.Empty);
-            if (Command != null && Command.CanExecute(CommandParameter))
-                Command.Execute(CommandParameter);
+            if (Command != null && Command.CanExecute(null))
+                Command.Execute(null);
         }
     }
 

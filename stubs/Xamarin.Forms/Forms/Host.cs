@@ -96,7 +96,10 @@ namespace Xamarin.Forms
     /// ListView.Cells/SendItemTapped, Entry.SendCompleted, VisualElement.Focus/Unfocus, setting Entry.Text,
     /// Picker.SelectedIndex, DatePicker.Date, TimePicker.Time, CheckBox.IsChecked, Switch.IsToggled directly;
     /// WebView.SendNavigating/SendNavigated and its EvaluateJavaScriptRequested/ReloadRequested for a web renderer.</item>
-    /// <item>Device values: Xamarin.Essentials AppInfo, DeviceInfo, DeviceDisplay (settable), FileSystem.AppDataDirectory.</item>
+    /// <item>Screen: <see cref="ShownPage"/> and <see cref="ChildrenOf"/> walk what is shown (for the host's text tree
+    /// and the renderers of stubs/Android); elements raise PropertyChanged for their bindable properties.</item>
+    /// <item>Device values: Xamarin.Essentials AppInfo, DeviceInfo, DeviceDisplay (settable), FileSystem.AppDataDirectory
+    /// and FileSystem.AppPackageDirectory (the shipped files that OpenAppPackageFileAsync reads).</item>
     /// </list>
     /// </summary>
     public static class FormsHost
@@ -144,6 +147,33 @@ namespace Xamarin.Forms
                 lock (opened)
                     return opened.ToArray();
             }
+        }
+
+        /// <summary>The page on screen: Application.Current.MainPage, or the top page of a NavigationPage there.</summary>
+        public static Page ShownPage
+        {
+            get
+            {
+                Page page = Application.Current?.MainPage;
+                while (page is NavigationPage np)
+                    page = np.CurrentPage;
+                return page;
+            }
+        }
+
+        /// <summary>The elements shown inside an element, in order: a page's content, a layout's children, a cell's
+        /// view, a list's cells (the top page only for a NavigationPage).</summary>
+        public static IEnumerable<Element> ChildrenOf(Element element)
+        {
+            if (element is NavigationPage np)
+                return np.CurrentPage == null ? new Element[0] : new Element[] { np.CurrentPage };
+            if (element is ListView lv)
+                return lv.Cells;
+            var result = new List<Element>();
+            foreach (BindableObject child in element.ContextChildren())
+                if (child is Element e)
+                    result.Add(e);
+            return result;
         }
 
         /// <summary>Makes the calling thread the main thread and installs MainContext on it.</summary>

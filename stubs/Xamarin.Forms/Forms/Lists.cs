@@ -32,7 +32,7 @@ namespace Xamarin.Forms
             values.Add(new KeyValuePair<BindableProperty, object>(property, value));
         }
 
-        public object CreateContent()
+        internal object CreateContent()
         {
             var content = (BindableObject)Activator.CreateInstance(type);
             foreach (KeyValuePair<BindableProperty, object> v in values)
@@ -46,7 +46,7 @@ namespace Xamarin.Forms
     /// <summary>Chooses the template for each item.</summary>
     public abstract class DataTemplateSelector : DataTemplate
     {
-        public DataTemplate SelectTemplate(object item, BindableObject container)
+        internal DataTemplate SelectTemplate(object item, BindableObject container)
         {
             DataTemplate t = OnSelectTemplate(item, container);
             return t is DataTemplateSelector s ? s.SelectTemplate(item, container) : t;
@@ -126,14 +126,11 @@ namespace Xamarin.Forms
 
     public class ItemTappedEventArgs : EventArgs
     {
-        public ItemTappedEventArgs(object group, object item, int itemIndex)
+        internal ItemTappedEventArgs(object item, int itemIndex)
         {
-            Group = group;
             Item = item;
             ItemIndex = itemIndex;
         }
-
-        public object Group { get; }
 
         public object Item { get; }
 
@@ -142,13 +139,10 @@ namespace Xamarin.Forms
 
     public class ItemVisibilityEventArgs : EventArgs
     {
-        public ItemVisibilityEventArgs(object item, int itemIndex)
+        internal ItemVisibilityEventArgs(int itemIndex)
         {
-            Item = item;
             ItemIndex = itemIndex;
         }
-
-        public object Item { get; }
 
         public int ItemIndex { get; }
     }
@@ -217,7 +211,7 @@ namespace Xamarin.Forms
             cell.SendTapped();
             if (SelectionMode != ListViewSelectionMode.None)
                 SelectedItem = item;
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, index));
+            ItemTapped?.Invoke(this, new ItemTappedEventArgs(item, index));
         }
 
         internal override IEnumerable<BindableObject> ContextChildren()
@@ -264,7 +258,7 @@ namespace Xamarin.Forms
             foreach (Cell c in old)
                 Release(c);
             foreach (int i in created)
-                ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(cells[i].BindingContext, i));
+                ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(i));
         }
     }
 }

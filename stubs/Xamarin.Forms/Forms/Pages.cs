@@ -11,12 +11,9 @@ namespace Xamarin.Forms
 
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(Page page)
+        internal NavigationEventArgs()
         {
-            Page = page;
         }
-
-        public Page Page { get; }
     }
 
     public interface INavigation
@@ -203,7 +200,7 @@ namespace Xamarin.Forms
                 CurrentPage.SendAppearing();
             }
             Release(page);
-            Popped?.Invoke(this, new NavigationEventArgs(page));
+            Popped?.Invoke(this, new NavigationEventArgs());
             return Task.FromResult(page);
         }
 

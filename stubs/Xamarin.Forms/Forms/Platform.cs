@@ -1,6 +1,4 @@
-// Stand-in for Xamarin.Forms platform specifics and shapes: iOS safe-area setting (kept, no effect) and Ellipse/brushes (no drawing).
-using System.Collections.Generic;
-
+// Stand-in for Xamarin.Forms platform specifics, Xaml and shapes: iOS safe-area setting (kept, no effect), Ellipse and brushes (no drawing).
 namespace Xamarin.Forms
 {
     public interface IConfigPlatform
@@ -85,7 +83,7 @@ namespace Xamarin.Forms.Shapes
             Color = color;
         }
 
-        public Color Color { get; }
+        internal Color Color { get; }
     }
 
     public class Ellipse : View

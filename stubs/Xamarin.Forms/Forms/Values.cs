@@ -161,7 +161,7 @@ namespace Xamarin.Forms
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
     }
 
-    public enum LayoutAlignment
+    internal enum LayoutAlignment
     {
         Start,
         Center,
@@ -171,15 +171,15 @@ namespace Xamarin.Forms
 
     public readonly struct LayoutOptions
     {
-        public LayoutOptions(LayoutAlignment alignment, bool expands)
+        internal LayoutOptions(LayoutAlignment alignment, bool expands)
         {
             Alignment = alignment;
             Expands = expands;
         }
 
-        public LayoutAlignment Alignment { get; }
+        internal LayoutAlignment Alignment { get; }
 
-        public bool Expands { get; }
+        internal bool Expands { get; }
 
         public static LayoutOptions Start => new LayoutOptions(LayoutAlignment.Start, false);
 
@@ -187,7 +187,7 @@ namespace Xamarin.Forms
 
         public static LayoutOptions End => new LayoutOptions(LayoutAlignment.End, false);
 
-        public static LayoutOptions Fill => new LayoutOptions(LayoutAlignment.Fill, false);
+        internal static LayoutOptions Fill => new LayoutOptions(LayoutAlignment.Fill, false);
 
         public static LayoutOptions StartAndExpand => new LayoutOptions(LayoutAlignment.Start, true);
 
@@ -200,7 +200,6 @@ namespace Xamarin.Forms
 
     public enum GridUnitType
     {
-        Absolute,
         Star,
         Auto
     }
@@ -213,9 +212,9 @@ namespace Xamarin.Forms
             GridUnitType = type;
         }
 
-        public double Value { get; }
+        internal double Value { get; }
 
-        public GridUnitType GridUnitType { get; }
+        internal GridUnitType GridUnitType { get; }
     }
 
     public readonly struct Point
@@ -226,9 +225,9 @@ namespace Xamarin.Forms
             Y = y;
         }
 
-        public double X { get; }
+        internal double X { get; }
 
-        public double Y { get; }
+        internal double Y { get; }
     }
 
     public readonly struct Rectangle
@@ -241,13 +240,13 @@ namespace Xamarin.Forms
             Height = height;
         }
 
-        public double X { get; }
+        internal double X { get; }
 
-        public double Y { get; }
+        internal double Y { get; }
 
-        public double Width { get; }
+        internal double Width { get; }
 
-        public double Height { get; }
+        internal double Height { get; }
     }
 
     public enum StackOrientation
@@ -275,7 +274,6 @@ namespace Xamarin.Forms
     public enum TextDecorations
     {
         None = 0,
-        Underline = 1,
-        Strikethrough = 2
+        Underline = 1
     }
 }

@@ -11,7 +11,7 @@ namespace Microcharts
             Value = value;
         }
 
-        public float Value { get; }
+        internal float Value { get; }
 
         public string Label { get; set; }
 
@@ -22,7 +22,6 @@ namespace Microcharts
 
     public enum Orientation
     {
-        Horizontal,
         Vertical
     }
 

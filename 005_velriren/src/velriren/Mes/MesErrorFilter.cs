@@ -11,7 +11,7 @@ namespace VelriRen.Mes {
 
 		public void GetSql(StringBuilder sb)
 		{
-			sb.Append("Error = ");
+			sb.Append("IsError = ");
 			if (Error)
 				sb.Append(1);
 			else
