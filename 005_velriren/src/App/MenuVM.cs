@@ -39,7 +39,7 @@ namespace VelriRen.App
  
         public override void OnViewShown(IViewGUI view)
         {
-            listener.OnViewData(items);
+            listener?.OnViewData(items);
         }
 
         public override void Refresh()

@@ -213,7 +213,7 @@ namespace VelriRen.UI.Model
             return str;
         }
 
-        protected IConvertible IndexToValue(int index)
+        protected virtual IConvertible IndexToValue(int index)
         {
             if (altValues != null)
             {
@@ -235,7 +235,7 @@ namespace VelriRen.UI.Model
             return null;
         }
 
-        protected int ValueToIndex(IConvertible value)
+        protected virtual int ValueToIndex(IConvertible value)
         {
             MetaDataType type = MetaData != null ? MetaData.DataType : MetaType.NOTYPE;
             if (value == null)

@@ -33,7 +33,7 @@ namespace VelriRen.Mes.Status {
 
 		public override void Refresh ()
 		{
-			listAdapter.Refresh(UIFlags.None);
+			listAdapter.Refresh(UIFlags.All);
 		}
 
 	}

@@ -29,7 +29,7 @@ namespace VelriRen.Mes
 
         public override void Refresh()
         {
-            listener.OnViewData(mes);
+            listener?.OnViewData(mes);
         }
     }
 }

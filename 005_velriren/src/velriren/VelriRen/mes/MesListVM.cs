@@ -39,6 +39,7 @@ namespace VelriRen.Mes
         
         public virtual void OnQueryData(String name, List<UserMessage> data)
         {
+            data?.Sort((a, b) => b.Timestamp.CompareTo(a.Timestamp));
             if (listener != null)
                 listener.OnViewData(data);
         }

@@ -85,6 +85,8 @@ namespace VelriRen.XF.Adapters
 
         public override void Refresh(UIFlags flag = UIFlags.None)
         {
+            if (picker == null)
+                return;
             read = false;
             if ((flag & UIFlags.Enabled) != 0)
             {

@@ -95,7 +95,8 @@ namespace VelriRen.XF.Adapters
 
         public void SetActive(bool active)
         {
-            indicator.IsVisible = active;
+            if (indicator != null)
+                indicator.IsVisible = active;
         }
 
         public void SetSelection(int index)

@@ -27,6 +27,7 @@ namespace VelriRen.UI.Model
             MenuItem mi = item as MenuItem;
             if(mi != null)
                 MenuItems.Add(mi);
+            base.AddItem(item);
         }
 
         public void OnItemClicked(int index)
@@ -40,7 +41,7 @@ namespace VelriRen.UI.Model
         {
             if (mi.Message != null)
             {
-                Parent.SendMessage(new DataMessage(mi.Message.Address, mi.Message.Id));
+                SendMessage(new DataMessage(mi.Message.Address, mi.Message.Id));
             }
             else if (mi.ViewId != null)
             {

@@ -171,7 +171,7 @@ namespace VelriRen.UI.Model
             base.OnDataValueUpdate(handle);
         }
 
-        protected IConvertible IndexToValue(int index)
+        protected override IConvertible IndexToValue(int index)
         {
             altHandle.ResetNode();
             int i = 0;
@@ -185,7 +185,7 @@ namespace VelriRen.UI.Model
             return null;
         }
 
-        protected int ValueToIndex(IConvertible value)
+        protected override int ValueToIndex(IConvertible value)
         {
             altHandle.ResetNode();
             int i = 0;

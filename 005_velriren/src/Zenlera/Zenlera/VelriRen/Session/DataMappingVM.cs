@@ -61,7 +61,7 @@ namespace VelriRen.Session
         {
             if (query != null) 
             {
-                query.SetListener(null);  // Stop sending messages to us
+                query.SetQueryListener(null);  // Stop sending messages to us
             }
             
             query = null;

@@ -37,7 +37,7 @@ namespace VelriRen.Session
         {
             if (Data != null) 
             {            
-               listener.OnViewData(Data);
+               listener?.OnViewData(Data);
             }
             
             IDataLayer dl = Controller.GetDataLayer();
@@ -59,7 +59,7 @@ namespace VelriRen.Session
         {
             if (query != null) 
             {
-                query.SetListener(null);  // Stop sending messages to us
+                query.SetQueryListener(null);  // Stop sending messages to us
             }
             
             query = null;

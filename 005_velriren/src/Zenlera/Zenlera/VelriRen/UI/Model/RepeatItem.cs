@@ -149,7 +149,7 @@ namespace VelriRen.UI.Model
             {
                 UndoItems();
                 CreateItems();
-                er.Refresh();
+                er.Refresh(UIFlags.Changed);
             }
         }
 

@@ -193,7 +193,7 @@ namespace VelriRen.UI.Model
         public override void OnDone(ViewItem item = null)
         {
             if (item != null) return;
-            Parent.OnDone(this);
+            Parent?.OnDone(this);
         }
 
         // Message helper functions that mostly pass things onto the Page/ViewPort parent

@@ -1,0 +1,136 @@
+using System.Collections.Generic;
+using System.Linq;
+using VelriRen.App;
+using VelriRen.Data;
+using VelriRen.Data.Model;
+using VelriRen.Data.Node;
+using VelriRen.Log;
+using VelriRen.UI;
+using VelriRen.UI.Model;
+using VelriRen.XF;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Dralavan.Tests
+{
+    /// <summary>Jobs of the VelriRen view system: forms through adapters, PageManager modes, state views.</summary>
+    public class ViewSystemTests
+    {
+        public class FormHost : ModuleController
+        {
+            public FormViewModel Form;
+            public readonly List<int> Received = new List<int>();
+            public FormHost(DralavanApp app, ModuleDef def) : base(app, def) { }
+            public override DralavanViewModel GetViewModel(string viewId) => viewId == Form?.ViewId ? Form : null;
+            public override void OnMessage(DataMessage message) => Received.Add(message.Id);
+
+            public static ModuleDef Define() => new ModuleDef("forms", typeof(FormHost))
+                .AddView(new ViewDef("form", typeof(DralavanFormPage)));
+        }
+
+        private static (FormHost host, ModelHandle data) ShowForm(FormModel form, params IDataNode[] nodes)
+        {
+            DralavanApp app = Screen.Start(null, FormHost.Define());
+            var host = (FormHost)app.CreateModule("forms");
+            var data = new ModelHandle(FLog.GetLogger("formdata"));
+            data.InitEmpty();
+            data.StartTransaction();
+            data.SetValue("name", "Ann");
+            data.SetValue("city", "Oslo");
+            data.SetValue("level", 1);
+            data.SetValue("active", true);
+            data.SetValue("status", 2);
+            foreach (IDataNode n in nodes)
+                data.AddNode(n);
+            data.CommitTransaction();
+            form.DataCon(data, null);
+            host.Form = new FormViewModel(host, "form");
+            host.Form.SetForm(form);
+            host.Gui.RequestView(host.Form, ViewMode.STACK_START);
+            Screen.Settle();
+            return (host, data);
+        }
+
+        [Fact]
+        public void FormShowsLabelsAndValuesFollowsTheModelWritesInputAndSendsActions()
+        {
+            var form = new FormModel("form", FLog.GetLogger("form"));
+            var person = new ViewGroup(null, null, null) { Label = "Person" };
+            person.AddItem(new DataItem(null, "name", 0) { Label = "Name" });
+            person.AddItem(new DataItem(null, "city", 0) { Label = "City", IsEnabled = false });
+            var level = new ChoiceItem(null, "level", 0) { Label = "Level" };
+            level.SetLabels(new[] { "low", "high" });
+            person.AddItem(level);
+            person.AddItem(new ToggleItem(null, "active") { Label = "Active" });
+            var status = new IconItem(null, "status", 0) { Label = "Status" };
+            status.SetIcons(new[] { "led_off.png", "led_red.png", "led_green.png" });
+            person.AddItem(status);
+            form.AddItem(person);
+            form.AddItem(new ActionItem(null, null, new DataMessageDef("forms", 9)) { Label = "Send" });
+            (FormHost host, ModelHandle data) = ShowForm(form);
+
+            IList<string> texts = Screen.Texts;
+            foreach (string label in new[] { "Person", "Name", "City", "Level", "Active", "Status", "Oslo" })
+                Assert.Contains(label, texts);
+            Assert.Equal("Ann", Screen.All<Entry>().Single().Text);
+            Assert.Equal("high", Screen.All<Picker>().Single().SelectedItem);
+            Assert.True(Screen.All<CheckBox>().Single().IsChecked);
+            Assert.Equal("led_green.png", Screen.All<Image>().Single().Source.ToString());
+
+            data.SetValueTrans("city", "Bergen");
+            Screen.Settle();
+            Assert.Contains("Bergen", Screen.Texts);
+
+            Screen.All<Entry>().Single().Text = "Bob";
+            Screen.Settle();
+            Assert.Equal("Bob", data.GetString("name"));
+
+            Screen.ButtonOf("Send").SendClicked();
+            Assert.Equal(new[] { 9 }, host.Received);
+        }
+
+        [Fact]
+        public void FormPageOpensOnTapAndComesBackOnBack()
+        {
+            var form = new FormModel("form", FLog.GetLogger("form"));
+            form.AddItem(new DataItem(null, "name", 0) { Label = "Name" });
+            var more = new FormPage("more") { Label = "More" };
+            more.AddItem(new DataItem(null, "city", 0) { Label = "City", IsEnabled = false });
+            form.AddItem(more);
+            ShowForm(form);
+            Assert.DoesNotContain("Oslo", Screen.Texts);
+
+            VelriRen.XF.Views.ClickableFrame link = Screen.All<VelriRen.XF.Views.ClickableFrame>().Single();
+            link.OnPressed();
+            link.OnReleased(false);
+            Screen.Settle();
+            Assert.Contains("Oslo", Screen.Texts);
+            Assert.DoesNotContain("Name", Screen.Texts);
+
+            Screen.Page.SendBackButtonPressed();
+            Screen.Settle();
+            Assert.Contains("Name", Screen.Texts);
+            Assert.DoesNotContain("Oslo", Screen.Texts);
+        }
+
+        private static DataGroupNode Visit(string place) => new DataGroupNode("visit", new List<IDataNode> { new DataValueNode("place", place) });
+
+        [Fact]
+        public void RepeatItemShowsARowPerChildNodeAndANewRowForAnAddedNode()
+        {
+            var form = new FormModel("form", FLog.GetLogger("form"));
+            form.AddItem(new RepeatItem(null, "visits", "visit", new DataItem(null, "place", 0) { Label = "Place", IsEnabled = false }));
+            (FormHost host, ModelHandle data) = ShowForm(form, new DataGroupNode("visits", new List<IDataNode> { Visit("Home") }));
+            Assert.Contains("Home", Screen.Texts);
+            Assert.Single(Screen.Texts, t => t == "Place");
+
+            IModelHandle visits = data.GetModelHandle("visits");
+            visits.StartTransaction();
+            visits.AddNode(Visit("Clinic"));
+            visits.CommitTransaction();
+            Screen.Settle();
+            Assert.Equal(2, Screen.Texts.Count(t => t == "Place"));
+            Assert.Contains("Clinic", Screen.Texts);
+        }
+    }
+}
