@@ -6,6 +6,7 @@ using VelriRen.Data.Model;
 using VelriRen.Data.Node;
 using VelriRen.Log;
 using VelriRen.UI;
+using VelriRen.Util;
 using VelriRen.UI.Model;
 using VelriRen.XF;
 using Xamarin.Forms;
@@ -131,6 +132,92 @@ namespace Dralavan.Tests
             Screen.Settle();
             Assert.Equal(2, Screen.Texts.Count(t => t == "Place"));
             Assert.Contains("Clinic", Screen.Texts);
+        }
+
+        public class Flow : ModuleControllerSM
+        {
+            public readonly ProcessState Working = new ProcessState(1, "working") { ViewId = "flowWait", Status = STATUS_WAIT, StatusText = "Working" };
+            public readonly Dictionary<string, FormViewModel> Views = new Dictionary<string, FormViewModel>();
+
+            public Flow(DralavanApp app, ModuleDef def) : base(app, def, 4)
+            {
+                StateView = new StateMachineVM(this, "flowViews") { ProcessView = new ProcessVM(this, "flowWait") };
+                StateViewMode = ViewMode.Default;
+                DefineState(Working);
+                foreach (string id in new[] { "a", "b", "c", "d", "e" })
+                {
+                    var vm = new FormViewModel(this, id);
+                    vm.SetForm(new FormModel(id) { Label = "Page " + id });
+                    Views[id] = vm;
+                }
+            }
+
+            public override DralavanViewModel GetViewModel(string viewId) => Views.TryGetValue(viewId, out var vm) ? vm : base.GetViewModel(viewId);
+
+            public void Go(int id) => SetState(id);
+
+            public static ModuleDef Define()
+            {
+                var def = new ModuleDef("flow", typeof(Flow)).AddView(new ViewDef("flowWait", typeof(VelriRen.Session.WaitPage)));
+                foreach (string id in new[] { "a", "b", "c", "d", "e" })
+                    def.AddView(new ViewDef(id, typeof(DralavanFormPage)));
+                return def;
+            }
+        }
+
+        private static string[] Stack() => ((NavigationPage)Application.Current.MainPage).Navigation.NavigationStack
+            .Select(p => ((DralavanPage)p).ViewId).ToArray();
+
+        [Fact]
+        public void PageManagerShowsViewsInStackStartModalAndBackModes()
+        {
+            DralavanApp app = Screen.Start(null, Flow.Define());
+            var flow = (Flow)app.CreateModule("flow");
+            IViewManager gui = app.GetViewManager();
+
+            gui.RequestView("a", ViewMode.STACK_START);
+            gui.RequestView("b", ViewMode.STACK_STACK);
+            gui.RequestView(flow.Views["c"], ViewMode.Modal);
+            Screen.Settle();
+            Assert.Equal(new[] { "a", "b", "c" }, Stack());
+            Assert.Contains("Page c", Screen.Texts);
+
+            Screen.Page.SendBackButtonPressed();
+            Screen.Settle();
+            Assert.Equal(new[] { "a", "b" }, Stack());
+            Assert.Equal("b", gui.CurrentViewId);
+
+            gui.RequestView("d", ViewMode.Default);
+            Screen.Settle();
+            Assert.Equal(new[] { "a", "b", "d" }, Stack());
+            gui.RequestView("c", ViewMode.STACK_STACK);
+            Screen.Settle();
+            Assert.Equal(new[] { "a", "b", "c" }, Stack());
+
+            gui.RequestView("e", ViewMode.WORKBENCH);
+            Screen.Settle();
+            Assert.Equal(new[] { "e" }, Stack());
+        }
+
+        [Fact]
+        public void StateChangeShowsTheStateViewWithProcessTextAndProgress()
+        {
+            DralavanApp app = Screen.Start(null, Flow.Define());
+            var flow = (Flow)app.CreateModule("flow");
+
+            flow.Go(1);
+            Screen.Settle();
+            Assert.IsType<VelriRen.Session.WaitPage>(Screen.Page);
+            Assert.Contains("Working", Screen.Texts);
+            Assert.True(Screen.All<ActivityIndicator>().Single().IsRunning);
+            Assert.Contains(Screen.All<Button>(), b => b.IsVisible && b.Text == VelriRen.LibStrings.common_button_cancel);
+
+            flow.Working.StatusText = "Finished";
+            flow.Working.Success();
+            Screen.Settle();
+            Assert.Contains("Finished", Screen.Texts);
+            Assert.False(Screen.All<ActivityIndicator>().Single().IsVisible);
+            Assert.Contains(Screen.All<Button>(), b => b.IsVisible && b.Text == VelriRen.LibStrings.common_button_ok);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace VelriRen.App
 {
     public class ModuleController : IDataUpdateSubscriber
     {
-        public const int STATUS_WAIT = ProcessState.VISIBLE | ProcessState.BUSY;
+        public const int STATUS_WAIT = ProcessState.VISIBLE;
 
         public string ModuleId { get; }
         private int moduleStatus;

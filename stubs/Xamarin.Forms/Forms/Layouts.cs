@@ -268,7 +268,7 @@ namespace Xamarin.Forms
             public void Add(View view, Constraint xConstraint = null, Constraint yConstraint = null,
                 Constraint widthConstraint = null, Constraint heightConstraint = null)
             {
-                Add(view);
+                base.Add(view);
             }
         }
     }

@@ -4,16 +4,17 @@ namespace VelriRen.Util
 {
     /// <summary>
     /// A state that runs a process when entered and reports its progress through Status flags:
-    /// RUNNABLE (run requested), BUSY (running), ERROR (failed), VISIBLE (progress is shown).
+    /// RUNNABLE (run requested), BUSY (running, its progress is shown), ERROR (failed), WORKING,
+    /// INDETERMINATE (progress of unknown length).
     /// </summary>
     public class ProcessState : State
     {
         public const int RUNNABLE = 1;
         public const int BUSY = 2;
+        public const int VISIBLE = BUSY;
         public const int ERROR = 4;
         public const int WORKING = 16;
-        public const int INDETERMINATE = 32;
-        public const int VISIBLE = 64;
+        public const int INDETERMINATE = 64;
 
         public virtual int Status { get; set; }
         public string StatusText { get; set; }
