@@ -5,6 +5,7 @@ using VelriRen.Data;
 using VelriRen.Data.Model;
 using VelriRen.Data.Node;
 using VelriRen.Log;
+using VelriRen.Mes;
 using VelriRen.UI;
 using VelriRen.Util;
 using VelriRen.UI.Model;
@@ -218,6 +219,72 @@ namespace Dralavan.Tests
             Assert.Contains("Finished", Screen.Texts);
             Assert.False(Screen.All<ActivityIndicator>().Single().IsVisible);
             Assert.Contains(Screen.All<Button>(), b => b.IsVisible && b.Text == VelriRen.LibStrings.common_button_ok);
+        }
+
+        private static MessageService Messages(DralavanApp app, MessageBox box)
+        {
+            var ms = new MessageService();
+            ms.AddBox(box);
+            app.SetMessageService(ms);
+            return ms;
+        }
+
+        [Fact]
+        public void DebugLogListsMessagesNewestFirstAndShowsTheTappedOne()
+        {
+            MessageService ms = null;
+            DralavanApp app = Screen.Start(a => ms = Messages(a, new MessageBox { Store = new DatabaseTable("debugLog") }),
+                MesboxController.DefineModule("debugLog"));
+            app.CreateModule("debugLog");
+            ms.AddMessage(new UserMessage("Web", UserMessage.PRI_LOW, false, "nav", "older", "first page"));
+            System.Threading.Thread.Sleep(2);
+            ms.AddMessage(new UserMessage("Web", UserMessage.PRI_LOW, true, "nav", "newer", "second page", 42));
+
+            app.SendMessage(new DataMessage("debugLog", MesboxController.MES_SHOW_LIST));
+            Screen.Settle(300);
+            ListView list = Screen.All<ListView>().Single();
+            Assert.Equal(new[] { "newer", "older" }, list.Cells.Select(c => Screen.Tree(c).OfType<Label>().First().Text));
+
+            list.SendItemTapped(0);
+            Screen.Settle();
+            Assert.IsType<MesDetailPage>(Screen.Page);
+            Assert.Contains("second page", Screen.Texts);
+            Assert.Contains(string.Format(VelriRen.LibStrings.mesbox_details_code, 42), Screen.Texts);
+        }
+
+        [Fact]
+        public void DialogHandlerShowsAQueuedMessageAsAlertAndRecordsTheAnswer()
+        {
+            MessageService ms = null;
+            var alerts = new List<Alert>();
+            DralavanApp app = Screen.Start(a => ms = Messages(a, new MessageBox
+            {
+                Store = new DatabaseTable("dialogs"),
+                Handlers = new List<MessageHandler> { new DialogHandler() }
+            }), Flow.Define(), new ModuleDef("care", typeof(AppFrameworkTests.Recorder)));
+            var care = (AppFrameworkTests.Recorder)app.CreateModule("care");
+            app.CreateModule("flow");
+            app.GetViewManager().RequestView("a", ViewMode.STACK_START);
+            Screen.Settle();
+            FormsHost.AlertShown = alerts.Add;
+            try
+            {
+                var data = new DataGroupNode("data");
+                foreach (var (label, id) in new[] { ("Accept", 11), ("Decline", 12) })
+                    data.Add(new DataGroupNode("response", new List<IDataNode> { new DataValueNode("label", label), new DataValueNode("id", id) }));
+                ms.AddMessage(new UserMessage("care", UserMessage.PRI_HIGH, false, "alarm", "Alarm", "Room 4 needs help") { Data = data });
+                Screen.Settle();
+
+                Alert alert = Assert.Single(alerts);
+                Assert.Equal("Room 4 needs help", alert.Message);
+                alert.Answer("Decline");
+                Screen.Settle();
+                Assert.Equal(new[] { 12 }, care.Received);
+            }
+            finally
+            {
+                FormsHost.AlertShown = null;
+            }
         }
     }
 }
