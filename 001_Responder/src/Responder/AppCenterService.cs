@@ -54,7 +54,7 @@ namespace Responder
 				stateReg.SetValue("installId", (IConvertible)null);
 			else
 				stateReg.SetValue("installId", installId.ToString().Substring(0, 8)+"...");
-			_ = stateReg.CommitTransaction();
+			stateReg.CommitTransaction();
 		}
 
 		protected override void DoSendError(LogEvent le, string logs)

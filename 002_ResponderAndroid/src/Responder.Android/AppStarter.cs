@@ -14,11 +14,13 @@ using VelriRen.Mes;
 using VelriRen.Droid;
 
 using AndroidX.Core.Content;
-using App = Responder.Main.App;
+using App = Responder.App;
 using Android.Media;
 
 namespace Responder.Droid
 {
+    using Main = global::Responder;
+
     public class AppStarter
     {
         internal static readonly string CHANNEL_ALARM_LOW = "no.dralavan.app.responder.alarm1";
@@ -67,7 +69,7 @@ namespace Responder.Droid
 
             // create MessageService
             MessageService msgService = new MessageService();
-            DroidNotifManager nm = new DroidNotifManager(c, typeof(MainActivity), Main.Resource.Mipmap.icon);
+            DroidNotifManager nm = new DroidNotifManager(c, typeof(MainActivity), Resource.Mipmap.icon);
             nm.AddChannel(new ChannelConfig(CHANNEL_ALARM_LOW)
             { 
                 Name = Main.Strings.notif_channel_alarmlow,
@@ -99,21 +101,21 @@ namespace Responder.Droid
                     new NotifHandler() 
                     {
                         Filter = new MesCategoryFilter(PeldeVan.Fhir.NotificationProtocol.TYPE_ALARM_LOW),
-                        Icon = Main.Resource.Drawable.ic_notif_main,
+                        Icon = Resource.Drawable.ic_notif_main,
                         Channel = CHANNEL_ALARM_LOW,
                         MultiText = Main.Strings.notif_multi_alarmlow,
                     },
                     new NotifHandler()
                     {
                         Filter = new MesCategoryFilter(PeldeVan.Fhir.NotificationProtocol.TYPE_ALARM_MED),
-                        Icon = Main.Resource.Drawable.ic_notif_main,
+                        Icon = Resource.Drawable.ic_notif_main,
                         Channel = CHANNEL_ALARM_MED,
                         MultiText = Main.Strings.notif_multi_alarmmed,
                     },
                     new NotifHandler()
                     {
                         Filter = new MesCategoryFilter(PeldeVan.Fhir.NotificationProtocol.TYPE_ALARM_HI),
-                        Icon = Main.Resource.Drawable.ic_notif_main,
+                        Icon = Resource.Drawable.ic_notif_main,
                         Channel = CHANNEL_ALARM_HI,
                         MultiText = Main.Strings.notif_multi_alarmhi,
                     },

@@ -60,7 +60,7 @@ namespace VelriRen.Droid
 
             
             handle.SetValue("visibility", nc.LockscreenVisibility);
-            handle.SetValue<bool>("bypassDnd", nc.CanBypassDnd());
+            handle.SetValue("bypassDnd", nc.CanBypassDnd());
             if(nc.Sound != null)
             {
                 handle.SetValue("soundUri", nc.Sound.ToString());
@@ -69,8 +69,8 @@ namespace VelriRen.Droid
             {
                 handle.SetValue("soundUri", "");
             }
-            handle.SetValue<bool>("lights", nc.ShouldShowLights());
-            handle.SetValue<bool>("vibrate", nc.ShouldVibrate());
+            handle.SetValue("lights", nc.ShouldShowLights());
+            handle.SetValue("vibrate", nc.ShouldVibrate());
 
 
             if (test > 0)

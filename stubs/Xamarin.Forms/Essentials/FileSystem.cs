@@ -48,6 +48,12 @@ namespace Xamarin.Essentials
             return Task.FromResult(File.Exists(f) ? File.ReadAllText(f) : null);
         }
 
+        public static Task SetAsync(string key, string value)
+        {
+            File.WriteAllText(KeyFile(key), value);
+            return Task.CompletedTask;
+        }
+
         public static bool Remove(string key)
         {
             string f = KeyFile(key);

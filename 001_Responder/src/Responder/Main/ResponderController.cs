@@ -7,12 +7,11 @@ using Xamarin.Forms;
 
 using VelriRen.Log;
 using VelriRen.App;
-using VelriRen.Event;
+using VelriRen;
 using VelriRen.Session;
 using VelriRen.UI;
 using VelriRen.UI.Model;
 using VelriRen.Data;
-using VelriRen.Data.Transaction;
 using VelriRen.Data.Model;
 using VelriRen.Mes;
 using VelriRen.XF;
@@ -24,7 +23,7 @@ using PeldeVan.Fhir.Data;
 
 using ZaldaTia.Session;
 using ZaldaTia.Queries;
-using RespAuth;
+using ZaldaTia;
 
 namespace Responder.Main
 {

@@ -17,7 +17,7 @@ using PeldeVan.Fhir;
 using Java.Lang;
 
 using Object = System.Object;
-using PeldeVan.Api.Service;
+using Android.App;
 
 namespace Responder.Droid
 {

@@ -7,8 +7,6 @@ using Xamarin.Essentials;
 using VelriRen;
 using VelriRen.App;
 using VelriRen.Data;
-using VelriRen.Data.Constants;
-using VelriRen.Data.Format;
 using VelriRen.Data.Model;
 using VelriRen.Data.Node;
 using VelriRen.Log;

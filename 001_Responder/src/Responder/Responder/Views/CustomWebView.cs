@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using VelriRen;
+using Log = VelriRen.Log;
 
 namespace Responder.Main;
 

@@ -27,7 +27,7 @@ namespace VelriRen.XF.Views {
 
 		public Color PressedColor { get; set; }
 
-		public double BorderWidth { get; set; } = 1;
+		public float BorderWidth { get; set; } = 1;
 
 		private Color releasedColor;
 

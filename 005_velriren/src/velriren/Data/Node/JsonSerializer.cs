@@ -22,6 +22,7 @@ namespace VelriRen.Data
         private MetaFlags metaFlags;
         private bool includeMeta;
         private string indent;
+        private string rootName = "";
 
         /// <summary>
         /// How DeSerialize applies its meta: MissingCreate adds missing required nodes and nodes with
@@ -33,6 +34,14 @@ namespace VelriRen.Data
         public void SetMetaOptions(MetaFlags flags)
         {
             metaFlags = flags;
+        }
+
+        /// <summary>
+        /// The name of the root group DeSerialize returns when it has no meta.
+        /// </summary>
+        public void SetRootName(string name)
+        {
+            rootName = name;
         }
 
         /// <summary>
@@ -201,6 +210,7 @@ namespace VelriRen.Data
         {
             private readonly MetaFlags flags;
             private readonly bool includeMeta;
+            private readonly string rootName;
             private readonly string text;
             private int pos;
             private bool failed;
@@ -210,12 +220,13 @@ namespace VelriRen.Data
             {
                 flags = ser.metaFlags;
                 includeMeta = ser.includeMeta;
+                rootName = ser.rootName;
                 this.text = text;
             }
 
             public ParseResult Parse(MetaGroupNode meta)
             {
-                DataGroupNode root = meta != null ? new DataGroupNode(meta) : new DataGroupNode("");
+                DataGroupNode root = meta != null ? new DataGroupNode(meta) : new DataGroupNode(rootName);
                 try
                 {
                     SkipWhite();

@@ -1,3 +1,4 @@
+using IdentityModel;
 using IdentityModel.Client;
 using IdentityModel.Jwk;
 using Newtonsoft.Json;
