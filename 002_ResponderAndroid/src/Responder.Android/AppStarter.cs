@@ -17,10 +17,10 @@ using AndroidX.Core.Content;
 using App = Responder.App;
 using Android.Media;
 
+[assembly: Xamarin.Forms.Platform.Android.ExportRenderer(typeof(Responder.Main.CustomWebView), typeof(Responder.Droid.DroidWebRenderer))]
+
 namespace Responder.Droid
 {
-    using Main = global::Responder;
-
     public class AppStarter
     {
         internal static readonly string CHANNEL_ALARM_LOW = "no.dralavan.app.responder.alarm1";
@@ -32,10 +32,10 @@ namespace Responder.Droid
             if (DralavanApp.GetDralavanApp() == null)
             {
                 FLog.InitDefaultLogger("TCResp.App")
-                    .SetLogLevel(Main.App.LOG_BASE_LEVEL);
+                    .SetLogLevel(App.LOG_BASE_LEVEL);
 
                 Alog alog = new Alog();
-                alog.SetLogLevel(Main.App.LOG_BASE_LEVEL);
+                alog.SetLogLevel(App.LOG_BASE_LEVEL);
                 FLog.AddLogOutput(alog);
 
                 FLog.GetLogger("TCResp.App.StateReg").SetLogLevel(5);
@@ -53,7 +53,7 @@ namespace Responder.Droid
 
             // create new DralavanApp + modules
             var dralavanApp = new DralavanAppDroid("TCResp");
-            Main.App.DralavanAppSetup(dralavanApp);
+            App.DralavanAppSetup(dralavanApp);
 
             // add memory log for debugging
             MemoryLog memLog = new MemoryLog(50);
@@ -72,19 +72,19 @@ namespace Responder.Droid
             DroidNotifManager nm = new DroidNotifManager(c, typeof(MainActivity), Resource.Mipmap.icon);
             nm.AddChannel(new ChannelConfig(CHANNEL_ALARM_LOW)
             { 
-                Name = Main.Strings.notif_channel_alarmlow,
+                Name = Strings.notif_channel_alarmlow,
                 Importance = Android.App.NotificationImportance.Default
             });
             nm.AddChannel(new ChannelConfig(CHANNEL_ALARM_MED)
             {
-                Name = Main.Strings.notif_channel_alarmmed,
+                Name = Strings.notif_channel_alarmmed,
                 Importance = Android.App.NotificationImportance.High,
                 EnableVibration = true,
                 SoundUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification)
             });
             nm.AddChannel(new ChannelConfig(CHANNEL_ALARM_HI)
             {
-                Name = Main.Strings.notif_channel_alarmhi,
+                Name = Strings.notif_channel_alarmhi,
                 Importance = Android.App.NotificationImportance.High,
                 EnableVibration = true,
                 SoundUri = RingtoneManager.GetDefaultUri(RingtoneType.Alarm)
@@ -103,21 +103,21 @@ namespace Responder.Droid
                         Filter = new MesCategoryFilter(PeldeVan.Fhir.NotificationProtocol.TYPE_ALARM_LOW),
                         Icon = Resource.Drawable.ic_notif_main,
                         Channel = CHANNEL_ALARM_LOW,
-                        MultiText = Main.Strings.notif_multi_alarmlow,
+                        MultiText = Strings.notif_multi_alarmlow,
                     },
                     new NotifHandler()
                     {
                         Filter = new MesCategoryFilter(PeldeVan.Fhir.NotificationProtocol.TYPE_ALARM_MED),
                         Icon = Resource.Drawable.ic_notif_main,
                         Channel = CHANNEL_ALARM_MED,
-                        MultiText = Main.Strings.notif_multi_alarmmed,
+                        MultiText = Strings.notif_multi_alarmmed,
                     },
                     new NotifHandler()
                     {
                         Filter = new MesCategoryFilter(PeldeVan.Fhir.NotificationProtocol.TYPE_ALARM_HI),
                         Icon = Resource.Drawable.ic_notif_main,
                         Channel = CHANNEL_ALARM_HI,
-                        MultiText = Main.Strings.notif_multi_alarmhi,
+                        MultiText = Strings.notif_multi_alarmhi,
                     },
                 }, 
                 ReplyAddress = "Main", ReplyId = 12

@@ -5,6 +5,10 @@ namespace VelriRen.Log {
     public class LogEvent
     {
         private static readonly int DEFAULT_LEVEL = 1;
+
+        // Priorities of events shown to the user (the scale of UserMessage.PRI_*)
+        public const int PRIORITY_MESSAGE = 4;
+        public const int PRIORITY_ALARM_HI = 7;
         
         public long Timestamp { get; set; }
         public string Module { get; set; }

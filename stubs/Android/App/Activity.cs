@@ -9,7 +9,6 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        FirstUser = 1,
         Ok = -1
     }
 
@@ -28,8 +27,6 @@ namespace Android.App
         public Intent Intent { get; set; }
 
         public bool IsFinishing { get; internal set; }
-
-        public bool IsDestroyed => State == ActivityState.Destroyed;
 
         public Application Application => AndroidHost.ApplicationContext;
 

@@ -11,7 +11,6 @@ namespace Android.App
 {
     public enum NotificationImportance
     {
-        Unspecified = -1000,
         None = 0,
         Min = 1,
         Low = 2,
@@ -30,9 +29,6 @@ namespace Android.App
     [Flags]
     public enum NotificationDefaults
     {
-        Sound = 1,
-        Vibrate = 2,
-        Lights = 4,
         All = -1
     }
 
@@ -246,12 +242,6 @@ namespace Android.App
             }
         }
 
-        public NotificationChannel GetNotificationChannel(string id)
-        {
-            lock (channels)
-                return channels.FirstOrDefault(c => c.Id == id)?.Copy();
-        }
-
         /// <summary>Posts (or replaces) notification id. Dropped, as on the device, when notifications are off, its
         /// channel does not exist or the channel's importance is None.</summary>
         public void Notify(int id, Notification notification)
@@ -282,12 +272,6 @@ namespace Android.App
         {
             lock (posted)
                 posted.RemoveAll(p => p.Id == id);
-        }
-
-        public void CancelAll()
-        {
-            lock (posted)
-                posted.Clear();
         }
 
         internal void SetImportance(string id, NotificationImportance importance)

@@ -145,12 +145,6 @@ namespace Android.Content
             return this;
         }
 
-        public Intent SetClass(Context packageContext, Type type)
-        {
-            TargetType = type;
-            return this;
-        }
-
         public Intent AddFlags(ActivityFlags flags)
         {
             Flags |= flags;
@@ -192,8 +186,6 @@ namespace Android.Content
         public int GetIntExtra(string name, int defaultValue) => extras == null ? defaultValue : extras.GetInt(name, defaultValue);
 
         public string GetStringExtra(string name) => extras?.GetString(name);
-
-        public bool HasExtra(string name) => extras != null && extras.ContainsKey(name);
 
         public override string ToString()
         {

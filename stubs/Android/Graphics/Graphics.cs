@@ -106,8 +106,6 @@ namespace Android.Graphics
 
             public static Direction Cw => new Direction("CW");
 
-            public static Direction Ccw => new Direction("CCW");
-
             public override string ToString() => name;
         }
     }

@@ -48,10 +48,12 @@ namespace Android.App
     /// <item>Intents: Context.StartActivity and PendingIntent.Send record the intent in <see cref="StartedIntents"/> and
     /// call <see cref="IntentStarted"/>. An intent for an activity (explicit TargetType, or an implicit one matched by an
     /// [IntentFilter] of the app: action, categories, DataScheme) is then delivered on the main loop when
-    /// <see cref="AutoLaunch"/> is true; an unmatched VIEW intent with data goes to FormsHost.OpenUri (the host is the
-    /// browser). <see cref="Deliver"/> delivers an intent now, e.g. the sign-in callback URL as a VIEW intent: a new
-    /// activity, or for LaunchMode SingleTask (or SingleTop on top) the existing one gets OnNewIntent (activities above
-    /// it finish; a stopped one gets OnRestart/OnStart first, then OnResume).</item>
+    /// <see cref="AutoLaunch"/> is true. An unmatched intent opens a foreign screen over the app
+    /// (<see cref="ExternalIntent"/>; the shown activity gets OnPause and OnStop on the main loop; <see cref="Back"/> or
+    /// <see cref="Wake"/> closes it), and a VIEW intent with data also goes to FormsHost.OpenUri (the host is the
+    /// browser). <see cref="Deliver"/> delivers an intent now, e.g. the sign-in callback URL as a VIEW intent: to a new
+    /// activity, or for LaunchMode SingleTask (or SingleTop on top) to the existing one with OnNewIntent (activities
+    /// above it finish; a stopped one gets OnRestart/OnStart first, then OnResume).</item>
     /// <item>Permissions: ContextCompat.CheckSelfPermission grants everything but <see cref="DeniedPermissions"/>;
     /// ActivityCompat.RequestPermissions is recorded in <see cref="RequestedPermissions"/> and answered the same way
     /// through Activity.OnRequestPermissionsResult on the main loop.</item>
@@ -96,6 +98,7 @@ namespace Android.App
         private static NotificationManager notificationManager = new NotificationManager();
         private static ConnectivityManager connectivity = new ConnectivityManager();
         private static bool inForeground = true;
+        private static Intent externalIntent;
         private static bool networkAvailable = true;
         private static bool keyboardShown;
         private static string firebaseToken;
@@ -151,6 +154,10 @@ namespace Android.App
 
         /// <summary>Called (on the starting thread) for each intent the app starts, after it is recorded.</summary>
         public static Action<Intent> IntentStarted { get; set; }
+
+        /// <summary>The intent of the foreign screen (browser, settings, store) shown over the app since the app started an
+        /// intent that none of its activities takes; null while the app is in front.</summary>
+        public static Intent ExternalIntent => externalIntent;
 
         /// <summary>Copies of every intent started (activities, services, notification taps), oldest first.</summary>
         public static IReadOnlyList<Intent> StartedIntents
@@ -289,6 +296,7 @@ namespace Android.App
                     intent.SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
             }
             inForeground = true;
+            externalIntent = null;
             Activity previous = CurrentActivity;
             if (previous != null)
                 Pause(previous);
@@ -361,6 +369,7 @@ namespace Android.App
                 return true;
             }
             inForeground = true;
+            externalIntent = null;
             Log.Info(TAG, "New intent for " + type.FullName + ": " + intent);
             var above = new List<Activity>();
             lock (Sync)
@@ -403,19 +412,28 @@ namespace Android.App
             Stop(top);
         }
 
-        /// <summary>Back to the app: the top activity gets OnRestart, OnStart and OnResume.</summary>
+        /// <summary>Back to the app (closing a foreign screen): the top activity gets OnRestart, OnStart and OnResume.</summary>
         public static void Wake()
         {
             inForeground = true;
+            externalIntent = null;
             Activity top = CurrentActivity;
             if (top != null)
                 BringUp(top);
         }
 
-        /// <summary>The back key for the shown activity; false when there is none.</summary>
+        /// <summary>The back key: closes the foreign screen over the app (the top activity comes back), else goes to
+        /// the shown activity; false when there is none.</summary>
         public static bool Back()
         {
             Activity top = CurrentActivity;
+            if (externalIntent != null)
+            {
+                externalIntent = null;
+                if (top != null && inForeground)
+                    BringUp(top);
+                return true;
+            }
             if (top == null)
                 return false;
             top.OnBackPressed();
@@ -560,6 +578,7 @@ namespace Android.App
             connectivity = new ConnectivityManager();
             renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
             inForeground = true;
+            externalIntent = null;
             networkAvailable = true;
             keyboardShown = false;
             NotificationsEnabled = true;
@@ -593,6 +612,7 @@ namespace Android.App
             {
                 if (copy.Action == Intent.ActionView && copy.Data != null)
                     FormsHost.OpenUri(copy.DataString);
+                FormsHost.Post(() => ShowExternal(copy));
                 return;
             }
             if (AutoLaunch)
@@ -754,6 +774,14 @@ namespace Android.App
             if (filter.DataScheme == null)
                 return intent.Data == null;
             return intent.Data != null && intent.Data.Scheme == filter.DataScheme;
+        }
+
+        private static void ShowExternal(Intent intent)
+        {
+            externalIntent = intent;
+            Activity top = CurrentActivity;
+            if (top != null)
+                Stop(top);
         }
 
         private static void Pause(Activity a)

@@ -130,7 +130,6 @@ namespace Android.Media
 {
     public enum RingtoneType
     {
-        Ringtone = 1,
         Notification = 2,
         Alarm = 4
     }
@@ -147,17 +146,13 @@ namespace Android.Media
 
     public enum Mode
     {
-        Normal = 0,
-        Ringtone = 1,
-        InCall = 2,
-        InCommunication = 3
+        Normal = 0
     }
 
     [Flags]
     public enum VolumeNotificationFlags
     {
-        ShowUi = 1,
-        PlaySound = 4
+        ShowUi = 1
     }
 
     public static class RingtoneManager
@@ -168,8 +163,6 @@ namespace Android.Media
             {
                 case RingtoneType.Alarm:
                     return Net.Uri.Parse("content://settings/system/alarm_alert");
-                case RingtoneType.Ringtone:
-                    return Net.Uri.Parse("content://settings/system/ringtone");
                 default:
                     return Net.Uri.Parse("content://settings/system/notification_sound");
             }

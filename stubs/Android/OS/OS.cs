@@ -25,8 +25,6 @@ namespace Android.OS
 
         public bool IsEmpty => values.Count == 0;
 
-        public int Size() => values.Count;
-
         public ICollection<string> KeySet() => values.Keys.ToList();
 
         public bool ContainsKey(string key) => key != null && values.ContainsKey(key);
@@ -119,15 +117,11 @@ namespace Android.Util
     {
         private const string LETTERS = "??VDIWEA";
 
-        public static int Verbose(string tag, string msg) => WriteLine(LogPriority.Verbose, tag, msg);
-
         public static int Debug(string tag, string msg) => WriteLine(LogPriority.Debug, tag, msg);
 
         public static int Info(string tag, string msg) => WriteLine(LogPriority.Info, tag, msg);
 
         public static int Warn(string tag, string msg) => WriteLine(LogPriority.Warn, tag, msg);
-
-        public static int Error(string tag, string msg) => WriteLine(LogPriority.Error, tag, msg);
 
         public static int WriteLine(LogPriority priority, string tag, string msg)
         {

@@ -13,11 +13,8 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(AContext activity, ABundle bundle)
         {
-            IsInitialized = true;
         }
     }
 }

@@ -31,11 +31,7 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
-        Left = 3,
-        Right = 5,
-        CenterVertical = 16,
-        Center = 17
+        Right = 5
     }
 
     /// <summary>A touch at a point of a view; AndroidHost.Touch makes them.</summary>
@@ -122,14 +118,10 @@ namespace Android.Views
         {
         }
 
-        public int ChildCount => children.Count;
-
         public void AddView(View child)
         {
             children.Add(child);
         }
-
-        public View GetChildAt(int index) => children[index];
 
         public override View FindViewById(int id)
         {

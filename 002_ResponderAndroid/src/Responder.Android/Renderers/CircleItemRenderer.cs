@@ -8,6 +8,8 @@ using VelriRen;
 using Android.Views;
 using Android.App;
 
+[assembly: Xamarin.Forms.Platform.Android.ExportRenderer(typeof(VelriRen.XF.Views.CircleItemView), typeof(Droid.Renderers.CircleItemRenderer))]
+
 namespace Droid.Renderers
 {
     public class CircleItemRenderer : ViewRenderer, Android.Views.View.IOnTouchListener

@@ -4,9 +4,12 @@ using Android.Widget;
 using Android.Content;
 using Android.Graphics.Drawables;
 using VelriRen.XF.Views;
+using StateFlags = VelriRen.XF.Views.ClickableFrame.Flags;
 using VelriRen;
 using Android.Views;
 using Android.App;
+
+[assembly: Xamarin.Forms.Platform.Android.ExportRenderer(typeof(VelriRen.XF.Views.ClickableFrame), typeof(Droid.Renderers.ClickableFrameRenderer))]
 
 namespace Droid.Renderers
 {

@@ -8,6 +8,8 @@ using Android.Provider;
 using Android.Content.Res;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Platform.Android.ExportRenderer(typeof(VelriRen.XF.Views.DralavanDatePicker), typeof(Droid.Renderers.DralavanDatePickerRenderer))]
+
 namespace Droid.Renderers
 {
     public class DralavanDatePickerRenderer : Xamarin.Forms.Platform.Android.DatePickerRenderer

@@ -4,6 +4,8 @@ using Android.Views;
 using VelriRen.XF.Views;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Platform.Android.ExportRenderer(typeof(VelriRen.XF.Views.DralavanEditor), typeof(Droid.Renderers.DralavanEditorRenderer))]
+
 namespace Droid.Renderers
 {
     public class DralavanEditorRenderer : EditorRenderer

@@ -7,6 +7,8 @@ using AndroidX.Core.Content;
 using Android.Provider;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Platform.Android.ExportRenderer(typeof(VelriRen.XF.Views.DralavanPicker), typeof(Droid.Renderers.DralavanPickerRenderer))]
+
 namespace Droid.Renderers
 {
     class DralavanPickerRenderer : Xamarin.Forms.Platform.Android.PickerRenderer

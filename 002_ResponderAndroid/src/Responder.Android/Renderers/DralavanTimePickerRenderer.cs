@@ -7,6 +7,8 @@ using AndroidX.Core.Content;
 using Android.Provider;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Platform.Android.ExportRenderer(typeof(VelriRen.XF.Views.DralavanTimePicker), typeof(Droid.Renderers.DralavanTimePickerRenderer))]
+
 namespace Droid.Renderers
 {
     class DralavanTimePickerRenderer : Xamarin.Forms.Platform.Android.TimePickerRenderer

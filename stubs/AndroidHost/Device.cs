@@ -1,0 +1,317 @@
+// The Android device as the host program plays it: starts the app's launcher activity, runs the main loop,
+// prints the shown screen as an indented text tree and carries out the typed commands.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Android.App;
+using VelriRen.XF.Views;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace Dralavan.Host
+{
+    public class Device
+    {
+        public const string HELP = "commands: screen | tap TEXT | type FIELD TEXT | pick FIELD ITEM | back | push KEY=VALUE... | "
+            + "notifications | open N | browser | sleep | resume | wait MS | quit";
+
+        private readonly List<string> said = new List<string>();
+
+        /// <summary>Starts the app in a data folder (a new temporary one when null): the launcher activity, then what it starts.</summary>
+        public void Start(string dataDir = null)
+        {
+            // a fresh device process: no app, activities, notifications or log outputs left from before
+            VelriRen.App.DralavanApp.SetDralavanApp(null);
+            VelriRen.Log.FLog.Reset();
+            AndroidHost.Reset();
+            FileSystem.AppDataDirectory = dataDir ?? Path.Combine(Path.GetTempPath(), "dralavan-host-" + Guid.NewGuid().ToString("N"));
+            FormsHost.SetMainThread();
+            FormsHost.AlertShown = a => { };
+            FormsHost.UriOpened = uri => said.Add("opened " + uri);
+            AndroidHost.AddAppAssembly(typeof(Responder.Droid.MainActivity).Assembly);
+            AndroidHost.LaunchMain(typeof(Responder.Droid.MainActivity).Assembly);
+            Pump(600);
+        }
+
+        public void Stop()
+        {
+            AndroidHost.Sleep();
+            Pump(100);
+        }
+
+        /// <summary>Runs the main loop for at least ms milliseconds and until it has been quiet for a while.</summary>
+        public void Pump(int ms = 300)
+        {
+            DateTime end = DateTime.UtcNow.AddMilliseconds(ms);
+            DateTime quiet = DateTime.UtcNow.AddMilliseconds(150);
+            while (DateTime.UtcNow < end || DateTime.UtcNow < quiet)
+            {
+                if (FormsHost.RunPending() > 0)
+                    quiet = DateTime.UtcNow.AddMilliseconds(150);
+                else
+                    FormsHost.WaitForPending(TimeSpan.FromMilliseconds(10));
+            }
+            AndroidHost.RenderShownPage();
+        }
+
+        /// <summary>Carries out one command and returns what the device shows afterwards.</summary>
+        public string Run(string line)
+        {
+            string[] words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            string rest = words.Length > 1 ? words[1].Trim() : "";
+            string result;
+            switch (words[0])
+            {
+                case "screen": result = null; break;
+                case "tap": result = Tap(rest); break;
+                case "type": result = Type(rest); break;
+                case "pick": result = Pick(rest); break;
+                case "back": AndroidHost.Back(); result = null; break;
+                case "push": result = Push(rest); break;
+                case "notifications": Pump(100); return Notifications();
+                case "open": result = AndroidHost.TapNotification(int.TryParse(rest, out int n) ? n - 1 : -1) ? null : "no notification " + rest; break;
+                case "sleep": AndroidHost.Sleep(); result = null; break;
+                case "resume": AndroidHost.Wake(); result = null; break;
+                case "wait": Pump(int.TryParse(rest, out int ms) ? ms : 1000); return Screen();
+                default: return HELP;
+            }
+            Pump();
+            return (result != null ? result + "\n" : "") + Screen();
+        }
+
+        // ---- the screen
+
+        public string Screen()
+        {
+            var sb = new StringBuilder();
+            foreach (string s in said)
+                sb.Append("(").Append(s).Append(")\n");
+            said.Clear();
+            Page page = FormsHost.ShownPage;
+            if (page == null)
+                sb.Append("[no page]\n");
+            else
+                Print(page, 0, sb);
+            foreach (Alert a in FormsHost.PendingAlerts)
+            {
+                sb.Append("ALERT ").Append(a.Title).Append(": ").Append(a.Message).Append('\n');
+                sb.Append("  [").Append(string.Join("] [", a.Choices)).Append("]\n");
+            }
+            return sb.ToString().TrimEnd();
+        }
+
+        private static void Print(Element e, int depth, StringBuilder sb)
+        {
+            if (e is VisualElement ve && !ve.IsVisible)
+                return;
+            string line = Describe(e);
+            if (line != null)
+            {
+                sb.Append(' ', depth * 2).Append(line).Append('\n');
+                depth++;
+            }
+            foreach (Element c in FormsHost.ChildrenOf(e))
+                Print(c, depth, sb);
+        }
+
+        private static string Describe(Element e)
+        {
+            switch (e)
+            {
+                case Page p: return "== " + (p.Title ?? p.GetType().Name) + " ==";
+                case Label l: return string.IsNullOrEmpty(l.Text) ? null : l.Text;
+                case Entry en: return "[" + (en.Placeholder ?? "entry") + ": " + (en.IsPassword && !string.IsNullOrEmpty(en.Text) ? "***" : en.Text) + "]";
+                case Editor ed: return "[" + (ed.Placeholder ?? "text") + ": " + ed.Text + "]";
+                case Picker pk: return "[pick: " + pk.SelectedItem + "] (" + string.Join(" | ", pk.ItemsSource?.Cast<object>() ?? new object[0]) + ")";
+                case DatePicker dp: return "[date: " + dp.Date.ToString("yyyy-MM-dd") + "]";
+                case TimePicker tp: return "[time: " + tp.Time + "]";
+                case Button b: return "<" + b.Text + ">" + (b.IsEnabled ? "" : " (disabled)");
+                case ImageButton ib: return "<image " + ib.Source + ">";
+                case Switch sw: return "switch " + (sw.IsToggled ? "on" : "off");
+                case CheckBox cb: return "checkbox " + (cb.IsChecked ? "on" : "off");
+                case ActivityIndicator ai: return ai.IsRunning ? "(busy...)" : null;
+                case Image im: return im.Source == null ? null : "image " + im.Source;
+                case WebView wv: return "web " + (wv.Source as UrlWebViewSource)?.Url;
+                case ClickableFrame _: return "*";
+                case ListView _: return "list:";
+                case Cell _: return "-";
+                default: return null;
+            }
+        }
+
+        // ---- input
+
+        private static IEnumerable<Element> Visible(Element e)
+        {
+            if (e == null || (e is VisualElement ve && !ve.IsVisible))
+                yield break;
+            yield return e;
+            foreach (Element c in FormsHost.ChildrenOf(e))
+                foreach (Element d in Visible(c))
+                    yield return d;
+        }
+
+        private static bool Matches(string text, string wanted) =>
+            text != null && text.Trim().Equals(wanted, StringComparison.OrdinalIgnoreCase);
+
+        private string Tap(string text)
+        {
+            Alert alert = FormsHost.PendingAlerts.FirstOrDefault();
+            if (alert != null)
+            {
+                string choice = alert.Choices.FirstOrDefault(c => Matches(c, text));
+                if (choice == null)
+                    return "the alert offers [" + string.Join("] [", alert.Choices) + "]";
+                alert.Answer(choice);
+                return null;
+            }
+            List<Element> shown = Visible(FormsHost.ShownPage).ToList();
+            foreach (Element e in shown)
+            {
+                if (e is Button b && Matches(b.Text, text))
+                {
+                    b.SendClicked();
+                    return null;
+                }
+                if (e is ImageButton ib && Matches(ib.Source?.ToString(), text))
+                {
+                    ib.SendClicked();
+                    return null;
+                }
+            }
+            Label label = shown.OfType<Label>().FirstOrDefault(l => Matches(l.Text, text))
+                ?? shown.OfType<Label>().FirstOrDefault(l => l.Text != null && l.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+            if (label == null)
+                return "nothing to tap: " + text;
+            for (Element e = label; e != null; e = e.Parent)
+            {
+                if (e is ClickableFrame cf)
+                {
+                    if (!AndroidHost.Tap(cf))
+                    {
+                        cf.OnPressed();
+                        cf.OnReleased(false);
+                    }
+                    return null;
+                }
+                if (e is Cell cell && cell.Parent is ListView list)
+                {
+                    list.SendItemTapped(list.Cells.ToList().IndexOf(cell));
+                    return null;
+                }
+            }
+            return "not tappable: " + text;
+        }
+
+        private static List<(string name, View field)> Fields()
+        {
+            var fields = new List<(string, View)>();
+            string lastLabel = null;
+            foreach (Element e in Visible(FormsHost.ShownPage))
+            {
+                if (e is Label l && !string.IsNullOrEmpty(l.Text))
+                    lastLabel = l.Text;
+                else if (e is Entry en)
+                    fields.Add((en.Placeholder ?? lastLabel, en));
+                else if (e is Editor ed)
+                    fields.Add((ed.Placeholder ?? lastLabel, ed));
+                else if (e is Picker || e is DatePicker || e is TimePicker)
+                    fields.Add((lastLabel, (View)e));
+            }
+            return fields;
+        }
+
+        /// <summary>The field named by its placeholder or the label before it, or by #N (its place on the screen).</summary>
+        private static View Field(string rest, out string value)
+        {
+            value = null;
+            List<(string name, View field)> fields = Fields();
+            if (rest.StartsWith("#"))
+            {
+                string[] p = rest.Split(' ', 2);
+                value = p.Length > 1 ? p[1] : "";
+                return int.TryParse(p[0].Substring(1), out int i) && i >= 1 && i <= fields.Count ? fields[i - 1].field : null;
+            }
+            foreach (var (name, field) in fields.OrderByDescending(f => f.name?.Length ?? 0))
+            {
+                if (name != null && rest.StartsWith(name + " ", StringComparison.OrdinalIgnoreCase))
+                {
+                    value = rest.Substring(name.Length + 1);
+                    return field;
+                }
+            }
+            return null;
+        }
+
+        private string Type(string rest)
+        {
+            View field = Field(rest, out string value);
+            switch (field)
+            {
+                case Entry en:
+                    en.Focus();
+                    en.Text = value;
+                    en.SendCompleted();
+                    en.Unfocus();
+                    return null;
+                case Editor ed:
+                    ed.Text = value;
+                    return null;
+                case DatePicker dp when DateTime.TryParse(value, out DateTime d):
+                    dp.Date = d;
+                    return null;
+                case TimePicker tp when TimeSpan.TryParse(value, out TimeSpan t):
+                    tp.Time = t;
+                    return null;
+            }
+            return "no field to type into: " + rest + " (fields: " + string.Join(", ", Fields().Select(f => f.name)) + ")";
+        }
+
+        private string Pick(string rest)
+        {
+            if (Field(rest, out string value) is Picker picker && picker.ItemsSource != null)
+            {
+                int i = 0;
+                foreach (object item in picker.ItemsSource)
+                {
+                    if (Matches(item?.ToString(), value))
+                    {
+                        picker.SelectedIndex = i;
+                        return null;
+                    }
+                    i++;
+                }
+                return "no item " + value;
+            }
+            return "no field to pick in: " + rest;
+        }
+
+        private string Push(string rest)
+        {
+            var data = new Dictionary<string, string>();
+            foreach (string pair in rest.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            {
+                int eq = pair.IndexOf('=');
+                if (eq > 0)
+                    data[pair.Substring(0, eq)] = pair.Substring(eq + 1).Replace('_', ' ');
+            }
+            return AndroidHost.DeliverFirebaseMessage(data) ? null : "no messaging service";
+        }
+
+        public string Notifications()
+        {
+            var sb = new StringBuilder("channels:\n");
+            foreach (NotificationChannel c in AndroidHost.Channels)
+                sb.Append("  ").Append(c.Id).Append(" \"").Append(c.Name).Append("\" importance ").Append(c.Importance)
+                    .Append(c.ShouldVibrate() ? ", vibrates" : "").Append(c.Sound != null ? ", sound " + c.Sound : "").Append('\n');
+            sb.Append("notifications:\n");
+            int n = 1;
+            foreach (var p in AndroidHost.Notifications)
+                sb.Append("  ").Append(n++).Append(". ").Append(p).Append('\n');
+            return sb.ToString().TrimEnd();
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using Android.App;
+using Dralavan.Host;
+using Responder.Main;
+using VelriRen.App;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Dralavan.Tests
+{
+    /// <summary>Jobs of the Responder's start on the host device: first page, sleep and resume, notification channels.</summary>
+    public class HostTests
+    {
+        private static Device StartUntil<T>() where T : Page
+        {
+            var device = new Device();
+            device.Start();
+            for (int i = 0; i < 100 && !(FormsHost.ShownPage is T); i++)
+                device.Pump(100);
+            return device;
+        }
+
+        [Fact]
+        public void AppStartsThroughSplashAndShowsTheAuthLaunchPageWhenNoServerAnswers()
+        {
+            Device device = StartUntil<AuthLaunchPage>();
+
+            Assert.IsType<AuthLaunchPage>(FormsHost.ShownPage);
+            Assert.Equal(new[] { "debugLog", "Main" }, new[] { "debugLog", "Main" }.Where(m => DralavanApp.GetDralavanApp().GetModuleController(m) != null));
+            Assert.Contains("<" + VelriRen.LibStrings.session_login_retry + ">", device.Screen());
+        }
+
+        [Fact]
+        public void SleepAndResumeReachTheApp()
+        {
+            Device device = StartUntil<AuthLaunchPage>();
+            IViewManager gui = DralavanApp.GetDralavanApp().GetViewManager();
+
+            device.Run("sleep");
+            Assert.False(gui.HasGUI);
+            device.Run("resume");
+            Assert.True(gui.HasGUI);
+            Assert.IsType<AuthLaunchPage>(FormsHost.ShownPage);
+        }
+
+        [Fact]
+        public void AlarmChannelsExistAfterStart()
+        {
+            Device device = StartUntil<AuthLaunchPage>();
+
+            string[] ids = { "no.dralavan.app.responder.alarm1", "no.dralavan.app.responder.alarm2", "no.dralavan.app.responder.alarm3" };
+            Assert.Equal(ids, AndroidHost.Channels.Select(c => c.Id).OrderBy(id => id));
+            NotificationChannel hi = AndroidHost.Channels.Single(c => c.Id == ids[2]);
+            Assert.Equal(NotificationImportance.High, hi.Importance);
+            Assert.True(hi.ShouldVibrate());
+            Assert.Contains(ids[0] + " \"" + Responder.Strings.notif_channel_alarmlow + "\" importance Default", device.Run("notifications"));
+        }
+    }
+}
