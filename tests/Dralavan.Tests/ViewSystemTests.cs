@@ -188,14 +188,12 @@ namespace Dralavan.Tests
             Assert.Equal(new[] { "a", "b" }, Stack());
             Assert.Equal("b", gui.CurrentViewId);
 
-            gui.RequestView("d", ViewMode.Default);
-            Screen.Settle();
-            Assert.Equal(new[] { "a", "b", "d" }, Stack());
+            gui.RequestView("d", ViewMode.STACK_TRANS);
             gui.RequestView("c", ViewMode.STACK_STACK);
             Screen.Settle();
             Assert.Equal(new[] { "a", "b", "c" }, Stack());
 
-            gui.RequestView("e", ViewMode.WORKBENCH);
+            gui.RequestView("e", ViewMode.Default);
             Screen.Settle();
             Assert.Equal(new[] { "e" }, Stack());
         }

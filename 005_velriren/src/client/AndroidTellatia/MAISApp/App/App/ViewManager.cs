@@ -10,8 +10,8 @@ namespace VelriRen.App {
   public enum ViewMode {
     SINGLE, STACK_START, STACK_STACK, STACK_TRANS,
     MAIN, Overlay, Full,
-    // Names of other generations: the new stack root, the replacing state view, views pushed on top
-    WORKBENCH = STACK_START, Default = STACK_TRANS, Top = Overlay, PARENT = Overlay, MODAL_OVERLAY = Overlay,
+    // Names of other generations: a new stack's root (the state views and the workbench), views pushed on top
+    WORKBENCH = STACK_START, Default = STACK_START, Top = Overlay, PARENT = Overlay, MODAL_OVERLAY = Overlay,
     Modal = STACK_STACK, MODAL = STACK_STACK, Model = STACK_STACK, Push = STACK_STACK, Sheet = STACK_STACK, VIEW = STACK_STACK
   }
 
