@@ -68,6 +68,7 @@ namespace Responder.Main
 
       def.SetConfCategory(MODULE_ID);
       def.AddConfItem(new MetaItemNode("deplUrl", "https://api.example"));
+      def.AddConfItem(new MetaItemNode("deplListUrl", DEPLOYMENTS_URL));
       def.AddConfItem(new MetaItemNode(API_DEVICE_ID, MetaType.STRING, null));
       def.AddConfItem(new MetaItemNode("deviceName", MetaType.STRING, null));
       return def;
@@ -101,7 +102,7 @@ namespace Responder.Main
       DeploymentList deployments =
         new DeploymentList(confHandle, stRecord, null)
         {
-          RetrieveUrl = DEPLOYMENTS_URL,
+          RetrieveUrl = confHandle.GetString("deplListUrl", DEPLOYMENTS_URL),
           IsUpToDate = false
         };
       return deployments;

@@ -428,13 +428,16 @@ namespace ZaldaTia.Session
 			else if ((depl.Status & 1) != 0) {
 				SetState(STATE_SELECT_SERVICE);
 			}
+			else {
+				SetState(STATE_INVALID);
+			}
 		}
 
 		private void OnDeploymentEnter(State st)
 		{
 			((DralavanSessionData)currentSession).SetDeployment(deployments.CurrentDeployment);
-			services.Services = deployments.CurrentDeployment.ServiceList;
-			services.SelectedService = deployments.GetCurrentService();
+			services.Services = deployments.CurrentDeployment?.ServiceList;
+			services.SelectedService = deployments.CurrentDeployment == null ? null : deployments.GetCurrentService();
 		}
 
 		private void OnDeploymentExit(State st)

@@ -62,8 +62,8 @@ namespace ZaldaTia.Session
 				result = await GetDescription(deplList.CurrentDeployment, cancelSource.Token);
 				deplList.UpdateStateReg();
 
-				this.Status |= 2;
-				this.Status |= 16;
+				this.Status &= ~2;
+				this.Status &= ~16;
 				if (result != null && result.IsError)
 				{
 					OnError?.Invoke(this);
@@ -73,6 +73,13 @@ namespace ZaldaTia.Session
 					OnSuccess?.Invoke(this);
 				}
 				OnUpdate?.Invoke(this);
+			}
+			else if (deplList.CurrentDeployment != null)
+			{
+				// The demo deployment: valid without a server, with one local service
+				deplList.CurrentDeployment.Status |= 1;
+				deplList.CurrentDeployment.ServiceList = new List<Service> { new Service { Id = Deployment.OFFLINE, Name = Deployment.OFFLINE, Url = Deployment.OFFLINE } };
+				result = new LogEvent("Offline deployment");
 			}
 			else
 			{

@@ -166,7 +166,7 @@ namespace ZaldaTia.Session
 				stat = new LogEvent("deployment", "Exception retrieving deployment list", ex, url);
 			}
 
-			if (!stat.IsError)
+			if (!stat.IsError && depls != null)
 			{
 				while (depls.HasNode)
 				{

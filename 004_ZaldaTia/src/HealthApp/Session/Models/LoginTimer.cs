@@ -10,6 +10,7 @@ namespace ZaldaTia.Session {
 		private CancellationTokenSource tokenSource = null;
 		private readonly int timeout;
 		private IModelHandle dataReg;
+		private IModelHandle guiData;
 
 		public LoginTimer(int timeoutMillis, IModelHandle viewData) {
 			timeout = timeoutMillis;
@@ -17,9 +18,9 @@ namespace ZaldaTia.Session {
 		}
 
 		public void Start() {
-			IModelHandle data = dataReg.GetModelHandle("HasGUI");
-			data.AddSubscription(this);
-			OnDataValueUpdate(data);
+			guiData = dataReg.GetModelHandle("HasGUI");
+			guiData.AddSubscription(this);
+			OnDataValueUpdate(guiData);
         }
 		public async void OnDataValueUpdate(IModelHandle data) {
 			bool active = data.GetBoolean(null);
@@ -28,7 +29,7 @@ namespace ZaldaTia.Session {
 				try {
 					await Task.Delay(timeout, tokenSource.Token);
 					tokenSource = null;
-					dataReg.RemoveSubscription(this);
+					guiData.RemoveSubscription(this);
 					OnTimeout?.Invoke();
 				} catch (TaskCanceledException) {
 					tokenSource = null;
@@ -39,7 +40,7 @@ namespace ZaldaTia.Session {
 		}
 		public void Stop() {
 			if (tokenSource != null) tokenSource.Cancel();
-            dataReg.RemoveSubscription(this);
+            guiData?.RemoveSubscription(this);
 			tokenSource = null;
 		}
 	}

@@ -96,7 +96,7 @@ namespace PeldeVan.OAuth
             }
             errorAccLev = ACCESS_LEVEL_SHORT;
             var result = await DoRefresh();
-            if (result.Code == 3)
+            if (result == null || result.Code == 3)
             {
                 // If no refresh token stored, go straight to prompt for login - "not an error"
                 return null;
@@ -321,7 +321,7 @@ namespace PeldeVan.OAuth
             var json = await response.Content.ReadAsStringAsync();
             if (response.IsSuccessStatusCode)
             {
-                AuthorizeResponse result = JsonConvert.DeserializeObject<AuthorizeResponse>(json);
+                PeldeVan.Auth.AuthorizeResponse result = JsonConvert.DeserializeObject<PeldeVan.Auth.AuthorizeResponse>(json);
                 return result.AccessToken;
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
