@@ -4,9 +4,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text;
 using System.Threading;
 using Android.App;
+using Android.Content;
+using Dralavan.Servers;
 using VelriRen.XF.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -16,18 +19,27 @@ namespace Dralavan.Host
     public class Device
     {
         public const string HELP = "commands: screen | tap TEXT | type FIELD TEXT | pick FIELD ITEM | back | push KEY=VALUE... | "
-            + "notifications | open N | browser | sleep | resume | wait MS | quit";
+            + "notifications | open N | browser [USER] | sleep | resume | wait MS | quit";
 
         private readonly List<string> said = new List<string>();
+        private int browsed;
 
-        /// <summary>Starts the app in a data folder (a new temporary one when null): the launcher activity, then what it starts.</summary>
-        public void Start(string dataDir = null)
+        /// <summary>The stand-in servers the app's settings point at.</summary>
+        public LocalServers Servers { get; private set; }
+
+        /// <summary>Starts the app in a data folder (a new temporary one when null): the launcher activity, then what it
+        /// starts. A new data folder gets the settings that point the app at the stand-in servers.</summary>
+        public void Start(string dataDir = null, LocalServers servers = null)
         {
+            Servers = servers ?? LocalServers.Start();
             // a fresh device process: no app, activities, notifications or log outputs left from before
             VelriRen.App.DralavanApp.SetDralavanApp(null);
             VelriRen.Log.FLog.Reset();
             AndroidHost.Reset();
             FileSystem.AppDataDirectory = dataDir ?? Path.Combine(Path.GetTempPath(), "dralavan-host-" + Guid.NewGuid().ToString("N"));
+            string props = Path.Combine(FileSystem.AppDataDirectory, "AppProp.json");
+            if (!File.Exists(props))
+                File.WriteAllText(props, "{\"Main\": {\"deplListUrl\": \"" + Servers.DeploymentsUrl + "\", \"deplUrl\": \"\"}}");
             FormsHost.SetMainThread();
             FormsHost.AlertShown = a => { };
             FormsHost.UriOpened = uri => said.Add("opened " + uri);
@@ -73,6 +85,7 @@ namespace Dralavan.Host
                 case "push": result = Push(rest); break;
                 case "notifications": Pump(100); return Notifications();
                 case "open": result = AndroidHost.TapNotification(int.TryParse(rest, out int n) ? n - 1 : -1) ? null : "no notification " + rest; break;
+                case "browser": result = Browser(rest); break;
                 case "sleep": AndroidHost.Sleep(); result = null; break;
                 case "resume": AndroidHost.Wake(); result = null; break;
                 case "wait": Pump(int.TryParse(rest, out int ms) ? ms : 1000); return Screen();
@@ -299,6 +312,39 @@ namespace Dralavan.Host
                     data[pair.Substring(0, eq)] = pair.Substring(eq + 1).Replace('_', ' ');
             }
             return AndroidHost.DeliverFirebaseMessage(data) ? null : "no messaging service";
+        }
+
+        /// <summary>Plays the browser for the URL the app last opened: follows its redirects as the user (login_hint)
+        /// and hands a redirect to the app's own scheme back to the app as a VIEW intent.</summary>
+        private string Browser(string user)
+        {
+            for (int i = 0; i < 50 && FormsHost.OpenedUris.Count <= browsed; i++)
+                Pump(100);
+            if (FormsHost.OpenedUris.Count <= browsed)
+                return "the app opened no URL";
+            browsed = FormsHost.OpenedUris.Count;
+            string url = FormsHost.OpenedUris.Last();
+            if (user.Length > 0)
+                url += (url.Contains('?') ? "&" : "?") + "login_hint=" + Uri.EscapeDataString(user);
+            using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            {
+                for (int i = 0; i < 10; i++)
+                {
+                    HttpResponseMessage response = http.GetAsync(url).Result;
+                    Uri location = response.Headers.Location;
+                    if (location == null)
+                        return "browser shows " + (int)response.StatusCode + ": " + response.Content.ReadAsStringAsync().Result;
+                    if (!location.IsAbsoluteUri)
+                        location = new Uri(new Uri(url), location);
+                    url = location.AbsoluteUri;
+                    if (location.Scheme != Uri.UriSchemeHttp && location.Scheme != Uri.UriSchemeHttps)
+                    {
+                        AndroidHost.Deliver(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)));
+                        return "browser returned " + url;
+                    }
+                }
+            }
+            return "too many redirects";
         }
 
         public string Notifications()

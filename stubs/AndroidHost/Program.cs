@@ -8,13 +8,17 @@ namespace Dralavan.Host
         public static int Main(string[] args)
         {
             string data = null;
+            int port = 5180;
             for (int i = 0; i < args.Length - 1; i++)
             {
                 if (args[i] == "--data")
                     data = args[i + 1];
+                if (args[i] == "--port")
+                    port = int.Parse(args[i + 1]);
             }
             var device = new Device();
-            device.Start(data);
+            device.Start(data, Dralavan.Servers.LocalServers.Start(port));
+            Console.WriteLine("(stand-in servers at " + device.Servers.BaseUrl + ")");
             Console.WriteLine(device.Screen());
             Console.Write("> ");
             string line;
@@ -30,6 +34,7 @@ namespace Dralavan.Host
                 Console.Write("> ");
             }
             device.Stop();
+            device.Servers.Dispose();
             return 0;
         }
     }

@@ -1,0 +1,153 @@
+using System;
+using System.Linq;
+using Dralavan.Host;
+using Dralavan.Servers;
+using Responder.Main;
+using VelriRen.App;
+using VelriRen.Data;
+using VelriRen.Session;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using ZaldaTia;
+
+namespace Dralavan.Tests
+{
+    /// <summary>Jobs of the login chain through the host device and the stand-in servers.</summary>
+    public class LoginTests : IClassFixture<LoginTests.ServerFixture>
+    {
+        public sealed class ServerFixture : IDisposable
+        {
+            public readonly LocalServers Servers = LocalServers.Start();
+            public void Dispose() => Servers.Dispose();
+        }
+
+        private readonly LocalServers servers;
+
+        public LoginTests(ServerFixture fixture)
+        {
+            servers = fixture.Servers;
+            servers.TokenLifetimeSeconds = 300;
+        }
+
+        private static ResponderController Main => (ResponderController)DralavanApp.GetDralavanApp().GetModuleController("Main");
+
+        private static void Until(Device device, Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+                device.Pump(100);
+            Assert.True(done(), "the app did not get there:\n" + device.Screen());
+        }
+
+        private Device StartAtAuthLaunch(string dataDir = null)
+        {
+            var device = new Device();
+            device.Start(dataDir, servers);
+            Until(device, () => FormsHost.ShownPage is ZaldaTia.Session.DeploymentsPage);
+            device.Run("tap Dralavan Local Care");
+            device.Run("tap " + HealthStrings.session_deploy_connect);
+            Until(device, () => FormsHost.ShownPage is ZaldaTia.Session.ServiceCodePage);
+            device.Run("type #1 " + LocalServers.SERVICE_CODE);
+            Until(device, () => FormsHost.ShownPage is AuthLaunchPage);
+            return device;
+        }
+
+        private static void LogIn(Device device, string user = "")
+        {
+            device.Run("tap " + VelriRen.LibStrings.session_login_button);
+            device.Run("browser " + user);
+        }
+
+        [Fact]
+        public void FirstStartListsDeploymentsRefusesAWrongServiceCodeAndLogsInThroughTheBrowser()
+        {
+            var device = new Device();
+            device.Start(null, servers);
+            Until(device, () => FormsHost.ShownPage is ZaldaTia.Session.DeploymentsPage);
+            Assert.Contains("Dralavan Local Care", device.Screen());
+            device.Run("tap Dralavan Local Care");
+            device.Run("tap " + HealthStrings.session_deploy_connect);
+            Until(device, () => FormsHost.ShownPage is ZaldaTia.Session.ServiceCodePage);
+
+            Assert.Contains(HealthStrings.session_service_wrong, device.Run("type #1 0000"));
+            device.Run("tap " + VelriRen.LibStrings.common_button_ok);
+            Assert.IsType<ZaldaTia.Session.ServiceCodePage>(FormsHost.ShownPage);
+            device.Run("type #1 " + LocalServers.SERVICE_CODE);
+            Until(device, () => FormsHost.ShownPage is AuthLaunchPage);
+            LogIn(device);
+
+            Until(device, () => Main.IsInState(ResponderController.STATE_CONNECTED));
+            Assert.IsType<WebViewPage>(FormsHost.ShownPage);
+            Assert.Equal("u-nurse", SecureStorage.GetAsync("oidc" + SessionAuth.SEC_USERID).Result);
+            Assert.True(DralavanApp.GetDralavanApp().GetPersistentProperties().GetHandle("Main/sessions/u-nurse").HasNode);
+        }
+
+        [Fact]
+        public void RestartWithTheStoredLoginLogsInWithoutTheBrowser()
+        {
+            Device device = StartAtAuthLaunch();
+            LogIn(device);
+            Until(device, () => Main.IsInState(ResponderController.STATE_CONNECTED));
+            device.Stop();
+            int authorizeRequests = servers.Requests.Count(r => r.Contains("/openid-connect/auth?"));
+            int refreshes = servers.RefreshCount;
+
+            var again = new Device();
+            again.Start(FileSystem.AppDataDirectory, servers);
+            Until(again, () => Main != null && Main.IsInState(ResponderController.STATE_CONNECTED));
+
+            Assert.Equal(authorizeRequests, servers.Requests.Count(r => r.Contains("/openid-connect/auth?")));
+            Assert.True(servers.RefreshCount > refreshes);
+        }
+
+        [Fact]
+        public void OfflineDeploymentLogsInAsDemoWithoutAServer()
+        {
+            var device = new Device();
+            device.Start(null, servers);
+            Until(device, () => FormsHost.ShownPage is ZaldaTia.Session.DeploymentsPage);
+            device.Run("type " + HealthStrings.session_deploy_custprov + " offline");
+            device.Run("tap " + HealthStrings.session_deploy_custname);
+            device.Run("tap " + HealthStrings.session_deploy_connect);
+            Until(device, () => FormsHost.ShownPage is AuthLaunchPage);
+            int requests = servers.Requests.Count;
+
+            device.Run("tap " + VelriRen.LibStrings.session_login_demo);
+            Until(device, () => Main.IsInState(ResponderController.STATE_CONNECTED));
+
+            Assert.Equal(requests, servers.Requests.Count);
+            Assert.True(DralavanApp.GetDralavanApp().GetPersistentProperties().GetHandle("Main/sessions/demo").HasNode);
+        }
+
+        [Fact]
+        public void ExpiredTokenIsRefreshedAndLogoutReturnsToAuthLaunch()
+        {
+            servers.TokenLifetimeSeconds = 1;
+            Device device = StartAtAuthLaunch();
+            LogIn(device);
+            Until(device, () => Main.IsInState(ResponderController.STATE_CONNECTED));
+            int refreshes = servers.RefreshCount;
+            System.Threading.Thread.Sleep(1500);
+
+            Main.CheckToken();
+            Until(device, () => servers.RefreshCount > refreshes);
+
+            DralavanApp.GetDralavanApp().SendMessage(new DataMessage("Main", SessionController.MES_LOGOUT));
+            device.Run("browser");
+            Until(device, () => FormsHost.ShownPage is AuthLaunchPage);
+            Assert.Null(SecureStorage.GetAsync("oidc" + SessionAuth.SEC_USERID).Result);
+        }
+
+        [Fact]
+        public void RefusedSignInShowsTheErrorAndReturnsToAuthLaunch()
+        {
+            Device device = StartAtAuthLaunch();
+            LogIn(device, "stranger");
+
+            Until(device, () => device.Screen().Contains(HealthStrings.session_status_authfailed));
+            device.Run("tap " + VelriRen.LibStrings.common_button_ok);
+            Until(device, () => FormsHost.ShownPage is AuthLaunchPage);
+            Assert.False(Main.IsInState(ResponderController.STATE_LOGGED_IN));
+        }
+    }
+}
