@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Android.App;
 using Dralavan.Host;
-using Responder.Main;
+using ZaldaTia.Session;
 using VelriRen.App;
 using Xamarin.Forms;
 using Xunit;
@@ -22,32 +22,32 @@ namespace Dralavan.Tests
         }
 
         [Fact]
-        public void AppStartsThroughSplashAndShowsTheAuthLaunchPageWhenNoServerAnswers()
+        public void AppStartsThroughSplashAndShowsTheDeploymentsOfTheListServer()
         {
-            Device device = StartUntil<AuthLaunchPage>();
+            Device device = StartUntil<DeploymentsPage>();
 
-            Assert.IsType<AuthLaunchPage>(FormsHost.ShownPage);
+            Assert.IsType<DeploymentsPage>(FormsHost.ShownPage);
             Assert.Equal(new[] { "debugLog", "Main" }, new[] { "debugLog", "Main" }.Where(m => DralavanApp.GetDralavanApp().GetModuleController(m) != null));
-            Assert.Contains("<" + VelriRen.LibStrings.session_login_retry + ">", device.Screen());
+            Assert.Contains("Dralavan Local Care", device.Screen());
         }
 
         [Fact]
         public void SleepAndResumeReachTheApp()
         {
-            Device device = StartUntil<AuthLaunchPage>();
+            Device device = StartUntil<DeploymentsPage>();
             IViewManager gui = DralavanApp.GetDralavanApp().GetViewManager();
 
             device.Run("sleep");
             Assert.False(gui.HasGUI);
             device.Run("resume");
             Assert.True(gui.HasGUI);
-            Assert.IsType<AuthLaunchPage>(FormsHost.ShownPage);
+            Assert.IsType<DeploymentsPage>(FormsHost.ShownPage);
         }
 
         [Fact]
         public void AlarmChannelsExistAfterStart()
         {
-            Device device = StartUntil<AuthLaunchPage>();
+            Device device = StartUntil<DeploymentsPage>();
 
             string[] ids = { "no.dralavan.app.responder.alarm1", "no.dralavan.app.responder.alarm2", "no.dralavan.app.responder.alarm3" };
             Assert.Equal(ids, AndroidHost.Channels.Select(c => c.Id).OrderBy(id => id));

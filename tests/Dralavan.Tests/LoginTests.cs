@@ -130,7 +130,8 @@ namespace Dralavan.Tests
             System.Threading.Thread.Sleep(1500);
 
             Main.CheckToken();
-            Until(device, () => servers.RefreshCount > refreshes);
+            Until(device, () => servers.RefreshCount > refreshes && !Main.IsTokenExpired());
+            servers.TokenLifetimeSeconds = 300;
 
             DralavanApp.GetDralavanApp().SendMessage(new DataMessage("Main", SessionController.MES_LOGOUT));
             device.Run("browser");
