@@ -21,6 +21,9 @@ namespace Dralavan.Host
         public const string HELP = "commands: screen | tap TEXT | type FIELD TEXT | pick FIELD ITEM | back | push KEY=VALUE... | "
             + "notifications | open N | browser [USER] | sleep | resume | wait MS | quit";
 
+        /// <summary>The Firebase token of this device.</summary>
+        public const string FIREBASE_TOKEN = "fcm-host-device-token";
+
         private readonly List<string> said = new List<string>();
         private int browsed;
 
@@ -44,6 +47,7 @@ namespace Dralavan.Host
             FormsHost.AlertShown = a => { };
             FormsHost.UriOpened = uri => said.Add("opened " + uri);
             AndroidHost.AddAppAssembly(typeof(Responder.Droid.MainActivity).Assembly);
+            AndroidHost.SetFirebaseToken(FIREBASE_TOKEN);
             AndroidHost.LaunchMain(typeof(Responder.Droid.MainActivity).Assembly);
             Pump(600);
         }
@@ -126,9 +130,21 @@ namespace Dralavan.Host
                 sb.Append(' ', depth * 2).Append(line).Append('\n');
                 depth++;
             }
+            if (e is WebView wv && Page(wv) is Android.Webkit.WebView page)
+            {
+                string state = page.Evaluate("typeof state == 'function' ? state() : null");
+                state = System.Text.RegularExpressions.Regex.Replace(state, "\"([^\"]{24})[^\"]{8,}\"", "\"$1...\"");
+                sb.Append(' ', depth * 2).Append("page ").Append(state).Append('\n');
+                foreach (var (text, href) in page.Links)
+                    sb.Append(' ', depth * 2).Append("{").Append(text).Append("} ").Append(href).Append('\n');
+            }
             foreach (Element c in FormsHost.ChildrenOf(e))
                 Print(c, depth, sb);
         }
+
+        /// <summary>The Android web view that shows a Forms WebView (once its renderer exists).</summary>
+        public static Android.Webkit.WebView Page(WebView wv) =>
+            (AndroidHost.GetRenderer(wv) as Xamarin.Forms.Platform.Android.WebViewRenderer)?.Control;
 
         private static string Describe(Element e)
         {
@@ -198,7 +214,14 @@ namespace Dralavan.Host
             Label label = shown.OfType<Label>().FirstOrDefault(l => Matches(l.Text, text))
                 ?? shown.OfType<Label>().FirstOrDefault(l => l.Text != null && l.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
             if (label == null)
+            {
+                foreach (WebView wv in shown.OfType<WebView>())
+                {
+                    if (Page(wv)?.Click(text) == true)
+                        return null;
+                }
                 return "nothing to tap: " + text;
+            }
             for (Element e = label; e != null; e = e.Parent)
             {
                 if (e is ClickableFrame cf)
@@ -318,12 +341,16 @@ namespace Dralavan.Host
         /// and hands a redirect to the app's own scheme back to the app as a VIEW intent.</summary>
         private string Browser(string user)
         {
-            for (int i = 0; i < 50 && FormsHost.OpenedUris.Count <= browsed; i++)
-                Pump(100);
-            if (FormsHost.OpenedUris.Count <= browsed)
-                return "the app opened no URL";
+            string url = null;
+            for (int i = 0; i < 50 && url == null; i++)
+            {
+                url = FormsHost.OpenedUris.Skip(browsed).LastOrDefault(u => u.StartsWith("http"));
+                if (url == null)
+                    Pump(100);
+            }
+            if (url == null)
+                return "the app opened no web address";
             browsed = FormsHost.OpenedUris.Count;
-            string url = FormsHost.OpenedUris.Last();
             if (user.Length > 0)
                 url += (url.Contains('?') ? "&" : "?") + "login_hint=" + Uri.EscapeDataString(user);
             using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))

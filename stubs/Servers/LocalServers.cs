@@ -54,6 +54,7 @@ namespace Dralavan.Servers
             BaseUrl = "http://127.0.0.1:" + port;
             MapDeployments();
             MapAuth();
+            MapWeb();
             Task.Run(AcceptLoop);
         }
 

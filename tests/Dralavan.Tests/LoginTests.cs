@@ -14,35 +14,31 @@ using ZaldaTia;
 namespace Dralavan.Tests
 {
     /// <summary>Jobs of the login chain through the host device and the stand-in servers.</summary>
-    public class LoginTests : IClassFixture<LoginTests.ServerFixture>
+    public class LoginTests
     {
-        public sealed class ServerFixture : IDisposable
-        {
-            public readonly LocalServers Servers = LocalServers.Start();
-            public void Dispose() => Servers.Dispose();
-        }
+        /// <summary>The stand-in servers of the test run.</summary>
+        internal static readonly LocalServers Servers = LocalServers.Start();
 
-        private readonly LocalServers servers;
+        private readonly LocalServers servers = Servers;
 
-        public LoginTests(ServerFixture fixture)
+        public LoginTests()
         {
-            servers = fixture.Servers;
             servers.TokenLifetimeSeconds = 300;
         }
 
-        private static ResponderController Main => (ResponderController)DralavanApp.GetDralavanApp().GetModuleController("Main");
+        internal static ResponderController Main => (ResponderController)DralavanApp.GetDralavanApp().GetModuleController("Main");
 
-        private static void Until(Device device, Func<bool> done)
+        internal static void Until(Device device, Func<bool> done)
         {
             for (int i = 0; i < 100 && !done(); i++)
                 device.Pump(100);
             Assert.True(done(), "the app did not get there:\n" + device.Screen());
         }
 
-        private Device StartAtAuthLaunch(string dataDir = null)
+        internal static Device StartAtAuthLaunch(string dataDir = null)
         {
             var device = new Device();
-            device.Start(dataDir, servers);
+            device.Start(dataDir, Servers);
             Until(device, () => FormsHost.ShownPage is ZaldaTia.Session.DeploymentsPage);
             device.Run("tap Dralavan Local Care");
             device.Run("tap " + HealthStrings.session_deploy_connect);
@@ -52,7 +48,7 @@ namespace Dralavan.Tests
             return device;
         }
 
-        private static void LogIn(Device device, string user = "")
+        internal static void LogIn(Device device, string user = "")
         {
             device.Run("tap " + VelriRen.LibStrings.session_login_button);
             device.Run("browser " + user);

@@ -157,6 +157,23 @@ namespace Responder.Droid
             Android.Webkit.WebView nativeWebView = this.Control;
             nativeWebView.Settings.JavaScriptEnabled = true;
             Android.Webkit.WebView.SetWebContentsDebuggingEnabled(owner.DebugEnabled);
+            owner.CustomJavaScript = script => nativeWebView.EvaluateJavascript(script, new JavaScriptCallback(owner));
+        }
+
+        /// <summary>Hands the result of an evaluated script back to the CustomWebView.</summary>
+        private class JavaScriptCallback : Java.Lang.Object, Android.Webkit.IValueCallback
+        {
+            private readonly Main.CustomWebView owner;
+
+            public JavaScriptCallback(Main.CustomWebView owner)
+            {
+                this.owner = owner;
+            }
+
+            public void OnReceiveValue(Java.Lang.Object value)
+            {
+                owner.JavaScriptResult = new VelriRen.Log.LogEvent("Web", null, value?.ToString(), 0);
+            }
         }
     }
 

@@ -280,15 +280,6 @@ namespace Xamarin.Forms.Platform.Android
         protected override global::Android.Widget.EditText CreateNativeControl() => new global::Android.Widget.EditText(Context);
     }
 
-    public class WebViewRenderer : ViewRenderer<WebView, global::Android.Webkit.WebView>
-    {
-        public WebViewRenderer(AContext context) : base(context)
-        {
-        }
-
-        protected override global::Android.Webkit.WebView CreateNativeControl() => new global::Android.Webkit.WebView(Context);
-    }
-
     public static class ContextExtensions
     {
         /// <summary>Density-independent units to pixels (DisplayMetrics.Density).</summary>

@@ -1,4 +1,4 @@
-// Stand-in for Android.Views, Android.Widget and Android.Webkit views: a plain view tree with touch and layout listeners (no drawing).
+// Stand-in for Android.Views and Android.Widget views (Android.Webkit is in Webkit/WebView.cs): a plain view tree with touch and layout listeners (no drawing).
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -246,35 +246,6 @@ namespace Android.Widget
         public void SetMaxLines(int maxLines)
         {
             MaxLines = maxLines;
-        }
-    }
-}
-
-namespace Android.Webkit
-{
-    public sealed class WebSettings : Java.Lang.Object
-    {
-        internal WebSettings()
-        {
-        }
-
-        public bool JavaScriptEnabled { get; set; }
-    }
-
-    /// <summary>The native web view behind WebViewRenderer (no loading or scripts yet).</summary>
-    public class WebView : Views.ViewGroup
-    {
-        public WebView(Content.Context context) : base(context)
-        {
-        }
-
-        public static bool WebContentsDebuggingEnabled { get; private set; }
-
-        public WebSettings Settings { get; } = new WebSettings();
-
-        public static void SetWebContentsDebuggingEnabled(bool enabled)
-        {
-            WebContentsDebuggingEnabled = enabled;
         }
     }
 }

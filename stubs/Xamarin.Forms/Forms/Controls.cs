@@ -506,28 +506,69 @@ namespace Xamarin.Forms
     public class HtmlWebViewSource : WebViewSource
     {
         public string Html { get; set; }
+
+        public string BaseUrl { get; set; }
     }
 
-    public class WebNavigatingEventArgs : EventArgs
+    public enum WebNavigationEvent
     {
-        public WebNavigatingEventArgs(string url)
+        Back = 1,
+        Forward = 2,
+        NewPage = 3,
+        Refresh = 4
+    }
+
+    public enum WebNavigationResult
+    {
+        Success = 1,
+        Cancel = 2,
+        Timeout = 3,
+        Failure = 4
+    }
+
+    public class WebNavigationEventArgs : EventArgs
+    {
+        protected WebNavigationEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url)
         {
+            NavigationEvent = navigationEvent;
+            Source = source;
             Url = url;
         }
 
+        public WebNavigationEvent NavigationEvent { get; }
+
+        public WebViewSource Source { get; }
+
         public string Url { get; }
+    }
+
+    public class WebNavigatingEventArgs : WebNavigationEventArgs
+    {
+        public WebNavigatingEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url)
+            : base(navigationEvent, source, url)
+        {
+        }
+
+        public WebNavigatingEventArgs(string url) : this(WebNavigationEvent.NewPage, url, url)
+        {
+        }
 
         public bool Cancel { get; set; }
     }
 
-    public class WebNavigatedEventArgs : EventArgs
+    public class WebNavigatedEventArgs : WebNavigationEventArgs
     {
-        public WebNavigatedEventArgs(string url)
+        public WebNavigatedEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url, WebNavigationResult result)
+            : base(navigationEvent, source, url)
         {
-            Url = url;
+            Result = result;
         }
 
-        public string Url { get; }
+        public WebNavigatedEventArgs(string url) : this(WebNavigationEvent.NewPage, url, url, WebNavigationResult.Success)
+        {
+        }
+
+        public WebNavigationResult Result { get; }
     }
 
     /// <summary>A browser view: it holds its source; a web renderer (stubs/Android) loads it, answers scripts
@@ -550,13 +591,21 @@ namespace Xamarin.Forms
             set => SetValue(SourceProperty, value);
         }
 
-        /// <summary>Renderer: evaluates a script and returns its result as text; without one scripts give null.</summary>
+        /// <summary>Renderer: evaluates a script and returns its result JSON-encoded (as Android's WebView does);
+        /// without a renderer scripts give null.</summary>
         public Func<string, Task<string>> EvaluateJavaScriptRequested { get; set; }
 
-        public Task<string> EvaluateJavaScriptAsync(string script)
+        /// <summary>The renderer's result with "null" (undefined, null, an error) as null and the quotes of a JSON
+        /// string trimmed.</summary>
+        public async Task<string> EvaluateJavaScriptAsync(string script)
         {
             Func<string, Task<string>> eval = EvaluateJavaScriptRequested;
-            return eval == null ? Task.FromResult<string>(null) : eval(script);
+            if (eval == null)
+                return null;
+            string result = await eval(script);
+            if (result == "null")
+                return null;
+            return result?.Trim('"');
         }
 
         public void Reload()

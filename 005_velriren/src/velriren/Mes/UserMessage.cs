@@ -47,9 +47,9 @@ public class UserMessage : LogEvent {
 		/// </summary>
 		Read = 2,
 
-		// Names used by the Android head: a new, untouched message is active
+		// Names used by the Android head: a new message is active, an untouched (not yet read) one unread
 		NEW = Active,
-		Pristine = Active
+		Pristine = Unread
 	}
 
 

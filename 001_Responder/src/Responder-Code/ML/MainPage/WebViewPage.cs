@@ -179,6 +179,8 @@ namespace Responder.Main
       }
       String reauthUrl = respContr.GetAuthUrl();
       String logoutUrl = respContr.GetAuthUrl();
+      if (reauthUrl == null)
+        return true;
       if (reauthUrl.EndsWith("/"))
       {
         reauthUrl += "protocol/openid-connect/auth";

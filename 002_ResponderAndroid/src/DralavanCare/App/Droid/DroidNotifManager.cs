@@ -183,7 +183,7 @@ namespace VelriRen.Droid
                 if (notif.Count == 1)
                     extras.PutInt(NotifHandler.NOTIF_MESID, notif.Message.ID);
                 intent.PutExtras(extras);
-                var pinIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent);
+                var pinIntent = PendingIntent.GetActivity(context, notif.ID, intent, PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent);
 
                 var title = notif.Message.Event;
                 var body = notif.Message.Content;
@@ -201,6 +201,7 @@ namespace VelriRen.Droid
                 {
                     nb.SetPriority(NotificationCompat.PriorityMax);
                     nb.SetFullScreenIntent(pinIntent, true);
+                    nb.SetContentIntent(pinIntent);
                     nb.SetCategory(NotificationCompat.CategoryCall);
                 }
                 else if (notif.Message.Priority >= 6)

@@ -34,7 +34,7 @@ namespace VelriRen.Mes
         public override void OnMessage(DataMessage message)
         {
             if (message.Id == MES_SHOW_LIST)
-                Gui.RequestView(ModuleId + LIST_VIEW, ViewMode.STACK_START);
+                Gui.RequestView(ModuleId + LIST_VIEW, ViewMode.STACK_STACK);
         }
 
         public void ShowMessage(UserMessage um)
