@@ -181,7 +181,7 @@ public class FhirObsModel : ModelHandle
 		}
 		
 		n = fnode.GetValueNode( "effectiveDateTime" );
-		if( n.Value != null )
+		if( n != null && n.Value != null )
 		{
 			log.Debug( "Observation DateTime: ${0}", n.GetString() );
 			observation.effectiveDateTime = DateTimeOffset.Parse( n.GetString() );

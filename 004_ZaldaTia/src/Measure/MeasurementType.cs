@@ -8,7 +8,7 @@ namespace ZaldaTia.Measure
 	{
 		public string Label { get; set; }
 		public string Icon { get; set; }
-		public string MainCode { get { return Quantities[ 0 ]?.code?.coding[ 0 ]?.code; } }
+		public string MainCode { get { return Quantities[ 0 ]?.code?.coding?[ 0 ]?.code; } }
 		public IList< FhirObsComponent > Quantities { get; set; } = new List< FhirObsComponent >();
 		
 		

@@ -9,6 +9,8 @@ public static class Loinc
 
   public static Dictionary<string, string> Labels;
 
+  static Loinc() { InitLabels(); }
+
   public static void InitLabels()
   {
     Labels = new Dictionary<string, string>();

@@ -142,6 +142,7 @@ namespace PeldeVan.Fhir
                     result.Error = new LogEvent(null, null, "HTTP transaction failed with code " + response.StatusCode.ToString(), 4);
                 }
                 result.Error.IsError = true;
+                if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized || response.StatusCode == System.Net.HttpStatusCode.Forbidden) result.Error.Code = 2;
             }
             string resultJson = await response.Content.ReadAsStringAsync();
             if (log.IsLevel(LOG_VERBOSE)) log.Log(LOG_VERBOSE, resultJson);
@@ -154,12 +155,12 @@ namespace PeldeVan.Fhir
             JObject jo;
             try
             {
-                jo = JObject.Parse(json);
+                jo = JObject.Load(new JsonTextReader(new System.IO.StringReader(json)) { DateParseHandling = DateParseHandling.None });
             }
             catch (JsonReaderException e)
             {
                 log.Error("Parsing JSON response failed with Exception", e);
-                result.Error = new LogEvent(null, null, e, "Invalid JSON response", 4);
+                if (result.Error?.Code != 2) result.Error = new LogEvent(null, null, e, "Invalid JSON response", 4);
                 return;
             }
 

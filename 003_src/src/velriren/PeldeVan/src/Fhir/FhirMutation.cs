@@ -50,10 +50,6 @@ namespace PeldeVan.Fhir
             request.OperationName = DataName;
             GraphQLResponse response = await ((FhirDataLayer)manager).ExecRequest(request, tokenSource.Token);
             LogEvent logEvent = response.Error;
-            if (logEvent == null)
-            {
-                logEvent = new LogEvent(null, null, null, 0);
-            }
             Timestamp = DateTime.UtcNow.Ticks;
             T data = default(T);
             if (response.Data != null)
