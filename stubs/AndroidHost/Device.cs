@@ -39,6 +39,8 @@ namespace Dralavan.Host
             VelriRen.App.DralavanApp.SetDralavanApp(null);
             VelriRen.Log.FLog.Reset();
             AndroidHost.Reset();
+            foreach (Alert alert in FormsHost.PendingAlerts)
+                alert.Answer(null);
             FileSystem.AppDataDirectory = dataDir ?? Path.Combine(Path.GetTempPath(), "dralavan-host-" + Guid.NewGuid().ToString("N"));
             string props = Path.Combine(FileSystem.AppDataDirectory, "AppProp.json");
             if (!File.Exists(props))

@@ -103,6 +103,29 @@ namespace Dralavan.Servers
             }
         }
 
+        /// <summary>
+        /// Test and host helper: a new session of the user (default <see cref="DefaultUsername"/>) without the sign-in
+        /// flow; its access token, valid for <see cref="TokenLifetimeSeconds"/>. Not counted in <see cref="TokensIssued"/>.
+        /// </summary>
+        public string IssueAccessToken(string username = null)
+        {
+            AuthSession s = new AuthSession
+            {
+                User = FindUser(username ?? DefaultUsername) ?? throw new ArgumentException("Unknown user " + username),
+                Sid = NewId(),
+                ClientId = ClientId,
+                Scope = "openid profile rpm-api",
+                RefreshToken = NewId(),
+                AuthTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+                RefreshExpires = DateTimeOffset.UtcNow.AddSeconds(RefreshLifetimeSeconds)
+            };
+            lock (authLock)
+            {
+                refreshTokens[s.RefreshToken] = s;
+            }
+            return (string)IssueTokens(s, null)["access_token"];
+        }
+
         /// <summary>Ends the sessions of the user (all with null) at the service, as an administrator would</summary>
         public void RevokeSessions(string username = null)
         {

@@ -55,6 +55,7 @@ namespace Dralavan.Servers
             MapDeployments();
             MapAuth();
             MapWeb();
+            MapGraphQL();
             Task.Run(AcceptLoop);
         }
 
