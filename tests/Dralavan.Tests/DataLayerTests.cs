@@ -122,21 +122,19 @@ namespace Dralavan.Tests
         }
 
         [Fact]
-        public void RefusedTokenPausesTheQueueUntilANewTokenAndGraphQLErrorsReachTheListener()
+        public void RefusedTokenIsRefreshedBeforeTheQueueGoesOnAndGraphQLErrorsReachTheListener()
         {
             DataTransMan layer = LoggedIn();
-            layer.SetAccessToken(null);
-            var waiting = new GetPatientTasksOfTheDay { SelectedDate = DateTime.Today };
+            int refreshes = LoginTests.Servers.RefreshCount;
+            layer.SetAccessToken("expired-or-unknown");
+            var first = new GetPatientTasksOfTheDay { SelectedDate = DateTime.Today };
             var l = new Listener<IList<FhirTask>>();
-            waiting.SetListener(l);
-            layer.RunTransaction(waiting);
-            device.Pump(300);
-            Assert.False(l.Done);
-            Assert.Equal(2, layer.Status);
+            first.SetListener(l);
+            layer.RunTransaction(first);
 
-            layer.SetAccessToken(LoginTests.Servers.IssueAccessToken("nurse"));
             Until(device, () => l.Done);
             Assert.NotEmpty(l.Data);
+            Assert.True(LoginTests.Servers.RefreshCount > refreshes);
 
             ((FhirDataLayer)layer).SetPatient(null);
             Listener<IList<FhirTask>> failed = Run<IList<FhirTask>>(layer, new GetPatientTasksOfTheDay { SelectedDate = DateTime.Today });
