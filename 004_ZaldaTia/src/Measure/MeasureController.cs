@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Essentials;
 using VelriRen.App;
-using VelriRen.Auth;
 using VelriRen.Log;
 
 using VelriRen.UI;

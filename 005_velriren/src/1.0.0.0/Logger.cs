@@ -21,6 +21,7 @@ namespace VelriRen.Log
         public readonly static string VAR_CODE = "#";
         public readonly static string VAR_OBJECT = "$";
         
+        public const int LOG_TRACE = 0;
         public const int DEBUG = 1;
         public const int INFO = 3;
         public const int WARN = 5;

@@ -90,4 +90,31 @@ namespace VelriRen
             }
         }
     }
+
+    /// <summary>Indexes of font sizes in LibStyles.Dims.</summary>
+    public static class FontSizes
+    {
+        public const int MEDIUM = 4;
+        public const int SMALL = 5;
+    }
+
+    /// <summary>Indexes of margins in LibStyles.Dims.</summary>
+    public static class Dimens
+    {
+        public const int BUTTON_TEXT_MARGIN = 11;
+    }
+}
+
+namespace VelriRen.XF
+{
+    /// <summary>Indexes of spacings and sizes in LibStyles.Dims, as the pages cast them.</summary>
+    public enum Dim
+    {
+        SMALL_TXT = 5,
+        TINY_SPACING = 10,
+        SMALL_SPACING = 11,
+        MEDIUM_SPACING = 12,
+        LARGE_SPACING = 13,
+        XX_LARGE_SPACING = 16
+    }
 }

@@ -11,6 +11,9 @@ namespace VelriRen.UI
         Active = 1 << 3,
         Changed = 1 << 4,
         Completed = 1 << 5,
+        SEVERITY_OK = Valid,
+        SEVERITY_ERROR = 1 << 6,
+        STATE_DONE = Completed,
         All = 0xFF
     }
 }

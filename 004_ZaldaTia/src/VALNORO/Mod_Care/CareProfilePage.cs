@@ -80,7 +80,7 @@ namespace ZaldaTia.Careplan
         {
             service.Text = string.Format(HealthStrings.careplan_profile_service, profileVM.ServiceName);
             patient.Text = string.Format(HealthStrings.careplan_profile_patient, profileVM.PatientName);
-            listView.Refresh(UIFlags.ALL);
+            listView.Refresh(UIFlags.All);
         }
 
     }

@@ -6,7 +6,7 @@ using PeldeVan.Fhir.Data;
 using VelriRen.XF;
 using VelriRen.XF.Views;
 using VelriRen.XF.Adapters;
-using VelriRen.API;
+using VelriRen;
 using VelriRen.App;
 using VelriRen.Session;
 

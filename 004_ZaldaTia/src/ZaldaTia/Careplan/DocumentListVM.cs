@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PeldeVan.Fhir.Data;
-using VelriRen.API;
 using VelriRen.App;
 using VelriRen.Session;
 using ZaldaTia.Queries;

@@ -7,6 +7,7 @@ using VelriRen.XF;
 using VelriRen.XF.Views;
 using VelriRen.XF.Adapters;
 using VelriRen.App;
+using VelriRen;
 
 namespace ZaldaTia.Careplan {
 

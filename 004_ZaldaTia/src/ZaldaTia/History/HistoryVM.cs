@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using VelriRen.App;
 using VelriRen.Session;
 using VelriRen.UI;
-using PeldeVan.Base;
 using PeldeVan.Fhir.Data;
 using ZaldaTia.Queries;
 
@@ -112,7 +111,7 @@ namespace ZaldaTia.History {
 
 		// Run the query after a short delay, to give the system a chance to pick the dates
 		private async void RunQueryDelayed() {
-			await Task.Delay( 20 );
+			await System.Threading.Tasks.Task.Delay( 20 );
 			if( listener!=null ) {
 				Refresh();
 			}

@@ -1,4 +1,3 @@
-using PeldeVan.Base;
 using PeldeVan.Fhir.Data;
 using VelriRen.App;
 using VelriRen.Session;
@@ -38,7 +37,7 @@ namespace ZaldaTia.History {
 			q.SetQueryListener( this );
 			query = q;
 			// Unbind current data
-			data = null;
+			Data = null;
 			// Run the query
 			dl.RunTransaction( query );
 		}

@@ -19,7 +19,7 @@ namespace ZaldaTia.History {
 			q.SetQueryListener( this );
 			query = q;
 			// Unbind current data
-			data = null;
+			Data = null;
 			// Run the query
 			dl.RunTransaction( query );
 		}

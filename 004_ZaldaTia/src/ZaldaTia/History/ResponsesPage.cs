@@ -3,13 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using VelriRen.App;
-using VelriRen.Base;
+using VelriRen;
 using VelriRen.UI;
 using VelriRen.XF;
 using VelriRen.XF.Views;
-using PeldeVan.Base;
 using PeldeVan.Fhir.Data;
-using ZaldaTia.Resources;
 
 namespace ZaldaTia.History {
 	public class ResponsesPage : TopBarPage, IDataView<IList<QuestionnaireResponse>> {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PeldeVan.Base;
 using PeldeVan.Fhir.Data;
 using VelriRen.App;
 using VelriRen.Session;

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using VelriRen;
-using VelriRen.MH;
 using VelriRen.App;
 using VelriRen.XF;
 

@@ -14,6 +14,9 @@ namespace VelriRen.Data
 		public const int CARD_ZERO_OR_MORE = CARD_FLAG_MULTIPLE;
 		public const int CARD_ONE_OR_MORE = CARD_FLAG_MULTIPLE | CARD_FLAG_REQUIRED;
 		public const int CARD_INSTANCE = CARD_FLAG_INSTANCE | CARD_FLAG_REQUIRED;
+		public const int REQUIRED = CARD_ONE;
+		public const int REPEAT_NONE = CARD_ZERO_OR_ONE;
+		public const int REPEAT_TRUE = CARD_ZERO_OR_MORE;
 
 		//Also used for drop mode...
 		public const int UNKNOWN_ERROR = 0;

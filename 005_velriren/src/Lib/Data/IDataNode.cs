@@ -100,6 +100,6 @@ namespace VelriRen.Data
 
         IGroupNode GetGroupNode(string name = null);
 
-        void GetChildNodes(IList<IDataNode> result, string nodeName, ExprNode predicate = null);
+        void GetChildNodes(IList<IDataNode> result, string nodeName = null, ExprNode predicate = null);
     }
 }

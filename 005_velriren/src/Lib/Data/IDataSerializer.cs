@@ -23,6 +23,9 @@ namespace VelriRen.Data
         UnknownAllowedSkip = 0b0000_1000,
         UnknownErrorSkip = 0b0001_0000,
         InvalidException = 0b0010_0000,
+        // Keep only the nodes the meta names; a group array flag the serializers here ignore
+        SELECTED_ONLY = UnknownAllowedSkip | UnknownErrorSkip,
+        GROUPARRAY_EXCEPTION = 0b1000_0000,
         CreateMeta = 0b0100_0000
     }
 }

@@ -80,4 +80,13 @@ namespace VelriRen.Util
             OnClose?.Invoke(this, !busy && (Status & ERROR) == 0);
         }
     }
+
+    /// <summary>
+    /// Status values a process is given before it runs.
+    /// </summary>
+    public static class ProcessStatus
+    {
+        /// <summary>Waiting for a result of unknown length.</summary>
+        public const int Wait = ProcessState.INDETERMINATE;
+    }
 }

@@ -11,7 +11,7 @@ namespace VelriRen.Util
     public class State
     {
         public int Id { get; }
-        public string Name { get; }
+        public string Name { get; set; }
         public string ViewId { get; set; }
         public State ParentState { get; private set; }
 

@@ -97,7 +97,7 @@ namespace ZaldaTia.History {
             toggleCtrl = new ChoiceItem ();
             toggleCtrl.SetAlternatives (new IConvertible [] { ToggleMode.GRAPHS, ToggleMode.LIST },
                                         new string [] { HealthStrings.history_list_graph, HealthStrings.history_list_table });
-            toggleCtrl.RemoveState (VelriRen.UI.UIFlags.VISIBLE);
+            toggleCtrl.RemoveState (VelriRen.UI.UIFlags.Visible);
             toggleCtrl.OnSelectionEvent += OnSelectionChanged;
 
             toggle = new ToggleChoiceAdapter (toggleCtrl);
@@ -284,14 +284,14 @@ namespace ZaldaTia.History {
             indicator.IsVisible = active;
             if (active == true) {
                 emptyLabel.IsVisible = false;
-                toggleCtrl.RemoveState (VelriRen.UI.UIFlags.VISIBLE);
+                toggleCtrl.RemoveState (VelriRen.UI.UIFlags.Visible);
                 listView.IsVisible = false;
                 chartView.IsVisible = false;
                 hasGraphs = false;
             }
             else {
                 UpdateToggle ();
-                toggleCtrl.SetState (VelriRen.UI.UIFlags.VISIBLE);
+                toggleCtrl.SetState (VelriRen.UI.UIFlags.Visible);
                 if (model.Data.Count > 0) {
                     emptyLabel.IsVisible = false;
                     if (model.DisplayMode == ToggleMode.GRAPHS) {

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 
 using VelriRen.XF;
 using VelriRen.XF.Views;
-using VelriRen.XF.Input;
 using VelriRen;
 
 
@@ -20,6 +19,7 @@ namespace ZaldaTia.Measure
             DateTimeInput = 4,
             DateTimeOutput = 8,
             NotesInput = 16,
+            Manual = ComponentInput | DateTimeInput | NotesInput,
             NotesOutput = 32
         }
 

@@ -5,11 +5,9 @@ using System.ComponentModel;
 using PeldeVan.Fhir.Data;
 using VelriRen;
 using VelriRen.App;
-using VelriRen.UI.Style;
 using VelriRen.Util;
 using VelriRen.XF;
 using VelriRen.XF.Views;
-using VelriRen.XF.Input;
 using Xamarin.Forms;
 
 // Generic screen layout for single observations

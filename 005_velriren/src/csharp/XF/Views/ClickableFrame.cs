@@ -29,10 +29,15 @@ namespace VelriRen.XF.Views {
 
 		public float BorderWidth { get; set; } = 1;
 
+		/** Milliseconds the frame must be held down for a click (0: any press). */
+		public int ClickTime { get; set; }
+
 		private Color releasedColor;
+		private DateTime pressedAt;
 
 		public void OnPressed() {
 			StateFlags |= Flags.IS_PRESSED;
+			pressedAt = DateTime.UtcNow;
 			releasedColor = BackgroundColor;
 			if (PressedColor != default(Color))
 				BackgroundColor = PressedColor;
@@ -42,7 +47,7 @@ namespace VelriRen.XF.Views {
 			StateFlags &= ~Flags.IS_PRESSED;
 			if (PressedColor != default(Color))
 				BackgroundColor = releasedColor;
-			if (!cancel && (StateFlags & Flags.Enabled) != 0)
+			if (!cancel && (StateFlags & Flags.Enabled) != 0 && (DateTime.UtcNow - pressedAt).TotalMilliseconds >= ClickTime)
 				OnClick?.Invoke(this);
 		}
 	}

@@ -56,7 +56,3 @@ namespace VelriRen.XF.Views {
 		public Color FocusColor { get; set; }
 	}
 }
-
-/** The controls' old namespace, still imported by pages of the health modules. */
-namespace VelriRen.XF.Input {
-}

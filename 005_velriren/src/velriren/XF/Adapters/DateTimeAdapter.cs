@@ -38,6 +38,7 @@ namespace VelriRen.XF.Adapters
                     Style = (Style)res["DatePickerStyle"],
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Format = "D",
+                    IsEnabled = (model.InputFlags & DateTimeItem.Flags.READONLY) == 0,
                     Image = "view_date"
                 };
 
@@ -64,6 +65,7 @@ namespace VelriRen.XF.Adapters
                 timePicker = new DralavanTimePicker {
                     Style = (Style)res["TimePickerStyle"],
                     HorizontalOptions = LayoutOptions.FillAndExpand,
+                    IsEnabled = (model.InputFlags & DateTimeItem.Flags.READONLY) == 0,
                     Format = "t"
                 };
                 timePicker.PropertyChanged += OnPropertyChanged;

@@ -1,5 +1,6 @@
 using System;
 using VelriRen.App;
+using VelriRen;
 using VelriRen.Session;
 using VelriRen.Util;
 

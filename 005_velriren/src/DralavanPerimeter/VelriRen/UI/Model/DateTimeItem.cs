@@ -18,6 +18,7 @@ namespace VelriRen.UI.Model
             Date = 1,
             Time = 2,
             NoPast = 4,
+            READONLY = 16,
             NoFuture = 8
         }
 

@@ -8,6 +8,7 @@ namespace PeldeVan.Fhir.Data
     /// </summary>
     public class FhirCommunication
     {
+        public string id { get; set; }
         public DateTimeOffset? sent { get; set; }
         public DateTimeOffset? received { get; set; }
 

@@ -4,7 +4,8 @@ using Xamarin.Essentials;
 
 namespace VelriRen.App {
   public enum SoundChannel {
-    Phone, System, Ring, Media, Alarm, Notification
+    Phone, System, Ring, Media, Alarm, Notification,
+    Call = Phone, Video = Media
   }
 
   public interface ISoundManager : IAppService {
