@@ -8,6 +8,7 @@ namespace Responder.Droid
         public partial class Drawable
         {
             public const int ic_notif_main = 2131230720;
+            public const int view_date = 2131230721;
         }
 
         public partial class Layout

@@ -68,7 +68,7 @@ namespace VelriRen
                 AddStyle<Button>(res, key);
             }
             foreach (string key in new[] { "ClickableAreaStyle", "ClickableFieldStyle", "RedFieldStyle", "YellowFieldStyle", "GreenFieldStyle",
-                "ListItemStyle", "NavigateFieldStyle", "OpenFieldStyle", "ToggleFieldStyle", "DocumentFieldStyle", "ChatMeStyle", "ChatOtherStyle" })
+                "ListItemStyle", "NavigateFieldStyle", "OpenFieldStyle", "ToggleFieldStyle", "DocumentFieldStyle", "ChatMeStyle", "ChatOtherStyle", "TaskDoneStyle" })
             {
                 AddStyle<Frame>(res, key);
             }

@@ -30,7 +30,7 @@ namespace Responder.Main
   /// <summary>
   /// Session controller implementation. 
   /// </summary>
-  public class ResponderController : DralavanSessionController, ITransactionListener
+  public class ResponderController : DralavanSessionController, ITransactionListener, IQueryListener<IList<Patient>>
   {
     public const string MODULE_ID = "Main";
     public const int STATE_CONNECTED = 17;
@@ -38,6 +38,7 @@ namespace Responder.Main
     public const string ACCOUNT_VIEW = "accountView";
     public const string STATUS_LINE = "statusLine";
     public const string WEB_VIEW = "webView";
+    public const string HEALTH_VIEW = "healthMenu";
 
     public const string API_DEVICE_ID = "deviceId";
 
@@ -51,6 +52,8 @@ namespace Responder.Main
     private NavLineVM topBar;
     private StatusLineModel statusLine;
     private WebViewModel webView;
+    private FormViewModel healthMenu;
+    private MenuList healthItems;
 
     public static ModuleDef DefineModule()
     {
@@ -64,6 +67,7 @@ namespace Responder.Main
       def.AddView(new ViewDef("statusView", typeof(FormTopBarPage)));
       def.AddView(new ViewDef(STATUS_LINE));
       def.AddView(new ViewDef(WEB_VIEW, typeof(WebViewPage)));
+      def.AddView(new ViewDef(HEALTH_VIEW, typeof(FormTopBarPage)));
       // Configuration data
 
       def.SetConfCategory(MODULE_ID);
@@ -165,6 +169,9 @@ namespace Responder.Main
 
     protected override void CreateModules(IList<ISessionModule> modules)
     {
+      foreach (string id in new[] { "Care", "Measure", "History", "FhirForm", "Video", "Chat", "Alarm" })
+        if (App.CreateModule(id) is ISessionModule module)
+          modules.Add(module);
     }
 
     public override DralavanViewModel GetViewModel(string viewId)
@@ -177,6 +184,8 @@ namespace Responder.Main
         return topBar;
       if (viewId == STATUS_LINE)
         return statusLine;
+      if (viewId == HEALTH_VIEW)
+        return healthMenu;
       return base.GetViewModel(viewId);
     }
 
@@ -188,6 +197,9 @@ namespace Responder.Main
         {
           foreach (ISessionModule module in sessionModules)
             module.OnDataLayer(dataLayer);
+          GetPatients patients = new GetPatients();
+          patients.SetQueryListener(this);
+          dataLayer.RunTransaction(patients);
 
           webView = new WebViewModel(this, WEB_VIEW);
           if (!auth.IsDemo)
@@ -208,6 +220,7 @@ namespace Responder.Main
         {
           App.GetPersistentProperties().RemoveSubscription(this);
           webView = null;
+          healthMenu = null;
         }
       });
     }
@@ -421,6 +434,54 @@ namespace Responder.Main
 
     public void OnTransactionStatus(string name, int status)
     {
+    }
+
+    /// <summary>
+    /// The accessible patients decide the session's patient: the one kept from before, the only one, or the user's pick in the health menu.
+    /// </summary>
+    public void OnQueryData(string name, IList<Patient> patients)
+    {
+      if (patients == null || !IsInState(STATE_CONNECTED))
+        return;
+      ResponderSession session = (ResponderSession)currentSession;
+      session.PatientCount = patients.Count;
+      Patient patient = null;
+      foreach (Patient p in patients)
+        if (p.PatientId == session.Patient?.PatientId || patients.Count == 1)
+          patient = p;
+      log.Info("Accessible patients: " + patients.Count + ", patient $", patient?.PatientId);
+
+      FormModel form = new FormModel(HEALTH_VIEW, log, null);
+      form.Label = Strings.health_menu_title;
+      if (patients.Count > 1)
+      {
+        foreach (Patient p in patients)
+        {
+          ActionItem pick = new ActionItem(null, null, null) { Label = String.Format(HealthStrings.careplan_profile_patient, p.Name) };
+          pick.OnClickEvent += (item, data) => SetPatient(p);
+          form.AddItem(pick);
+        }
+      }
+      healthItems = new MenuList(null) { Gui = Gui };
+      healthItems.AddItem(new MenuItem(HealthStrings.careplan_tasklist_title, "taskList", ViewMode.VIEW));
+      healthItems.AddItem(new MenuItem(HealthStrings.careplan_profile_title, "careProfileView", ViewMode.VIEW));
+      healthItems.AddItem(new MenuItem(HealthStrings.video_list_title, "videoMenu", ViewMode.VIEW));
+      healthItems.AddItem(new MenuItem(HealthStrings.chat_list_title, "chatList", ViewMode.VIEW));
+      form.AddItem(healthItems);
+      healthMenu = new FormViewModel(this, HEALTH_VIEW, null);
+      healthMenu.SetForm(form);
+      session.Patient = null;
+      if (patient != null)
+        SetPatient(patient);
+      else
+        healthItems.RemoveViewState(-1, UIFlags.Enabled);
+    }
+
+    private void SetPatient(Patient patient)
+    {
+      ((ResponderSession)currentSession).Patient = patient;
+      ((FhirDataLayer)dataLayer).SetPatient(patient.PatientId);
+      healthItems.SetViewState(-1, UIFlags.Enabled);
     }
 
 
@@ -641,6 +702,9 @@ namespace Responder.Main
         Label = Strings.mesbox_title,
         Message = new DataMessageDef("debugLog", 1)
       });
+      MenuList health = new MenuList(null) { Gui = Gui };
+      health.AddItem(new MenuItem(Strings.health_menu_title, HEALTH_VIEW, ViewMode.VIEW));
+      statusForm.AddItem(health);
       statusForm.AddItem(new ActionItem(null, null, null)
       {
         Label = HealthStrings.session_deploy_change,

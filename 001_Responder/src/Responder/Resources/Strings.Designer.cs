@@ -120,6 +120,15 @@ namespace Responder {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Health.
+        /// </summary>
+        public static string health_menu_title {
+            get {
+                return ResourceManager.GetString("health_menu_title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Settings.
         /// </summary>
         public static string session_navbar_settings {

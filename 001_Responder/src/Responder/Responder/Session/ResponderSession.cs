@@ -2,7 +2,7 @@ using ZaldaTia.Session;
 
 namespace Responder.Main;
 
-public class ResponderSession : DralavanSessionData
+public class ResponderSession : PatientSession
 {
     public override string ApiUrl { get { return this.Service?.Url; } }
 }
