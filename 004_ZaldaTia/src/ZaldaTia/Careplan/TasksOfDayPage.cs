@@ -140,7 +140,7 @@ namespace ZaldaTia.Careplan {
 		{
 			datePicker.Date = model.SelectedDate;
 			datePicker.MinimumDate = DateTime.Now.AddDays(-365);
-			datePicker.MaximumDate = DateTime.Now.AddDays (356);
+			datePicker.MaximumDate = DateTime.Now.AddDays (365);
 		}
 
 
