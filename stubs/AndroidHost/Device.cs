@@ -241,6 +241,12 @@ namespace Dralavan.Host
                     return null;
                 }
             }
+            // A label tapped beside a check box or switch toggles it, as a tap on its row does on the device.
+            foreach (Element e in shown.Skip(shown.IndexOf(label) + 1).TakeWhile(e => !(e is Label)))
+            {
+                if (e is CheckBox box) { box.IsChecked = !box.IsChecked; return null; }
+                if (e is Switch sw) { sw.IsToggled = !sw.IsToggled; return null; }
+            }
             return "not tappable: " + text;
         }
 

@@ -38,5 +38,89 @@ namespace Dralavan.Tests
             Until(device, () => Tasks().Length == 2);
             Assert.Equal(new[] { "task-8", "task-9" }, Tasks());
         }
+
+        private static Device OpenTasks()
+        {
+            Device device = StartAtAuthLaunch();
+            LogIn(device);
+            Until(device, () => Main.IsInState(ResponderController.STATE_CONNECTED) && Main.GetViewModel(ResponderController.HEALTH_VIEW) != null
+                && device.Screen().Contains("{Settings}"));
+            device.Run("tap Settings");
+            device.Run("tap " + Responder.Strings.health_menu_title);
+            device.Run("tap " + string.Format(HealthStrings.careplan_profile_patient, "Ola Nordmann"));
+            device.Run("tap " + HealthStrings.careplan_tasklist_title);
+            Until(device, () => Tasks().Length == 4);
+            return device;
+        }
+
+        [Fact]
+        public void MeasurementTaskRefusesAnEmptyValueSendsTheObservationAndIsDone()
+        {
+            Device device = OpenTasks();
+            int before = LoginTests.Servers.ReadStore("observations").AsArray().Count;
+            Assert.Contains("Body weight (kg)", device.Run("tap Weight"));
+
+            Assert.Contains("<Send> (disabled)", device.Run("tap Send"));
+            Assert.Equal(before, LoginTests.Servers.ReadStore("observations").AsArray().Count);
+            device.Run("type #1 82.5");
+            device.Run("tap Send");
+            Until(device, () => device.Screen().Contains(HealthStrings.measure_status_ok));
+
+            var obs = LoginTests.Servers.ReadStore("observations").AsArray().Last();
+            Assert.Equal("task-2", (string)obs["taskId"]);
+            Assert.Equal(82.5, (double)obs["component"][0]["valueQuantity"]["value"]);
+            device.Run("tap OK");
+            Until(device, () => TaskList.DoneTasks.Any(t => t.Task.id == "task-2"));
+        }
+
+        [Fact]
+        public void QuestionnaireTaskIsAnsweredSummedUpAndSent()
+        {
+            Device device = OpenTasks();
+            Assert.Contains("How do you feel?", device.Run("tap Daily well-being"));
+            device.Run("tap Good");
+            device.Run("tap Did you sleep well?");
+            device.Run("type Pain today (0-10) 3");
+            device.Run("tap Done");
+            Until(device, () => Xamarin.Forms.FormsHost.ShownPage is ZaldaTia.Question.QuestDonePage);
+
+            string summary = device.Run("tap Summary");
+            Assert.Contains("Good", summary);
+            Assert.Contains("True", summary);
+            device.Run("back");
+            device.Run("tap Send");
+            Until(device, () => device.Screen().Contains(string.Format(HealthStrings.question_send_ok, "Ola Nordmann")));
+
+            var response = LoginTests.Servers.ReadStore("questionnaireResponses").AsArray().Last();
+            Assert.Equal("task-4", (string)response["taskId"]);
+            Assert.Equal("good", (string)response["item"][0]["item"][0]["answer"][0]["valueCoding"]["code"]);
+        }
+
+        [Fact]
+        public void CareProfileShowsCarePlansWithActivitiesAndOpensADocument()
+        {
+            Device device = StartAtAuthLaunch();
+            LogIn(device);
+            Until(device, () => Main.IsInState(ResponderController.STATE_CONNECTED) && Main.GetViewModel(ResponderController.HEALTH_VIEW) != null
+                && device.Screen().Contains("{Settings}"));
+            device.Run("tap Settings");
+            device.Run("tap " + Responder.Strings.health_menu_title);
+            device.Run("tap " + string.Format(HealthStrings.careplan_profile_patient, "Ola Nordmann"));
+            Assert.Contains("Patient: Ola Nordmann", device.Run("tap Care profile"));
+
+            device.Run("tap Care plans");
+            Until(device, () => device.Screen().Contains("Heart failure follow-up"));
+            device.Run("tap Heart failure follow-up");
+            Until(device, () => device.Screen().Contains("Measurements: Weight"));
+            Assert.Contains("Questionnaires: Daily well-being", device.Screen());
+            device.Run("back");
+            device.Run("back");
+
+            device.Run("tap Documents");
+            Until(device, () => device.Screen().Contains("Diet advice"));
+            Assert.Contains("How to measure blood pressure", device.Screen());
+            device.Run("tap Diet advice");
+            Until(device, () => Xamarin.Forms.FormsHost.OpenedUris.Any(u => u.EndsWith("/documents/diet-advice.pdf")));
+        }
     }
 }

@@ -9,6 +9,7 @@ namespace Responder.Droid
         {
             public const int ic_notif_main = 2131230720;
             public const int view_date = 2131230721;
+            public const int view_time = 2131230722;
         }
 
         public partial class Layout

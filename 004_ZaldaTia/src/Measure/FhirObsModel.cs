@@ -88,7 +88,7 @@ public class FhirObsModel : ModelHandle
 				loinccode = coding.code;
 			}
 			
-			rootNode.PutNode( new MetaItemNode( loinccode, MetaType.DOUBLE ) );
+			rootNode.PutNode( new MetaItemNode( loinccode, MetaType.DOUBLE, MetaNode.REQUIRED ) );
 
 			// Form UI element for data entry
 			
