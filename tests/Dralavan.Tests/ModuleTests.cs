@@ -21,14 +21,7 @@ namespace Dralavan.Tests
         [Fact]
         public void HealthMenuListsTodaysTasksOfThePickedPatientAndTheDateChangesThem()
         {
-            Device device = StartAtAuthLaunch();
-            LogIn(device);
-            Until(device, () => Main.IsInState(ResponderController.STATE_CONNECTED) && Main.GetViewModel(ResponderController.HEALTH_VIEW) != null
-                && device.Screen().Contains("{Settings}"));
-
-            device.Run("tap Settings");
-            device.Run("tap " + Responder.Strings.health_menu_title);
-            device.Run("tap " + string.Format(HealthStrings.careplan_profile_patient, "Ola Nordmann"));
+            Device device = HealthMenu();
             device.Run("tap " + HealthStrings.careplan_tasklist_title);
             Until(device, () => Tasks().Length == 4);
             Assert.Equal(new[] { "task-1", "task-2", "task-3", "task-4" }, Tasks());
@@ -39,7 +32,8 @@ namespace Dralavan.Tests
             Assert.Equal(new[] { "task-8", "task-9" }, Tasks());
         }
 
-        private static Device OpenTasks()
+        /// <summary>Logs in and opens the health menu for the patient Ola Nordmann (from Settings in the web app).</summary>
+        private static Device HealthMenu()
         {
             Device device = StartAtAuthLaunch();
             LogIn(device);
@@ -48,6 +42,12 @@ namespace Dralavan.Tests
             device.Run("tap Settings");
             device.Run("tap " + Responder.Strings.health_menu_title);
             device.Run("tap " + string.Format(HealthStrings.careplan_profile_patient, "Ola Nordmann"));
+            return device;
+        }
+
+        private static Device OpenTasks()
+        {
+            Device device = HealthMenu();
             device.Run("tap " + HealthStrings.careplan_tasklist_title);
             Until(device, () => Tasks().Length == 4);
             return device;
@@ -99,13 +99,7 @@ namespace Dralavan.Tests
         [Fact]
         public void CareProfileShowsCarePlansWithActivitiesAndOpensADocument()
         {
-            Device device = StartAtAuthLaunch();
-            LogIn(device);
-            Until(device, () => Main.IsInState(ResponderController.STATE_CONNECTED) && Main.GetViewModel(ResponderController.HEALTH_VIEW) != null
-                && device.Screen().Contains("{Settings}"));
-            device.Run("tap Settings");
-            device.Run("tap " + Responder.Strings.health_menu_title);
-            device.Run("tap " + string.Format(HealthStrings.careplan_profile_patient, "Ola Nordmann"));
+            Device device = HealthMenu();
             Assert.Contains("Patient: Ola Nordmann", device.Run("tap Care profile"));
 
             device.Run("tap Care plans");
