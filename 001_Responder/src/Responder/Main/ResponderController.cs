@@ -449,7 +449,7 @@ namespace Responder.Main
       foreach (Patient p in patients)
         if (p.PatientId == session.Patient?.PatientId || patients.Count == 1)
           patient = p;
-      log.Info("Accessible patients: " + patients.Count + ", patient $", patient?.PatientId);
+      log.Info("Accessible patients #, patient $", patient?.PatientId, patients.Count);
 
       FormModel form = new FormModel(HEALTH_VIEW, log, null);
       form.Label = Strings.health_menu_title;
