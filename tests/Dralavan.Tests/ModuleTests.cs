@@ -33,7 +33,7 @@ namespace Dralavan.Tests
         }
 
         /// <summary>Logs in and opens the health menu for the patient Ola Nordmann (from Settings in the web app).</summary>
-        private static Device HealthMenu()
+        internal static Device HealthMenu()
         {
             Device device = StartAtAuthLaunch();
             LogIn(device);
@@ -45,7 +45,7 @@ namespace Dralavan.Tests
             return device;
         }
 
-        private static Device OpenTasks()
+        internal static Device OpenTasks()
         {
             Device device = HealthMenu();
             device.Run("tap " + HealthStrings.careplan_tasklist_title);
