@@ -70,7 +70,31 @@ namespace Dralavan.Tests
             Assert.Equal("task-2", (string)obs["taskId"]);
             Assert.Equal(82.5, (double)obs["component"][0]["valueQuantity"]["value"]);
             device.Run("tap OK");
-            Until(device, () => TaskList.DoneTasks.Any(t => t.Task.id == "task-2"));
+            Until(device, () => Xamarin.Forms.FormsHost.ShownPage is TasksOfDayPage && TaskList.DoneTasks.Any(t => t.Task.id == "task-2"));
+        }
+
+        [Fact]
+        public void DemoModeOpensTheHealthMenuFromItsSettingsAndSendsAMeasurement()
+        {
+            var device = new Device();
+            device.Start(null, LoginTests.Servers);
+            Until(device, () => Xamarin.Forms.FormsHost.ShownPage is ZaldaTia.Session.DeploymentsPage);
+            device.Run("type " + HealthStrings.session_deploy_custprov + " offline");
+            device.Run("tap " + HealthStrings.session_deploy_custname);
+            device.Run("tap " + HealthStrings.session_deploy_connect);
+            device.Run("tap " + VelriRen.LibStrings.session_login_demo);
+            Until(device, () => Main.GetViewModel(ResponderController.HEALTH_VIEW) != null && device.Screen().Contains("<" + Responder.Strings.health_menu_title + ">"));
+            device.Run("tap " + Responder.Strings.health_menu_title);
+            device.Run("tap " + string.Format(HealthStrings.careplan_profile_patient, "Ola Nordmann"));
+            device.Run("tap " + HealthStrings.careplan_tasklist_title);
+            Until(device, () => TaskList.TodoTasks.Count == 3);
+
+            device.Run("tap Weight");
+            device.Run("type #1 80");
+            device.Run("tap Send");
+            Until(device, () => device.Screen().Contains(HealthStrings.measure_status_ok));
+            device.Run("tap OK");
+            Until(device, () => Xamarin.Forms.FormsHost.ShownPage is TasksOfDayPage && TaskList.TodoTasks.Count == 2);
         }
 
         [Fact]

@@ -99,11 +99,11 @@ public class MeasureController : ModuleController, ISessionModule
 		if( man != null && man == false )
 		{
 			if( await Gui.ShowPromptYesNo( HealthStrings.measure_manual_prompt, HealthStrings.measure_manual_confirm ) )
-				Gui.RequestView( new ObservationTask( this, OBSERVATION_TASK, task ), ViewMode.MAIN );
+				Gui.RequestView( new ObservationTask( this, OBSERVATION_TASK, task ), ViewMode.VIEW );
 			return;
 		}
 		
-		Gui.RequestView( new ObservationTask( this, OBSERVATION_TASK, task ), ViewMode.MAIN );
+		Gui.RequestView( new ObservationTask( this, OBSERVATION_TASK, task ), ViewMode.VIEW );
 	}
 
 	

@@ -214,7 +214,10 @@ namespace Responder.Main
             ProcessCurrentMsg();
           StoreUser();
 
-          Gui.RequestView(webView, ViewMode.WORKBENCH);
+          if (auth.IsDemo)
+            Gui.RequestView("statusView", ViewMode.WORKBENCH); // no web app in the demo: its settings lead on
+          else
+            Gui.RequestView(webView, ViewMode.WORKBENCH);
         },
         OnExit = s =>
         {
