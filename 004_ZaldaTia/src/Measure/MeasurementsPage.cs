@@ -57,7 +57,7 @@ public class MeasurementsPage : DralavanPage
                 TextColor = (Color) Application.Current.Resources[ "LightTextColor" ],
 				BackgroundColor = new Color( 0, 0, 0, 0 ),
 				Text = types[ i ].Label,
-				StyleId = types[ i ].Quantities[ 0 ].code.text,
+				StyleId = types[ i ].MainCode,
 				ImageSource = new FileImageSource() { File = types[ i ].Icon },
 				ContentLayout = new Button.ButtonContentLayout( Button.ButtonContentLayout.ImagePosition.Top, LibStyles.Dims[ 11 ] ),
 				HorizontalOptions = LayoutOptions.Center
