@@ -2,6 +2,7 @@
 // prints the shown screen as an indented text tree and carries out the typed commands.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -19,7 +20,7 @@ namespace Dralavan.Host
     public class Device
     {
         public const string HELP = "commands: screen | tap TEXT | type FIELD TEXT | pick FIELD ITEM | back | push KEY=VALUE... | "
-            + "notifications | open N | browser [USER] | sleep | resume | wait MS | quit";
+            + "notifications | open N | browser [USER] | sleep | resume | wait MS | position LAT LON | quit";
 
         /// <summary>The Firebase token of this device.</summary>
         public const string FIREBASE_TOKEN = "fcm-host-device-token";
@@ -95,6 +96,7 @@ namespace Dralavan.Host
                 case "sleep": AndroidHost.Sleep(); result = null; break;
                 case "resume": AndroidHost.Wake(); result = null; break;
                 case "wait": Pump(int.TryParse(rest, out int ms) ? ms : 1000); return Screen();
+                case "position": result = Position(rest); break;
                 default: return HELP;
             }
             Pump();
@@ -167,6 +169,7 @@ namespace Dralavan.Host
                 case Image im: return im.Source == null ? null : "image " + im.Source;
                 case WebView wv: return "web " + (wv.Source as UrlWebViewSource)?.Url;
                 case ClickableFrame _: return "*";
+                case Microcharts.Forms.ChartView cv: return "chart: " + string.Join(" | ", cv.Chart.Entries.Select(x => x.Label + " " + x.ValueLabel));
                 case ListView _: return "list:";
                 case Cell _: return "-";
                 default: return null;
@@ -228,9 +231,11 @@ namespace Dralavan.Host
             {
                 if (e is ClickableFrame cf)
                 {
-                    if (!AndroidHost.Tap(cf))
+                    // held down as long as the frame asks (its ClickTime) before it is let go
+                    if (!AndroidHost.Tap(cf, () => Pump(cf.ClickTime)))
                     {
                         cf.OnPressed();
+                        Pump(cf.ClickTime);
                         cf.OnReleased(false);
                     }
                     return null;
@@ -331,6 +336,17 @@ namespace Dralavan.Host
                 return "no item " + value;
             }
             return "no field to pick in: " + rest;
+        }
+
+        /// <summary>Sets the position the device's location service reports (Xamarin.Essentials Geolocation).</summary>
+        private static string Position(string rest)
+        {
+            string[] v = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (v.Length != 2 || !double.TryParse(v[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double lat)
+                || !double.TryParse(v[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double lon))
+                return "position LAT LON";
+            Geolocation.Position = new Location(lat, lon);
+            return null;
         }
 
         private string Push(string rest)

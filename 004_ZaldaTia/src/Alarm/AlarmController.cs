@@ -54,6 +54,11 @@ namespace ZaldaTia.Alarm
 			return null;
 		}
 
+		public override IDataLayer GetDataLayer()
+		{
+			return dataLayer;
+		}
+
 		//-----------------------------------------------
 		// Queries and transactions
 		//-----------------------------------------------

@@ -80,7 +80,7 @@ namespace ZaldaTia.History
       }
       else if (parts[0].Equals("QuestionnaireResponse", StringComparison.OrdinalIgnoreCase))
       {
-        Gui.RequestView(HISTORY_VIEW, ViewMode.Push);
+        Gui.RequestView(RESPONSES_VIEW, ViewMode.Push);
       }
       else
         Log.Warn("Unknown reference type $", parts[0]);

@@ -530,10 +530,12 @@ namespace Android.App
             return r != null && r.View.DispatchTouchEvent(new MotionEvent(action, x, y));
         }
 
-        /// <summary>Down then Up at the same point; true when either was taken.</summary>
-        public static bool Tap(VisualElement element)
+        /// <summary>Down, then Up at the same point after hold (e.g. the main loop run while a finger stays down);
+        /// true when either was taken.</summary>
+        public static bool Tap(VisualElement element, Action hold)
         {
             bool down = Touch(element, MotionEventActions.Down);
+            hold();
             bool up = Touch(element, MotionEventActions.Up);
             return down || up;
         }

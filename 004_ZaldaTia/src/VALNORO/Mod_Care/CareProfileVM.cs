@@ -32,6 +32,7 @@ namespace ZaldaTia.Careplan
             Menu.AddItem(new MenuItem(HealthStrings.careplan_documents_title, CareController.DOCLIST_VIEW, VelriRen.App.ViewMode.VIEW));
             Menu.AddItem(new MenuItem(HealthStrings.history_list_title, "historyObsView", VelriRen.App.ViewMode.VIEW));
             Menu.AddItem(new MenuItem(HealthStrings.history_question_title, "historyRespView", VelriRen.App.ViewMode.VIEW));
+            Menu.AddItem(new MenuItem(HealthStrings.history_auditlog_title, "auditLogPage", VelriRen.App.ViewMode.VIEW));
             Menu.Gui = mc.Gui;
         }
 

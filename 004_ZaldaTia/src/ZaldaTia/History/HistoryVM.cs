@@ -142,6 +142,10 @@ namespace ZaldaTia.History {
 			}
 		}
 
+		public void ShowObservation( HistoryObservation ho ) {
+			( (HistoryController) Controller ).ShowHistoryObject( "Observation/" + ho.Observation.id );
+		}
+
 		public int GetTypeIndex() {
 			if( currentType==null ) return 0;
 			for( int i=0; i<EventTypes.Count; i++ ) {

@@ -215,7 +215,7 @@ namespace ZaldaTia.History {
 			// Create root layout for parent
 			StackLayout root = new StackLayout() {
 				Children = { topLine, valueList },
-				Orientation = StackOrientation.Horizontal,
+				Orientation = StackOrientation.Vertical,
 				Spacing = LibStyles.Dims[11],
 				Margin = new Thickness( LibStyles.Dims[15], LibStyles.Dims[10] )
 			};

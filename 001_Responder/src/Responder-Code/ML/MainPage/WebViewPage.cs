@@ -9,6 +9,7 @@ using VelriRen.Mes;
 using VelriRen.XF;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using ZaldaTia.Alarm;
 using static Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
 
 namespace Responder.Main
@@ -321,6 +322,10 @@ namespace Responder.Main
         AddSubView("statusLine", statusLine);
         stackLayout.Children.Add(statusLine);
       }
+
+      var alarmFrame = new AlarmFrame();
+      AddSubView(AlarmController.ALARM_FRAME, alarmFrame);
+      stackLayout.Children.Add(alarmFrame);
 
       browser = new CustomWebView() {
         DebugEnabled = true,

@@ -124,6 +124,7 @@ namespace ZaldaTia.History {
                 IsVisible = false,
                 SelectionMode = ListViewSelectionMode.None
             };
+            listView.ItemTapped += (sender, e) => model.ShowObservation ((HistoryObservation)e.Item);
 
             chartLayout = new StackLayout () {
                 Orientation = StackOrientation.Vertical,

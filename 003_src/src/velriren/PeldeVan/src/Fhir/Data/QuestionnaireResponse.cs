@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using Newtonsoft.Json;
 
 namespace PeldeVan.Fhir.Data
@@ -7,13 +8,36 @@ namespace PeldeVan.Fhir.Data
     /// <summary>
     /// A filled-in questionnaire (getQuestionnaireResponse, getPatientQuestionnaireResponses).
     /// </summary>
-    public class QuestionnaireResponse
+    public class QuestionnaireResponse : INotifyPropertyChanged
     {
+        private bool expanded;
+
         public DateTimeOffset authored { get; set; }
         public List<DisplayItem> displayItem { get; set; }
+        public TaskQuestionnaire questionnaireObject { get; set; }
 
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>The questionnaire's title and the local time of the answers, the heading of a response in a list.</summary>
         [JsonIgnore]
-        public bool IsExpanded { get; set; }
+        public string Title => questionnaireObject?.title;
+        [JsonIgnore]
+        public string TimeString => authored.LocalDateTime.ToString();
+
+        /// <summary>True while the answers are shown (IsContracted while not).</summary>
+        [JsonIgnore]
+        public bool IsExpanded
+        {
+            get { return expanded; }
+            set
+            {
+                expanded = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsExpanded)));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsContracted)));
+            }
+        }
+        [JsonIgnore]
+        public bool IsContracted => !expanded;
     }
 
     /// <summary>
