@@ -36,6 +36,8 @@ namespace Dralavan.Tests
             Assert.Contains("Body weight\n" + History.Data[1].TimeString + "\nBody weight\n83.1\n", list);
             Assert.Contains("Oxygen saturation\n" + History.Data[3].TimeString + "\nOxygen saturation\n96\nHeart rate\n70\n", list);
 
+            Assert.DoesNotContain("chart:", device.Run("tap " + HealthStrings.history_list_graph));    // graphs only for one type
+
             device.Run("pick Type Body weight");
             Until(device, () => History.Data.Count == 2);
             string graphs = Flat(device.Run("tap " + HealthStrings.history_list_graph));

@@ -10,6 +10,8 @@ namespace VelriRen.XF.Adapters
     /// </summary>
     public class ToggleChoiceAdapter : ChoiceListAdapter
     {
+        private readonly HashSet<int> disabled = new HashSet<int>();
+
         public ToggleChoiceAdapter(ChoiceItem item) : base(item)
         {
         }
@@ -36,11 +38,20 @@ namespace VelriRen.XF.Adapters
             }
         }
 
+        /// <summary>Enables or disables one choice; a disabled choice stays so when the item's state is refreshed.</summary>
         public void EnableItem(int index, bool enable)
         {
             if (enable)
-                clickableFrames[index].StateFlags |= ClickableFrame.Flags.Enabled;
+                disabled.Remove(index);
             else
+                disabled.Add(index);
+            RefreshEnabled();
+        }
+
+        protected override void RefreshEnabled()
+        {
+            base.RefreshEnabled();
+            foreach (int index in disabled)
                 clickableFrames[index].StateFlags &= ~ClickableFrame.Flags.Enabled;
         }
     }
