@@ -88,6 +88,10 @@ namespace Dralavan.Tests
             Assert.Equal("asap", (string)request["priority"]);
             var position = LoginTests.Servers.ReadStore("positions").AsArray().Single();
             Assert.Equal((59.9139, 10.7522), ((double)position["latitude"], (double)position["longitude"]));
+
+            LoginTests.Servers.EditStore(store => store["alarmRequests"][0]["status"] = "accepted");    // the staff accepts; the next poll shows it
+            Until(device, () => device.Screen().Contains(HealthStrings.alarm_state_accepted));
+            Assert.Contains(HealthStrings.alarm_state_accepted, device.Screen());
         }
     }
 }
