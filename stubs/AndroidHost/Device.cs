@@ -153,6 +153,8 @@ namespace Dralavan.Host
             switch (e)
             {
                 case Page p: return "== " + (p.Title ?? p.GetType().Name) + " ==";
+                case Label l when l.FormattedText != null:
+                    return string.Concat(l.FormattedText.Spans.Select(s => s.GestureRecognizers.Count > 0 ? "{" + s.Text + "}" : s.Text));
                 case Label l: return string.IsNullOrEmpty(l.Text) ? null : l.Text;
                 case Entry en: return "[" + (en.Placeholder ?? "entry") + ": " + (en.IsPassword && !string.IsNullOrEmpty(en.Text) ? "***" : en.Text) + "]";
                 case Editor ed: return "[" + (ed.Placeholder ?? "text") + ": " + ed.Text + "]";
@@ -212,6 +214,15 @@ namespace Dralavan.Host
                     ib.SendClicked();
                     return null;
                 }
+            }
+            // A tappable span of a formatted text (a link in a message)
+            Span span = shown.OfType<Label>().Where(l => l.FormattedText != null).SelectMany(l => l.FormattedText.Spans)
+                .FirstOrDefault(s => s.GestureRecognizers.Count > 0 && Matches(s.Text, text));
+            if (span != null)
+            {
+                foreach (TapGestureRecognizer g in span.GestureRecognizers.OfType<TapGestureRecognizer>())
+                    g.SendTapped();
+                return null;
             }
             Label label = shown.OfType<Label>().FirstOrDefault(l => Matches(l.Text, text))
                 ?? shown.OfType<Label>().FirstOrDefault(l => l.Text != null && l.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);

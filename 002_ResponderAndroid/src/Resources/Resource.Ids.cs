@@ -10,6 +10,7 @@ namespace Responder.Droid
             public const int ic_notif_main = 2131230720;
             public const int view_date = 2131230721;
             public const int view_time = 2131230722;
+            public const int view_picker = 2131230723;
         }
 
         public partial class Layout

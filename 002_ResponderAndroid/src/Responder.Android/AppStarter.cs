@@ -126,6 +126,7 @@ namespace Responder.Droid
 
             // add OS services
             dralavanApp.SetAppService(new NetworkManager(c));
+            dralavanApp.SetSoundManager(new SoundManager(c));
 
             int carColor = Android.Graphics.Color.Argb(255, 2, 54, 32).ToArgb();
             BrowserService bServ = new BrowserService(carColor);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using VelriRen;
 using VelriRen.App;
 
@@ -38,7 +39,10 @@ public class RequestVM : DralavanViewModel, INotifyPropertyChanged
   public void MakeRequest()
   {
     string time = IsCustomTime ? TimeInput?.Trim() : (timeIndex >= 0 ? TimeOptions[timeIndex] : null);
-    if (DateInput.Date < DateTime.Today || string.IsNullOrEmpty(time)) {
+    // A chosen time is a time of day (h:mm) still to come
+    bool timeValid = IsCustomTime ? TimeSpan.TryParseExact(time ?? "", @"h\:mm", CultureInfo.InvariantCulture, out TimeSpan at)
+      && DateInput.Date + at > DateTime.Now : time != null;
+    if (DateInput.Date < DateTime.Today || !timeValid) {
       Gui?.ShowAlert(HealthStrings.video_request_header, HealthStrings.video_request_invalid, LibStrings.common_button_ok);
       return;
     }

@@ -188,7 +188,8 @@ namespace ZaldaTia.Chat
         {
             if (data?.communication != null && data.success)
             {
-                Messages.Insert(0, Tag(data.communication));
+                // The answer is the user's own message, whoever the server names as its sender
+                Messages.Insert(0, data.communication);
                 NewMessage = null;
             }
         }

@@ -47,8 +47,9 @@ namespace ZaldaTia.Video
         }
 
         public void SetViewModel(DralavanViewModel vm) {
+            bool firstModel = this.viewModel == null;
             this.viewModel = (MeetingState) vm;
-            base.OnClick += delegate (ClickableFrame sender) {viewModel.Clicked();};
+            if (firstModel) base.OnClick += delegate (ClickableFrame sender) {viewModel.Clicked();};
             this.Refresh();
         }
 

@@ -64,11 +64,13 @@ namespace ZaldaTia.Video
 		{
 			// Try to fetch VideoWebPage class reference
 			page = (VideoWebPage)view;
+			StartSettingsQuery();
 		}
 
 		public override void OnViewHidden()
 		{
 			page = null;
+			settingsQuery?.Cancel(true);
 		}
 
 		
