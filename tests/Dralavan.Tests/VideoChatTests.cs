@@ -2,9 +2,12 @@ using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Dralavan.Host;
+using VelriRen.App;
+using VelriRen.Data;
 using Xamarin.Forms;
 using Xunit;
 using ZaldaTia;
+using ZaldaTia.Video;
 using static Dralavan.Tests.LoginTests;
 
 namespace Dralavan.Tests
@@ -50,8 +53,22 @@ namespace Dralavan.Tests
             Device device = OpenVideoMenu();
             device.Run("tap Weekly follow-up");
             Until(device, () => LoginTests.Servers.ReadStore("reportedDeviceSettings").AsArray().Count > 0);
-            Assert.IsType<ZaldaTia.Video.VideoWebPage>(FormsHost.ShownPage);
+            Assert.IsType<VideoWebPage>(FormsHost.ShownPage);
             Assert.Contains("web " + LoginTests.Servers.BaseUrl + "/web/video/vn-1001?displayName=Nina%20Nurse&embed", device.Screen());
+        }
+
+        [Fact]
+        public void WithAutoStartAMeetingIsJoinedAfterACountdown()
+        {
+            Device device = OpenVideoMenu();
+            IDataHandle conf = DralavanApp.GetDralavanApp().GetPersistentProperties().GetHandle(VideoController.MODULE_ID);
+            conf.StartTransaction();
+            conf.SetValue(VideoController.CONF_AUTOSTART, true);
+            conf.CommitTransaction();
+            Assert.Contains(HealthStrings.video_autojoin_heading, device.Run("tap Weekly follow-up"));
+            Assert.IsNotType<VideoWebPage>(FormsHost.ShownPage);
+            device.Run("wait 11000");
+            Assert.IsType<VideoWebPage>(FormsHost.ShownPage);
         }
 
         [Fact]

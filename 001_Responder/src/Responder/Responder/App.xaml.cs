@@ -43,12 +43,16 @@ namespace Responder
                 .AddView(new ViewDef(MedicalFormController.DONE_VIEW, typeof(QuestDonePage)))
                 .AddView(new ViewDef(MedicalFormController.FORMRESP_VIEW, typeof(ResponseListPage)))
                 .AddView(new ViewDef(MedicalFormController.SEND_VIEW, typeof(ZaldaTia.Measure.SendPage))));
-            dralavanApp.AddModule(new ModuleDef(VideoController.MODULE_ID, typeof(VideoController))
+            ModuleDef video = new ModuleDef(VideoController.MODULE_ID, typeof(VideoController))
                 .AddView(new ViewDef(VideoController.VIDEO_MENU, typeof(VideoMenuPage)))
                 .AddView(new ViewDef(VideoController.REQLIST_VIEW, typeof(RequestListPage)))
                 .AddView(new ViewDef(VideoController.REQUEST_VIEW, typeof(RequestPage)))
                 .AddView(new ViewDef(VideoController.TRANS_VIEW, typeof(WaitPage)))
-                .AddView(new ViewDef(VideoController.WEB_VIEW, typeof(VideoWebPage))));
+                .AddView(new ViewDef(VideoController.AUTOJOIN_VIEW, typeof(AutojoinPage)))
+                .AddView(new ViewDef(VideoController.WEB_VIEW, typeof(VideoWebPage)));
+            video.SetConfCategory(VideoController.MODULE_ID);
+            video.AddConfItem(new VelriRen.Data.MetaItemNode(VideoController.CONF_AUTOSTART, false));
+            dralavanApp.AddModule(video);
             dralavanApp.AddModule(new ModuleDef(ChatController.MODULE_ID, typeof(ChatController))
                 .AddView(new ViewDef(ChatController.CHATLIST_VIEW, typeof(ChatListPage))));
             dralavanApp.AddModule(new ModuleDef(ZaldaTia.Alarm.AlarmController.MODULE_ID, typeof(ZaldaTia.Alarm.AlarmController))

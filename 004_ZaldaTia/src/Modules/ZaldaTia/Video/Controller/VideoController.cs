@@ -134,6 +134,11 @@ namespace ZaldaTia.Video {
             }
             if (task.status == "in-progress") {
                 currentMeeting = task.videoMeeting;
+                // With the autoStart setting the meeting is joined after a countdown that can be cancelled
+                if (App.GetPersistentProperties().GetHandle(MODULE_ID).GetBoolean(CONF_AUTOSTART, false)) {
+                    Gui.RequestView(new AutojoinViewModel(this, AUTOJOIN_VIEW), ViewMode.MODAL_OVERLAY);
+                    return;
+                }
                 JoinMeeting();
             } else if (task.status == "completed") {
                 Gui.ShowAlert(HealthStrings.video_video_title, HealthStrings.video_state_completed, LibStrings.common_button_ok);
