@@ -43,8 +43,10 @@ namespace Dralavan.Tests
         public void VideoMenuListsTheCurrentAndPlannedMeetings()
         {
             string screen = OpenVideoMenu().Screen();
-            Assert.True(screen.IndexOf(HealthStrings.video_list_current) < screen.IndexOf("Weekly follow-up"));
-            Assert.True(screen.IndexOf(HealthStrings.video_list_planned) < screen.IndexOf("Questions about medication"));
+            int[] order = new[] { HealthStrings.video_list_current, "Weekly follow-up", HealthStrings.video_list_planned,
+                "Questions about medication" }.Select(t => screen.IndexOf(t)).ToArray();
+            Assert.Equal(order.OrderBy(i => i), order);
+            Assert.DoesNotContain(-1, order);
         }
 
         [Fact]
