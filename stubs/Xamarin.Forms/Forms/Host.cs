@@ -124,7 +124,7 @@ namespace Xamarin.Forms
         }
 
         /// <summary>Posts to the main-loop queue; installed on the main thread by SetMainThread.</summary>
-        public static SynchronizationContext MainContext { get; } = new MainLoopContext();
+        public static SynchronizationContext MainContext { get; private set; } = new MainLoopContext();
 
         /// <summary>True on the thread given by SetMainThread and while RunPending runs on a thread.</summary>
         public static bool IsMainThread
@@ -180,6 +180,10 @@ namespace Xamarin.Forms
         public static void SetMainThread()
         {
             mainThreadId = Environment.CurrentManagedThreadId;
+            // a new main loop, as in a new process: work queued or posted later through the earlier one is dropped
+            MainContext = new MainLoopContext();
+            lock (queue)
+                queue.Clear();
             SynchronizationContext.SetSynchronizationContext(MainContext);
         }
 
@@ -261,7 +265,8 @@ namespace Xamarin.Forms
         {
             public override void Post(SendOrPostCallback d, object state)
             {
-                FormsHost.Post(() => d(state));
+                if (this == MainContext)
+                    FormsHost.Post(() => d(state));
             }
 
             public override void Send(SendOrPostCallback d, object state)
