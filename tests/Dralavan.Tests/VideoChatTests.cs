@@ -123,16 +123,6 @@ namespace Dralavan.Tests
         }
 
         [Fact]
-        public void LeavingTheChatWithAnUnsentMessageAsksFirst()
-        {
-            Device device = OpenChat();
-            device.Run("type " + HealthStrings.chat_send_placeholder + " Not yet");
-            Assert.Contains(HealthStrings.chat_unsent_prompt, device.Run("back"));
-            device.Run("tap " + VelriRen.LibStrings.common_button_no);
-            Assert.IsType<ZaldaTia.Chat.ChatListPage>(FormsHost.ShownPage);
-        }
-
-        [Fact]
         public void ChatShowsAnErrorRowWhenLoadingFailsAndTappingItLoadsAgain()
         {
             Device device = ModuleTests.HealthMenu();

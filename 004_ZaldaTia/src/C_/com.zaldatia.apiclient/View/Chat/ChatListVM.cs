@@ -136,19 +136,6 @@ namespace ZaldaTia.Chat
             dl.RunTransaction(sendQuery);
         }
 
-        // Leaving with a message not sent yet asks first
-        public override bool OnBackButton()
-        {
-            if (sendQuery == null && string.IsNullOrWhiteSpace(newMessage)) return base.OnBackButton();
-            AskLeave();
-            return false;
-        }
-
-        private async void AskLeave()
-        {
-            if (await Gui.ShowPromptYesNo(HealthStrings.chat_unsent_title, HealthStrings.chat_unsent_prompt)) Gui.RemoveView(ViewId);
-        }
-
         public void OnItemClicked(FhirCommunication com, int index)
         {
             if (com == olderItem)
