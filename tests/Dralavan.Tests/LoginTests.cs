@@ -60,6 +60,11 @@ namespace Dralavan.Tests
             var device = new Device();
             device.Start(null, servers);
             Until(device, () => FormsHost.ShownPage is ZaldaTia.Session.DeploymentsPage);
+            device.Run("back");
+            Until(device, () => Main.IsInState(ResponderController.STATE_INVALID));
+            Assert.Contains(HealthStrings.session_service_none, device.Screen());
+            device.Run("tap " + HealthStrings.session_service_change);
+            Until(device, () => FormsHost.ShownPage is ZaldaTia.Session.DeploymentsPage);
             Assert.Contains("Dralavan Local Care", device.Screen());
             device.Run("tap Dralavan Local Care");
             device.Run("tap " + HealthStrings.session_deploy_connect);
@@ -145,6 +150,8 @@ namespace Dralavan.Tests
             device.Run("tap " + VelriRen.LibStrings.common_button_ok);
             Until(device, () => FormsHost.ShownPage is AuthLaunchPage);
             Assert.False(Main.IsInState(ResponderController.STATE_LOGGED_IN));
+            device.Run("tap " + VelriRen.LibStrings.session_login_button);
+            Assert.Contains(HealthStrings.session_status_extauth, device.Screen());
         }
     }
 }

@@ -120,6 +120,10 @@ namespace ZaldaTia.Session
 
 		public virtual void ReselectService()
 		{
+			if (deployments.CurrentDeployment == null) {
+				ReselectDeployment();
+				return;
+			}
 			services.UseStateless();
 			Gui.RequestView(services, ViewMode.Modal);
 		}
@@ -422,7 +426,7 @@ namespace ZaldaTia.Session
 			else if (!CheckOSVersion(prod && BLOCK_LOW_VERSION)) {
 				SetState(STATE_INVALID_OS);
 			}
-			else if ((depl.Status & 4) != 0 && (depl.Status & 8) != 0) {
+			else if (depl == null || (depl.Status & 4) != 0 && (depl.Status & 8) != 0) {
 				SetState(STATE_INVALID);
 			}
 			else if ((depl.Status & 1) != 0) {
@@ -565,6 +569,7 @@ namespace ZaldaTia.Session
 
 		private void OnLoggingInRun(ProcessState ps)
 		{
+			ps.StatusText = HealthStrings.session_status_extauth;
 			SetStatusFlag(1);
 			RemoveStatusFlag(8);
 			SetStatusFlag(16);
