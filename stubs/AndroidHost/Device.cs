@@ -20,7 +20,7 @@ namespace Dralavan.Host
     public class Device
     {
         public const string HELP = "commands: screen | tap TEXT | type FIELD TEXT | pick FIELD ITEM | back | push KEY=VALUE... | "
-            + "notifications | open N | browser [USER] | sleep | resume | wait MS | position LAT LON | quit";
+            + "notifications | open N | browser [USER] | sleep | resume | wait MS | position LAT LON | restart | quit";
 
         /// <summary>The Firebase token of this device.</summary>
         public const string FIREBASE_TOKEN = "fcm-host-device-token";
@@ -97,6 +97,7 @@ namespace Dralavan.Host
                 case "resume": AndroidHost.Wake(); result = null; break;
                 case "wait": Pump(int.TryParse(rest, out int ms) ? ms : 1000); return Screen();
                 case "position": result = Position(rest); break;
+                case "restart": Stop(); Start(FileSystem.AppDataDirectory, Servers); result = null; break;
                 default: return HELP;
             }
             Pump();
