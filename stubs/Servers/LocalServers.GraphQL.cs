@@ -467,7 +467,7 @@ namespace Dralavan.Servers
             c["status"] ??= "completed";
             c["sent"] ??= Stamp(DateTimeOffset.Now);
             c["subject"] ??= new JsonObject { ["reference"] = "Patient/" + pid };
-            c["sender"] ??= new JsonObject { ["reference"] = "Practitioner/" + u.Sub, ["display"] = u.Name };
+            c["sender"] ??= new JsonObject { ["reference"] = "Patient/" + pid, ["display"] = u.Username };
             Items("communications").Add(c);
             return new JsonObject { ["success"] = true, ["communication"] = c.DeepClone() };
         }

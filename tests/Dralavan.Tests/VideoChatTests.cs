@@ -117,9 +117,16 @@ namespace Dralavan.Tests
             Device device = OpenChat();
             device.Run("type " + HealthStrings.chat_send_placeholder + " See you at one");
             device.Run("tap " + HealthStrings.chat_send_button);
-            Until(device, () => device.Screen().Contains("See you at one\n      " + HealthStrings.chat_msg_sent));
-            Assert.Equal("See you at one", (string)LoginTests.Servers.ReadStore("communications").AsArray().Last()["payload"][0]["contentString"]);
+            string written = "nurse\n      See you at one\n      " + HealthStrings.chat_msg_sent;
+            Until(device, () => device.Screen().Contains(written));
             Assert.Contains("[" + HealthStrings.chat_send_placeholder + ": ]", device.Screen());
+
+            device.Run("back");
+            device.Run("tap " + HealthStrings.chat_list_title);
+            Assert.Contains(written, device.Run("wait 1000"));
+            JsonNode sent = LoginTests.Servers.ReadStore("communications").AsArray().Last();
+            Assert.Equal("See you at one", (string)sent["payload"][0]["contentString"]);
+            Assert.Null(sent["received"]);
         }
 
         [Fact]

@@ -188,8 +188,7 @@ namespace ZaldaTia.Chat
         {
             if (data?.communication != null && data.success)
             {
-                // The answer is the user's own message, whoever the server names as its sender
-                Messages.Insert(0, data.communication);
+                Messages.Insert(0, Tag(data.communication));
                 NewMessage = null;
             }
         }
