@@ -98,26 +98,40 @@ namespace Dralavan.Tests
         }
 
         [Fact]
-        public void QuestionnaireTaskIsAnsweredSummedUpAndSent()
+        public void QuestionnaireTaskIsAnsweredOverItsPagesSummedUpAndSent()
         {
-            Device device = OpenTasks();
-            Assert.Contains("How do you feel?", device.Run("tap Daily well-being"));
-            device.Run("tap Good");
-            device.Run("tap Did you sleep well?");
-            device.Run("type Pain today (0-10) 3");
+            Device device = HealthMenu();
+            device.Run("tap " + string.Format(HealthStrings.careplan_profile_patient, "Kari Hansen"));
+            device.Run("tap " + HealthStrings.careplan_tasklist_title);
+            Until(device, () => device.Screen().Contains("Diabetes check"));
+            Assert.DoesNotContain("When was it low?", device.Run("tap Diabetes check"));
+            Assert.Contains("When was it low?", device.Run("tap Have you had a low blood sugar?"));
+            device.Run("tap Evening");
+            Assert.Contains("What did you do today?", device.Run("tap Next"));
+            Assert.Contains("When was it low?", device.Run("tap Previous"));
+            device.Run("tap Next");
+            device.Run("tap Took a walk");
+            device.Run("tap Followed the diet");
             device.Run("tap Done");
             Until(device, () => Xamarin.Forms.FormsHost.ShownPage is ZaldaTia.Question.QuestDonePage);
 
-            string summary = device.Run("tap Summary");
-            Assert.Contains("Good", summary);
-            Assert.Contains("True", summary);
+            Assert.Contains("Took a walk, Followed the diet", device.Run("tap Summary"));
             device.Run("back");
             device.Run("tap Send");
-            Until(device, () => device.Screen().Contains(string.Format(HealthStrings.question_send_ok, "Ola Nordmann")));
+            Until(device, () => device.Screen().Contains(string.Format(HealthStrings.question_send_ok, "Kari Hansen")));
 
             var response = LoginTests.Servers.ReadStore("questionnaireResponses").AsArray().Last();
-            Assert.Equal("task-4", (string)response["taskId"]);
-            Assert.Equal("good", (string)response["item"][0]["item"][0]["answer"][0]["valueCoding"]["code"]);
+            Assert.Equal("task-12", (string)response["taskId"]);
+            Assert.Equal("evening", (string)response["item"][0]["item"][1]["answer"][0]["valueCoding"]["code"]);
+            Assert.Equal(new[] { "walk", "diet" },
+                response["item"][1]["item"][0]["answer"].AsArray().Select(a => (string)a["valueCoding"]["code"]).ToArray());
+
+            device.Run("tap OK");
+            device.Run("back");
+            device.Run("tap " + HealthStrings.careplan_profile_title);
+            device.Run("tap " + HealthStrings.history_question_title);
+            Until(device, () => device.Screen().Contains("Diabetes check"));
+            Assert.Contains("Took a walk, Followed the diet", device.Run("tap Diabetes check"));
         }
 
         [Fact]

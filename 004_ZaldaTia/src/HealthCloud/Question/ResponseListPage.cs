@@ -123,6 +123,8 @@ namespace ZaldaTia.Question
                     }
                 } catch (DataNotFoundException) { /* don't do anything in case this throws, substitute for empty string */ }
                 string txt = val == null ? "" : val.ToString();
+                for (ansRoot.NextNode(); ansRoot.HasNode; ansRoot.NextNode())
+                    txt += ", " + ansRoot.GetString("valueCoding/display", "");
                 StackLayout aLayout = new StackLayout() {
                     Orientation = StackOrientation.Horizontal
                 };

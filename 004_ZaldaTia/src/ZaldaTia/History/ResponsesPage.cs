@@ -245,7 +245,7 @@ namespace ZaldaTia.History {
 						} );
 					} else {
 						valueList.Children.Add( new Label() {
-							Text = displayItem.answerText[0],
+							Text = string.Join( ", ", displayItem.answerText ),
 							Style = (Style) Application.Current.Resources["SmallLabelStyle"],
 							Margin = new Thickness( 0, 0, 0, LibStyles.Dims[11] )
 						} );
