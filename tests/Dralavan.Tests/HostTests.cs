@@ -1,9 +1,13 @@
 using System;
 using System.Linq;
 using Android.App;
+using Android.Content;
 using Dralavan.Host;
 using ZaldaTia.Session;
 using VelriRen.App;
+using VelriRen.Data;
+using VelriRen.Droid;
+using VelriRen.Mes;
 using Xamarin.Forms;
 using Xunit;
 
@@ -42,6 +46,20 @@ namespace Dralavan.Tests
             device.Run("resume");
             Assert.True(gui.HasGUI);
             Assert.IsType<DeploymentsPage>(FormsHost.ShownPage);
+        }
+
+        [Fact]
+        public void IntentOfADefinedMessageWithoutExtrasIsSentToItsModule()
+        {
+            Device device = StartUntil<DeploymentsPage>();
+            var app = (DralavanAppDroid)DralavanApp.GetDralavanApp();
+            var meta = new MetaGroupNode("show");
+            meta.PutNode(new MetaItemNode("filter", MetaType.STRING));
+            app.DefineMessage("no.dralavan.app.responder.SHOW_LOG", "debugLog", MesboxController.MES_SHOW_LIST, meta);
+
+            AndroidHost.Deliver(new Intent(AndroidHost.ApplicationContext, typeof(Responder.Droid.MainActivity)) { Action = "no.dralavan.app.responder.SHOW_LOG" });
+            device.Pump(500);
+            Assert.IsType<MesListPage>(FormsHost.ShownPage);
         }
 
         [Fact]

@@ -410,7 +410,7 @@ namespace VelriRen.Droid
             DataGroupNode dataNodes = new DataGroupNode(metaData);
             foreach (MetaNode m in metaData)
             {
-                if (bundle.ContainsKey(m.Name))
+                if (bundle != null && bundle.ContainsKey(m.Name))
                 {
                     if (m is MetaItemNode item)
                     {
