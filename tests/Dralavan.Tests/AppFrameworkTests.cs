@@ -52,6 +52,18 @@ namespace Dralavan.Tests
             }
         }
 
+        private class Gate : Transaction
+        {
+            public readonly TaskCompletionSource<LogEvent> Done = new TaskCompletionSource<LogEvent>();
+            private readonly List<string> log;
+            public Gate(string name, List<string> log) : base(name) { this.log = log; }
+            public override Task<LogEvent> Execute(Logger l)
+            {
+                log.Add(DataName);
+                return Done.Task;
+            }
+        }
+
         private class StatusLog : ITransactionListener
         {
             public readonly List<int> Statuses = new List<int>();
@@ -205,6 +217,33 @@ namespace Dralavan.Tests
             await Task.Delay(50);
             Assert.Equal(new[] { "first", "first", "second" }, order);
             Assert.Equal(0, status.Statuses.Last());
+        }
+
+        [Fact]
+        public async Task TransactionQueuedAfterCancelAllWaitsForTheRunningOneAndATimeoutIsAFailure()
+        {
+            var order = new List<string>();
+            var man = new DataTransMan("data", FLog.GetLogger("trans"));
+            var cancelled = new Gate("cancelled", order);
+            var running = new Gate("running", order);
+
+            man.RunTransaction(cancelled);
+            man.CancelTransactions();
+            man.RunTransaction(running);
+            man.RunTransaction(new Step("queued", order, Transaction.RESULT_OK));
+            cancelled.Done.SetResult(new LogEvent(null, null, "done", Transaction.RESULT_OK));
+            await Task.Delay(50);
+            Assert.Equal(new[] { "cancelled", "running" }, order);
+
+            running.Done.SetResult(new LogEvent(null, null, "done", Transaction.RESULT_OK));
+            await Task.Delay(50);
+            Assert.Equal(new[] { "cancelled", "running", "queued" }, order);
+
+            var timedOut = new Gate("timedOut", order);
+            man.RunTransaction(timedOut);
+            timedOut.Done.SetException(new TaskCanceledException());
+            await Task.Delay(50);
+            Assert.Equal(Transaction.TRANS_ERROR, timedOut.Status & Transaction.TRANS_ERROR);
         }
 
         [Fact]

@@ -100,11 +100,16 @@ namespace Dralavan.Tests
             Assert.Equal(new[] { true, false }, capture.Events.Select(e => e.error));
         }
 
-        private static ModelHandle NewDeviceModel()
+        private class Toggler : IDataUpdateSubscriber
+        {
+            public void OnDataValueUpdate(IModelHandle handle) => handle.SetValueTrans("level", handle.GetInt("level", 0) == 1 ? 2 : 1);
+        }
+
+        private static ModelHandle NewDeviceModel(Logger log = null)
         {
             var device = new MetaGroupNode("Device", MetaNode.CARD_ONE, false, false);
             device.PutNode(new MetaNumberNode("level", 1, 0, 10));
-            var model = new ModelHandle(FLog.GetLogger("model"));
+            var model = new ModelHandle(log ?? FLog.GetLogger("model"));
             model.AddMetaNode(null, device);
             model.InitFromMeta();
             return model;
@@ -134,6 +139,51 @@ namespace Dralavan.Tests
             Assert.Equal(5, model.GetInt("Device/level"));
             Assert.False(model.GetHandle("Device/colour").HasNode);
             Assert.Single(sub.Levels);
+        }
+
+        [Fact]
+        public void FailedUpdatesAreLoggedAndLeaveTheModelOpenForTheNextTransaction()
+        {
+            var log = new Logger("model");
+            var capture = new Capture();
+            log.AddOutput(capture);
+            log.SetLogLevel(Logger.DEBUG);
+            ModelHandle model = NewDeviceModel(log);
+
+            model.StartTransaction();
+            model.SetValue("Device/colour", "red");
+            model.CommitTransaction();
+            Assert.Contains(capture.Events, e => e.error && e.evnt == "A DataTransaction operation failed");
+
+            Assert.Throws<TransactionException>(() => model.SetValueTrans(null, 4));
+            model.SetValueTrans("Device/level", 4);
+            Assert.Equal(4, model.GetInt("Device/level"));
+
+            var toggler = new Toggler();
+            model.AddSubscription("Device", toggler);
+            model.SetValueTrans("Device/level", 2);
+            Assert.Contains(capture.Events, e => e.error && e.evnt.StartsWith("Transaction loop limit exceeded"));
+            model.RemoveSubscription(toggler);
+            model.SetValueTrans("Device/level", 7);
+            Assert.Equal(7, model.GetInt("Device/level"));
+        }
+
+        [Fact]
+        public void RemovedModelHandleHandsItsChildHandlesToItsParent()
+        {
+            ModelHandle model = NewDeviceModel();
+            IModelHandle device = model.GetModelHandle("Device");
+            IModelHandle level = device.GetModelHandle("level");
+            IModelHandle same = model.GetModelHandle(null);
+            IModelHandle inner = same.GetModelHandle("Device");
+
+            model.RemoveModelHandle(device);
+            level.SetValueTrans(null, 6);
+            Assert.Equal(6, model.GetInt("Device/level"));
+
+            model.RemoveModelHandle(same);
+            inner.SetValueTrans("level", 3);
+            Assert.Equal(3, model.GetInt("Device/level"));
         }
 
         [Fact]

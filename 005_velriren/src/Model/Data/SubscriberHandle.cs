@@ -401,10 +401,11 @@ namespace VelriRen.Data.Model
                         foreach (var h in delSubHandle.childHandles)
                         {
                             if (h.Path == null)
-                                h.Path = delSubHandle.Path.ClonePath();
-                            else
+                                h.Path = delSubHandle.Path?.ClonePath();
+                            else if (delSubHandle.Path != null)
                                 h.Path = delSubHandle.Path.CombinePath(h.Path);
 
+                            h.modelParent = owner;
                             childHandles.Add(h);
                         }
                         delSubHandle.childHandles.Clear();

@@ -190,6 +190,9 @@ namespace VelriRen.Data.Model
             }
             LogEvent le = new LogEvent("A DataTransaction operation failed", ex);
             errors.Add(le);
+            if (log != null) {
+              log.Error(le.Event, ex);
+            }
         } }
         return res;
       }
@@ -280,7 +283,12 @@ namespace VelriRen.Data.Model
 
     public override void SetValueTrans(string path, IConvertible value) {
       StartTransaction();
-      SetValue(path, value);
+      try {
+        SetValue(path, value);
+      } catch {
+        CancelTransaction();
+        throw;
+      }
       CommitTransaction();
     }
 

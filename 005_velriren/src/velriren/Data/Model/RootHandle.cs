@@ -91,7 +91,9 @@ namespace VelriRen.Data.Model
 
 
       data.ClearModified();
-      transactions.Dequeue();
+      if (transactions.Count > 0) {
+        transactions.Dequeue();
+      }
       if (log.IsDebug()) {
         log.Debug("Completed execution of $, new queue size #", t.ToString(), transactions.Count);
       }

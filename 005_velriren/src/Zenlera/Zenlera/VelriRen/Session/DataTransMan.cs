@@ -203,7 +203,7 @@ namespace VelriRen.Session
                     this.log.Error("Transaction failed with HttpRequestException", e);
                     log = new LogEvent(null, null, e, "HTTP request failed", 3);
                 }
-                catch (System.Threading.Tasks.TaskCanceledException)
+                catch (System.Threading.Tasks.TaskCanceledException) when (t.tokenSource == null || t.tokenSource.IsCancellationRequested)
                 {
                     log = new LogEvent(null, null, "Cancelled", 1);
                 }
@@ -300,8 +300,8 @@ namespace VelriRen.Session
                         }
                     }
                     
-                    // Here we will be at the head of the queue
-                    if (transQueue.Count > 0) transQueue.Dequeue();
+                    // Here we will be at the head of the queue, unless the queue was cleared while executing
+                    if (transQueue.Count > 0 && transQueue.Peek() == t) transQueue.Dequeue();
 
                     this.log.Debug("Transaction execution done, new queue size #", null, transQueue.Count);
 
