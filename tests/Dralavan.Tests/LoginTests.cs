@@ -1,15 +1,23 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Dralavan.Host;
 using Dralavan.Servers;
+using PeldeVan.OAuth;
 using Responder.Main;
 using VelriRen.App;
 using VelriRen.Data;
+using VelriRen.Data.Model;
+using VelriRen.Log;
 using VelriRen.Session;
+using VelriRen.Util;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 using ZaldaTia;
+using ZaldaTia.Session;
 
 namespace Dralavan.Tests
 {
@@ -99,6 +107,46 @@ namespace Dralavan.Tests
 
             Assert.Equal(authorizeRequests, servers.Requests.Count(r => r.Contains("/openid-connect/auth?")));
             Assert.True(servers.RefreshCount > refreshes);
+        }
+
+        [Fact]
+        public async Task StoredTokenWithoutExpiryIsLoadedAsAValidTokenThatDoesNotExpire()
+        {
+            Device device = StartAtAuthLaunch();
+            LogIn(device);
+            Until(device, () => Main.IsInState(ResponderController.STATE_CONNECTED));
+            device.Stop();
+            SecureStorage.Remove("oidc" + SessionAuth.SEC_TOKEN_EXPIRE); // as a token reply without expires_in leaves it
+
+            var state = new ModelHandle(FLog.GetLogger("auth"));
+            state.InitEmpty();
+            var stored = new OidcSession("oidc", state, FLog.GetLogger("auth"));
+            Assert.True(await stored.LoadCredentials());
+            Assert.Equal(OidcSession.ACCESS_LEVEL_SHORT, stored.AccessLevel);
+            Assert.Equal(DateTimeOffset.MaxValue, stored.Expiration);
+        }
+
+        [Fact]
+        public async Task ServerThatDoesNotAnswerInTimeIsAnErrorForTheListAndTheDescription()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/";
+            var props = new ModelHandle(FLog.GetLogger("depl"));
+            props.InitEmpty();
+            props.SetValueTrans(DeploymentList.CONF_DEPLOYMENT_URL, url);
+            var state = new ModelHandle(FLog.GetLogger("depl"));
+            state.InitEmpty();
+            var list = new DeploymentList(props, state) { RetrieveUrl = url, IsUpToDate = false };
+
+            var listError = new TaskCompletionSource<int>();
+            new GetDeployments(1, list, FLog.GetLogger("depl")) { Timeout = 1, OnError = p => listError.TrySetResult(p.Status) }.Run();
+            Assert.Equal(ProcessState.ERROR, await listError.Task.WaitAsync(TimeSpan.FromSeconds(10)) & ProcessState.ERROR);
+
+            var descDone = new TaskCompletionSource<LogEvent>();
+            new GetDeploymentDesc(2, list, FLog.GetLogger("depl")) { Timeout = 1, OnDone = (p, le) => descDone.TrySetResult(le) }.Run();
+            Assert.True((await descDone.Task.WaitAsync(TimeSpan.FromSeconds(10))).IsError);
+            silent.Stop();
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using VelriRen.App;
 using Xunit;
 using ZaldaTia;
 using ZaldaTia.Careplan;
+using ZaldaTia.Measure;
 using static Dralavan.Tests.LoginTests;
 
 namespace Dralavan.Tests
@@ -95,6 +96,11 @@ namespace Dralavan.Tests
             Until(device, () => device.Screen().Contains(HealthStrings.measure_status_ok));
             device.Run("tap OK");
             Until(device, () => Xamarin.Forms.FormsHost.ShownPage is TasksOfDayPage && TaskList.TodoTasks.Count == 2);
+
+            var measure = (MeasureController)DralavanApp.GetDralavanApp().GetModuleController(MeasureController.MODULE_ID);
+            MeasurementType weight = measure.FindMeasType("29463-7");
+            var entry = new DataEntryPage(new DataEntryVM(measure, MeasureController.DATAENTRY_VIEW, weight));
+            Assert.Equal(string.Format(HealthStrings.measure_manual_header, weight.Label), entry.Title);
         }
 
         [Fact]

@@ -13,8 +13,9 @@ namespace ZaldaTia.Measure {
         /// </summary>
         /// <param name="mc">The ModuleController to use.</param>
         /// <param name="id">The id for this ViewModel.</param>
-        public DataEntryVM(ModuleController mc, String id) : base(mc, id, null) {
-
+        /// <param name="measType">The type of measurement to enter.</param>
+        public DataEntryVM(ModuleController mc, String id, MeasurementType measType) : base(mc, id, null) {
+            MeasType = measType;
         }
     }
 

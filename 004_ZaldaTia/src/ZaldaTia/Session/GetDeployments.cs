@@ -156,7 +156,7 @@ namespace ZaldaTia.Session
 					}
 				} 
 			}
-			catch (TaskCanceledException)
+			catch (TaskCanceledException) when (ct.IsCancellationRequested)
 			{
 				return null;
 			}

@@ -196,7 +196,7 @@ namespace PeldeVan.OAuth
                     SetOff();
                     return false;
                 }
-                accessTokenExpiration = expires == null ? DateTimeOffset.MinValue :
+                accessTokenExpiration = expires == null ? DateTimeOffset.MaxValue :
                     DateTimeOffset.FromUnixTimeSeconds(long.Parse(expires, CultureInfo.InvariantCulture));
                 claims = idToken == null ? null : DecodeClaims(idToken);
                 responseData = new BasicHandle(new DataGroupNode());
