@@ -135,14 +135,14 @@ namespace PeldeVan.Fhir
                 log.Error("GraphQL HTTP error #", null, (int)response.StatusCode);
                 if (response.ReasonPhrase != null)
                 {
-                    result.Error = new LogEvent(null, null, response.ReasonPhrase, 4);
+                    result.Error = new LogEvent(null, null, response.ReasonPhrase, Transaction.RESULT_ERROR);
                 }
                 else
                 {
-                    result.Error = new LogEvent(null, null, "HTTP transaction failed with code " + response.StatusCode.ToString(), 4);
+                    result.Error = new LogEvent(null, null, "HTTP transaction failed with code " + response.StatusCode.ToString(), Transaction.RESULT_ERROR);
                 }
                 result.Error.IsError = true;
-                if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized || response.StatusCode == System.Net.HttpStatusCode.Forbidden) result.Error.Code = 2;
+                if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized || response.StatusCode == System.Net.HttpStatusCode.Forbidden) result.Error.Code = Transaction.RESULT_AUTH_ERROR;
             }
             string resultJson = await response.Content.ReadAsStringAsync();
             if (log.IsLevel(LOG_VERBOSE)) log.Log(LOG_VERBOSE, resultJson);
@@ -160,7 +160,7 @@ namespace PeldeVan.Fhir
             catch (JsonReaderException e)
             {
                 log.Error("Parsing JSON response failed with Exception", e);
-                if (result.Error?.Code != 2) result.Error = new LogEvent(null, null, e, "Invalid JSON response", 4);
+                if (result.Error?.Code != Transaction.RESULT_AUTH_ERROR) result.Error = new LogEvent(null, null, e, "Invalid JSON response", Transaction.RESULT_ERROR);
                 return;
             }
 
@@ -170,7 +170,7 @@ namespace PeldeVan.Fhir
             {
                 if (result.Error == null)
                 {
-                    result.Error = new LogEvent(null, "", null, "", 4);
+                    result.Error = new LogEvent(null, "", null, "", Transaction.RESULT_ERROR);
                 }
                 JArray errArr = (JArray)errors;
                 string authProblem = null;
@@ -199,7 +199,7 @@ namespace PeldeVan.Fhir
                 else
                 {
                     result.Error.Content = "User not authorized";
-                    result.Error.Code = 2;
+                    result.Error.Code = Transaction.RESULT_AUTH_ERROR;
                     if (authProblem != AUTH_ERROR)
                         result.Error.Event = authProblem;
                 }

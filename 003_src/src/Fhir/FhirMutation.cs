@@ -13,7 +13,7 @@ namespace PeldeVan.Fhir
 
         public FhirMutation(string name) : base(name)
         {
-            Cacheable = 0;
+            Cacheable = CACHE_NEVER;
             ErrorMessage = LibStrings.session_error_postdata;
         }
 
@@ -25,7 +25,7 @@ namespace PeldeVan.Fhir
             LogEvent result = response.Error;
             if (result == null)
             {
-                result = new LogEvent(null, null, "Mutation OK", 0);
+                result = new LogEvent(null, null, "Mutation OK", RESULT_OK);
             }
             Timestamp = DateTime.UtcNow.Ticks;
             return result;
@@ -60,7 +60,7 @@ namespace PeldeVan.Fhir
                     data = response.Data[DataName].ToObject<T>();
                     if (logEvent == null)
                     {
-                        logEvent = new LogEvent(null, null, "Mutation response OK", 0);
+                        logEvent = new LogEvent(null, null, "Mutation response OK", RESULT_OK);
                     }
                 }
                 catch (Exception e)
@@ -68,13 +68,13 @@ namespace PeldeVan.Fhir
                     if (logEvent == null)
                     {
                         log.Error("Parsing " + DataName + " response to objects failed with Exception", e);
-                        logEvent = new LogEvent(null, null, null, 4);
+                        logEvent = new LogEvent(null, null, null, RESULT_ERROR);
                     }
                 }
             }
             if (logEvent == null)
             {
-                logEvent = new LogEvent(null, null, "No mutation response", 0);
+                logEvent = new LogEvent(null, null, "No mutation response", RESULT_OK);
             }
             if (queryListener != null)
             {
@@ -90,7 +90,7 @@ namespace PeldeVan.Fhir
 
         public FhirQuery(string name) : base(name)
         {
-            Cacheable = 7;
+            Cacheable = CACHE_ALWAYS;
         }
 
         protected async override Task<LogEvent> ExecuteQuery(Logger log)
@@ -98,7 +98,7 @@ namespace PeldeVan.Fhir
             GraphQLRequest request = CreateRequest();
             request.OperationName = DataName;
             GraphQLResponse response = await ((FhirDataLayer)manager).ExecRequest(request, tokenSource.Token);
-            if (response.Error != null && response.Error.Code == 2)
+            if (response.Error != null && response.Error.Code == RESULT_AUTH_ERROR)
             {
                 return response.Error;
             }
@@ -115,7 +115,7 @@ namespace PeldeVan.Fhir
                     Data = response.Data[DataName].ToObject<T>();
                     if (result == null)
                     {
-                        result = new LogEvent(null, null, "Data retrieved OK", 0);
+                        result = new LogEvent(null, null, "Data retrieved OK", RESULT_OK);
                     }
                 }
                 catch (Exception e)
@@ -123,13 +123,13 @@ namespace PeldeVan.Fhir
                     if (result == null)
                     {
                         log.Error("Parsing " + DataName + " data to objects failed with Exception", e);
-                        result = new LogEvent(null, null, e, "Invalid data - failed parsing", 4);
+                        result = new LogEvent(null, null, e, "Invalid data - failed parsing", RESULT_ERROR);
                     }
                 }
             }
             if (result == null)
             {
-                result = new LogEvent(null, null, "No data", 0);
+                result = new LogEvent(null, null, "No data", RESULT_OK);
             }
             if (queryListener != null)
             {
