@@ -15,6 +15,7 @@ using VelriRen.App;
 using VelriRen.Data;
 using VelriRen.Data.Model;
 using VelriRen.Log;
+using VelriRen.Session;
 
 namespace PeldeVan.OAuth
 {
@@ -90,7 +91,7 @@ namespace PeldeVan.OAuth
 
         public async override Task<LogEvent> DoRefreshAsync()
         {
-            if (!statusFlags.HasFlag(2))
+            if (!statusFlags.HasFlag(SessionState.REF_BASE_INF))
             {
                 return null;
             }
@@ -182,7 +183,7 @@ namespace PeldeVan.OAuth
                     Code = (int)response.StatusCode
                 };
             }
-            if (log.IsLevel(0)) log.Log(0, json);
+            if (log.IsLevel(Logger.LOG_TRACE)) log.Log(Logger.LOG_TRACE, json);
             MemoryStream stream = new MemoryStream(new UTF8Encoding().GetBytes(json));
             dralavanSer.SetRootName("claims");
             ParseResult result = dralavanSer.DeSerialize(new StreamReader(stream));
@@ -214,7 +215,7 @@ namespace PeldeVan.OAuth
             }
             // Success, so merge with main response data
             responseData.MergeNode(result.Data);
-            statusFlags.SetFlag(1);
+            statusFlags.SetFlag(SessionState.SET_ON);
             statusFlags.Commit();
             return null;
         }
