@@ -13,6 +13,7 @@ using VelriRen.UI;
 using VelriRen.UI.Model;
 using VelriRen.Data;
 using VelriRen.Data.Model;
+using VelriRen.Data.Unit;
 using VelriRen.Mes;
 using VelriRen.XF;
 using VelriRen.Util;
@@ -84,7 +85,7 @@ namespace Responder.Main
 
     public ResponderController(DralavanApp app, ModuleDef def) : base(app, def)
     {
-      AccessLevelNeeded = 2;
+      AccessLevelNeeded = OidcSession.ACCESS_LEVEL_SHORT;
       LoggedInState = STATE_CONNECTED;
 
       topBar = new NavLineVM(this, TopBarPage.TOPBAR_VIEW);
@@ -117,7 +118,7 @@ namespace Responder.Main
       IDataHandle stRecord = StateReg.GetHandle("auth");
       if (depl.IsOffline())
       {
-        MockAuth auth = new MockAuth(stRecord, FLog.GetLogger(Log.GetLoggerName() + ".Oidc"), 2)
+        MockAuth auth = new MockAuth(stRecord, FLog.GetLogger(Log.GetLoggerName() + ".Oidc"), OidcSession.ACCESS_LEVEL_SHORT)
         {
           Username = "Demo",
           UserId = "demo",
@@ -230,8 +231,8 @@ namespace Responder.Main
 
     public override void DoLogout()
     {
-      if (IsInState(14))
-        SetState(15);
+      if (IsInState(STATE_LOGGED_IN))
+        SetState(STATE_LOGGING_OUT);
     }
 
     public string GetWebUrl()
@@ -337,7 +338,7 @@ namespace Responder.Main
 
     protected override bool ProcessMessage(DataMessage message)
     {
-      if (message.Id == 12)
+      if (message.Id == MES_NOTIFICATION)
       { 
         currentMessage = message.GetDataHandle();
         if (currentStateId == STATE_CONNECTED)
@@ -352,19 +353,19 @@ namespace Responder.Main
         if (channelId == "no.dralavan.app.responder.alarm3")
         {
           mes.Category = NotificationProtocol.TYPE_ALARM_HI;
-          mes.Priority = 7;
+          mes.Priority = UserMessage.PRI_MAX;
           mes.Content = Strings.notif_channel_alarmhi;
         }
         else if(channelId == "no.dralavan.app.responder.alarm2")
         {
           mes.Category = NotificationProtocol.TYPE_ALARM_MED;
-          mes.Priority = 4;
+          mes.Priority = UserMessage.PRI_MED;
           mes.Content = Strings.notif_channel_alarmmed;
         }
         else
         {
           mes.Category = NotificationProtocol.TYPE_ALARM_LOW;
-          mes.Priority = 4;
+          mes.Priority = UserMessage.PRI_MED;
           mes.Content = Strings.notif_channel_alarmlow;
         }
         App.GetMessageService().AddMessage(mes);
@@ -431,7 +432,7 @@ namespace Responder.Main
       Log.Info("Mutation registerPushSubscription with token $", token);
       Transaction tx = new RegisterPush { Subscription = push };
       tx.SetListener(this);
-      tx.Cacheable = 0;
+      tx.Cacheable = Transaction.CACHE_NEVER;
       dataLayer.RunTransaction(tx);
     }
 
@@ -496,7 +497,7 @@ namespace Responder.Main
       statusForm.Label = LibStrings.app_state_title;
       statusForm.RenderSize = ViewItem.RENDERSIZE_MINIMAL;
 
-      IconItem header = new IconItem(null, "Device/status", 36, null);
+      IconItem header = new IconItem(null, "Device/status", DataUnitManager.UNIT_STATUS_SERVICECAT, null);
       header.Label = LibStrings.app_state_system;
       header.SetIcons(icons);
       statusForm.AddItem(header);
@@ -526,7 +527,7 @@ namespace Responder.Main
 
       statusForm.AddItem(system);
 
-      header = new IconItem(null, "/Main/deployment/statusCat", 36, null);
+      header = new IconItem(null, "/Main/deployment/statusCat", DataUnitManager.UNIT_STATUS_SERVICECAT, null);
       header.Label = HealthStrings.session_deploy_title;
       header.SetIcons(icons);
       statusForm.AddItem(header);
@@ -544,7 +545,7 @@ namespace Responder.Main
 
       statusForm.AddItem(deployment);
 
-      header = new IconItem(null, "/Main/auth/statusCat", 36, null);
+      header = new IconItem(null, "/Main/auth/statusCat", DataUnitManager.UNIT_STATUS_SERVICECAT, null);
       header.Label = HealthStrings.session_service_title;
       header.SetIcons(icons);
       statusForm.AddItem(header);
@@ -573,7 +574,7 @@ namespace Responder.Main
 
       statusForm.AddItem(auth);
 
-      header = new IconItem(null, "Message/notifManager/status", 36, null);
+      header = new IconItem(null, "Message/notifManager/status", DataUnitManager.UNIT_STATUS_SERVICECAT, null);
       header.Label = LibStrings.mesbox_notif_title;
       header.SetIcons(icons);
       statusForm.AddItem(header);
@@ -658,7 +659,7 @@ namespace Responder.Main
         RepeatItem repeat = new RepeatItem(null, "Message/notifManager", "channel", null);
         ViewGroup chVg = new ViewGroup(null,null,null);
         chVg.RenderSize = ViewItem.RENDERSIZE_MINIMAL;
-        IconItem ch2pic = new IconItem(null, "status", 36, "name");
+        IconItem ch2pic = new IconItem(null, "status", DataUnitManager.UNIT_STATUS_SERVICECAT, "name");
         ch2pic.SetIcons(icons);
         chVg.AddItem(ch2pic);
         chVg.AddItem(new ToggleItem(null, "enabled")
@@ -698,12 +699,12 @@ namespace Responder.Main
       statusForm.AddItem(new ActionItem(null, null, null)
       {
         Label = LibStrings.app_state_ossettings,
-        Message = new DataMessageDef(ResponderController.MODULE_ID, 5)
+        Message = new DataMessageDef(ResponderController.MODULE_ID, MES_OSSETTINGS)
       });
       statusForm.AddItem(new ActionItem(null, null, null)
       {
         Label = Strings.mesbox_title,
-        Message = new DataMessageDef("debugLog", 1)
+        Message = new DataMessageDef("debugLog", MesboxController.MES_SHOW_LIST)
       });
       MenuList health = new MenuList(null) { Gui = Gui };
       health.AddItem(new MenuItem(Strings.health_menu_title, HEALTH_VIEW, ViewMode.VIEW));
@@ -711,7 +712,7 @@ namespace Responder.Main
       statusForm.AddItem(new ActionItem(null, null, null)
       {
         Label = HealthStrings.session_deploy_change,
-        Message = new DataMessageDef(ResponderController.MODULE_ID, 10)
+        Message = new DataMessageDef(ResponderController.MODULE_ID, MES_DEPLOYMENTS)
       });
 
       statusForm.DataCon(App.GetStateManager(), null);
