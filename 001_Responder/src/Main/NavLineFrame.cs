@@ -84,8 +84,8 @@ public class NavLineFrame : Frame, IViewGUI
         ImageButton view = new ImageButton
         {
             Source = "bar_logo.png",
-            WidthRequest = LibStyles.Dims[37],
-            HeightRequest = LibStyles.Dims[38],
+            WidthRequest = LibStyles.Dims[AppStyles.NAV_LOGO_WIDTH],
+            HeightRequest = LibStyles.Dims[AppStyles.NAV_LOGO_HEIGHT],
             BackgroundColor = Color.Transparent,
         };
         view.Pressed += StatusPressed;
