@@ -83,7 +83,7 @@ public class AuthLaunchPage : DralavanPage
         {
             Style = (Style) Current.Resources["ClickableAreaStyle"],
             BorderWidth = 0,
-            Padding = (Thickness) LibStyles.Dims[11],
+            Padding = LibStyles.Dims[11],
             StateFlags = ClickableFrame.Flags.Button,
             Content = new Label
             {

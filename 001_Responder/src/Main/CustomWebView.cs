@@ -48,12 +48,12 @@ public class CustomWebView : WebView
             catch (TaskCanceledException)
             {
                 tokenSource = null;
-                return new Log.LogEvent("Web", javaScript, (string) null, 0);
+                return new Log.LogEvent("Web", javaScript, null, 0);
             }
         }
         else
         {
-            return new Log.LogEvent("Web", javaScript, (Exception) null, "Can't EvaluateJavaScript - already in progress", 0);
+            return new Log.LogEvent("Web", javaScript, null, "Can't EvaluateJavaScript - already in progress", 0);
         }
     }
 

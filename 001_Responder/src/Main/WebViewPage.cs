@@ -316,7 +316,7 @@ namespace Responder.Main
       On<Xamarin.Forms.PlatformConfiguration.iOS>()
         .SetUseSafeArea(true);
 
-      if (((IKeyValueStore)((BasicHandle)DralavanApp.GetDralavanApp().GetStateManager()).GetHandle("Device")).GetString("platform").Equals("ios", StringComparison.OrdinalIgnoreCase))
+      if (DralavanApp.GetDralavanApp().GetStateManager().GetHandle("Device").GetString("platform").Equals("ios", StringComparison.OrdinalIgnoreCase))
       {
         var statusLine = new StatusLineFrame();
         AddSubView("statusLine", statusLine);
