@@ -77,13 +77,11 @@ namespace Responder
         }
         protected override void OnSleep()
         {
-            DralavanApp dralavanApp = DralavanApp.GetDralavanApp();
-            dralavanApp.OnGuiSleep();
+            DralavanApp.GetDralavanApp().OnGuiSleep();
         }
         protected override void OnResume()
         {
-            DralavanApp dralavanApp = DralavanApp.GetDralavanApp();
-            dralavanApp.OnGuiResume(this);
+            DralavanApp.GetDralavanApp().OnGuiResume(this);
         }
     }
 }

@@ -247,8 +247,7 @@ namespace Responder.Main
 
     public string GetTokenJson()
     {
-      String pw = auth.GetCredentialString();
-      return pw;
+      return auth.GetCredentialString();
     }
 
     public override void OnDataValueUpdate(IModelHandle data)

@@ -361,8 +361,7 @@ namespace Responder.Main
 
     public async Task<LogEvent> EvalJavaScript(string js)
     {
-      LogEvent le=await browser.CustomJavaScriptAsync(js);
-      return le;
+      return await browser.CustomJavaScriptAsync(js);
     }
 
     public void Reload()
@@ -372,8 +371,7 @@ namespace Responder.Main
 
     void OnNavigating(object sender, WebNavigatingEventArgs e)
     {
-      bool cancel=!model.OnNavigating(e.Url);
-      e.Cancel = cancel;
+      e.Cancel = !model.OnNavigating(e.Url);
     }
 
     void OnNavigated(object sender, WebNavigatedEventArgs e)
