@@ -658,9 +658,9 @@ namespace Responder.Main
         RepeatItem repeat = new RepeatItem(null, "Message/notifManager", "channel", null);
         ViewGroup chVg = new ViewGroup(null,null,null);
         chVg.RenderSize = ViewItem.RENDERSIZE_MINIMAL;
-        IconItem ch2pic = new IconItem(null, "status", DataUnitManager.UNIT_STATUS_SERVICECAT, "name");
-        ch2pic.SetIcons(icons);
-        chVg.AddItem(ch2pic);
+        IconItem channelIcon = new IconItem(null, "status", DataUnitManager.UNIT_STATUS_SERVICECAT, "name");
+        channelIcon.SetIcons(icons);
+        chVg.AddItem(channelIcon);
         chVg.AddItem(new ToggleItem(null, "enabled")
         {
           Label = LibStrings.mesbox_notif_enabled,
