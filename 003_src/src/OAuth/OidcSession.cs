@@ -33,8 +33,8 @@ namespace PeldeVan.OAuth
         ///<summary>the identity provider name (from iss claim)</summary>
         public string IssuerName { get; set; }
 
-        public OidcSession(string nam, IDataHandle stateReg, Logger l) : 
-            base(nam, stateReg, l) {}
+        public OidcSession(string name, IDataHandle stateReg, Logger l) : 
+            base(name, stateReg, l) {}
 
         /// Access levels:<br />
         /// 0 : no session, can't submit transactions<br />
