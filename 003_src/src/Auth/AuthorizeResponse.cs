@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 namespace PeldeVan.Auth
 {
     /// <summary>
-    /// OIDC Authorization _Response
+    /// OIDC Authorization Response
     /// </summary>
     public class AuthorizeResponse
     {
