@@ -104,13 +104,11 @@ namespace Responder.Main
     {
       IDataHandle stRecord = StateReg.GetHandle("deployment");
       confHandle = App.GetPersistentProperties().GetModelHandle(ModuleId, DataNodeType.RECORD);
-      DeploymentList deployments =
-        new DeploymentList(confHandle, stRecord, null)
+      return new DeploymentList(confHandle, stRecord, null)
         {
           RetrieveUrl = confHandle.GetString("deplListUrl", DEPLOYMENTS_URL),
           IsUpToDate = false
         };
-      return deployments;
     }
 
     protected override SessionAuth CreateAuth(ISessionData depl)
@@ -118,13 +116,12 @@ namespace Responder.Main
       IDataHandle stRecord = StateReg.GetHandle("auth");
       if (depl.IsOffline())
       {
-        MockAuth auth = new MockAuth(stRecord, FLog.GetLogger(Log.GetLoggerName() + ".Oidc"), OidcSession.ACCESS_LEVEL_SHORT)
+        return new MockAuth(stRecord, FLog.GetLogger(Log.GetLoggerName() + ".Oidc"), OidcSession.ACCESS_LEVEL_SHORT)
         {
           Username = "Demo",
           UserId = "demo",
           AccessToken = "demo"
         };
-        return auth;
       }
       else
       {
@@ -144,8 +141,7 @@ namespace Responder.Main
       if (sa.IsDemo)
       {
         // Demo mode
-        MockDataLayer layer = new MockDataLayer("FHIRData", FLog.GetLogger(App.DralavanAppId + ".FHIRData"), auth);
-        return layer;
+        return new MockDataLayer("FHIRData", FLog.GetLogger(App.DralavanAppId + ".FHIRData"), auth);
       }
       else
       {
@@ -691,8 +687,7 @@ namespace Responder.Main
 
       FormPage more = new FormPage("more", null, null);
       more.Label = LibStrings.app_state_rawstate;
-      RawDataItem rdi = new RawDataItem(null, "/", true);
-      more.AddItem(rdi);
+      more.AddItem(new RawDataItem(null, "/", true));
       statusForm.AddItem(more);
 
       statusForm.AddItem(new ActionItem(null, null, null)
