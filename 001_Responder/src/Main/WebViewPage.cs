@@ -238,9 +238,9 @@ namespace Responder.Main
       }
     }
 
-    public void SetPushJson(string token)
+    public void SetPushJson(string json)
     {
-      pushJson = token;
+      pushJson = json;
       if (hasSession && page != null)
       {
         SendPushToken();
