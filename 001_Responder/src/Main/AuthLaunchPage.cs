@@ -162,9 +162,9 @@ public class AuthLaunchPage : DralavanPage
         SetViewModel(vm);
     }
 
-    public override void SetViewModel(DralavanViewModel tvm)
+    public override void SetViewModel(DralavanViewModel vm)
     {
-        authLaunch = (AuthLaunchVM) tvm;
+        authLaunch = (AuthLaunchVM) vm;
         deviceName.Text = authLaunch.DeviceName;
 
         Refresh();
