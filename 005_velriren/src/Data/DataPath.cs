@@ -50,7 +50,7 @@ namespace VelriRen.Data
                 bool topMeta = (Flags & PathFlags.Instance) == 0;
                 while (node.Parent != null)
                 {
-                    if (topMeta && node.Meta != null && node.Meta.Cardinality == 5)
+                    if (topMeta && node.Meta != null && node.Meta.Cardinality == MetaNode.CARD_INSTANCE)
                     {
                         break;
                     }

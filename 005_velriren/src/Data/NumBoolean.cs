@@ -35,7 +35,7 @@ namespace VelriRen.Data
             {
                 throw new ExprEvaluationException("Missing number (null) for comparison operator");
             }
-            if ((int)val.GetTypeCode() >= 5 && (int)val.GetTypeCode() <= 15) // Sweet hack
+            if (val.GetTypeCode() >= TypeCode.SByte && val.GetTypeCode() <= TypeCode.Decimal)
             {
                 return val.ToDouble(CultureInfo.InvariantCulture);
             }

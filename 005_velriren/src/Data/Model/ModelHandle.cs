@@ -17,14 +17,14 @@ namespace VelriRen.Data.Model {
         protected IDictionary<string, FileInfo> instanceFiles;
 
         public ModelHandle() {
-            metaData = new MetaGroupNode("model", 1);
-            MetaGroupNode defNode = new MetaGroupNode("", 5);
+            metaData = new MetaGroupNode("model", MetaNode.CARD_ONE);
+            MetaGroupNode defNode = new MetaGroupNode("", MetaNode.CARD_INSTANCE);
             metaData.PutNode(defNode);
             data = new DataGroupNode(metaData);
         }
         public ModelHandle(Logger logger, int queueSize = 32) : base(logger, queueSize) {
-            metaData = new MetaGroupNode("model", 1);
-            MetaGroupNode defNode = new MetaGroupNode("", 5);
+            metaData = new MetaGroupNode("model", MetaNode.CARD_ONE);
+            MetaGroupNode defNode = new MetaGroupNode("", MetaNode.CARD_INSTANCE);
             metaData.PutNode(defNode);
             data = new DataGroupNode(metaData);
         }
@@ -53,7 +53,7 @@ namespace VelriRen.Data.Model {
             if(contextNodes != null) {
                 throw new TransactionException("Can't AddMetaInstance to initialized DataModel");
             }
-            if((instanceMeta.Cardinality & 4) == 0) {
+            if((instanceMeta.Cardinality & MetaNode.CARD_FLAG_INSTANCE) == 0) {
                 throw new TransactionException("Meta added by AddMetaInstance must be defined as INSTANCE");
             }
             metaData.PutNode(instanceMeta);

@@ -53,7 +53,7 @@ namespace VelriRen.Data.Node
                 {
                     foreach (MetaNode m in meta)
                     {
-                        if (m.Cardinality != 2)
+                        if (m.Cardinality != MetaNode.CARD_ZERO_OR_MORE)
                         {
                             int count = GetChildCount(m.Name);
                             if (m.IsRequired() && count == 0)
@@ -223,7 +223,7 @@ namespace VelriRen.Data.Node
         public IGroupNode GetRoot() //return current root of node (so that traverser should know everything)
         {
             IGroupNode result = this;
-            while(result.Parent != null && result.Meta?.Cardinality != 5) //Don't step over MetaGroup with cardinality EXTERNAL (e.g., DataObject)
+            while(result.Parent != null && result.Meta?.Cardinality != MetaNode.CARD_INSTANCE) //Don't step over MetaGroup with cardinality EXTERNAL (e.g., DataObject)
             {
                 result = result.Parent;
             }
@@ -308,7 +308,7 @@ namespace VelriRen.Data.Node
                     {
                         if (mgn.AllowUnknown)
                         {
-                            if (dropUnknown == 2) // U)drop
+                            if (dropUnknown == MetaNode.UNKNOWN_DROP_ALL) // U)drop
                                 RemoveAt(i);
                             else if(node.GetGroupNode() == null)
                                 node.Meta = null;
@@ -317,7 +317,7 @@ namespace VelriRen.Data.Node
                         }
                         else
                         {
-                            if (dropUnknown == 0) // ?)exception
+                            if (dropUnknown == MetaNode.UNKNOWN_ERROR) // ?)exception
                                 throw new DataRestrictionException(UNKNOWN_EX);
                             else
                                 RemoveAt(i); // K)drop
