@@ -14,7 +14,7 @@ namespace VelriRen.Data
 
 		public void OnDataValueUpdate(IModelHandle handle)
 		{
-			((IDataHandle)modelHandle).StartTransaction(this, null);
+			modelHandle.StartTransaction(this, null);
 			if (Process(modelHandle, handle))
 				modelHandle.CommitTransaction();
 			else

@@ -61,7 +61,7 @@ namespace VelriRen.Data.Model {
         protected void InitHandle() {
             if(contextNodes == null) {
                 data.ClearModified();
-                contextNodes = new IDataNode[] { ((IDataNode)data).GetGroupNode("") };
+                contextNodes = new IDataNode[] { data.GetGroupNode("") };
                 index = 0;
             }
         }
@@ -151,9 +151,9 @@ namespace VelriRen.Data.Model {
         public void WriteToFile(string instanceName, FileInfo file) {
             IGroupNode instGroup;
             if(instanceName == null) {
-                instGroup = ((IDataNode)data).GetGroupNode("");
+                instGroup = data.GetGroupNode("");
             } else {
-                instGroup = ((IDataNode)data).GetGroupNode(instanceName);
+                instGroup = data.GetGroupNode(instanceName);
             }
             if(instGroup == null) {
                 log.Warn("No data instance found with name $", instanceName, 0);
@@ -284,7 +284,7 @@ namespace VelriRen.Data.Model {
             log.Info("Copy values from model");
             DataTransaction trans = new DataTransaction(this, subscriber, onDone, true);
             IList<IDataNode> instances = new List<IDataNode>();
-            ((IDataNode)source.data).GetChildNodes(instances, instance);
+            source.data.GetChildNodes(instances, instance);
             foreach(IDataNode node in instances) {
                 MergeNodes mergeCmd = new MergeNodes(data, node, true);
                 mergeCmd.CloneNodes = true;

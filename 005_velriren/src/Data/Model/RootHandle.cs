@@ -153,7 +153,7 @@ namespace VelriRen.Data.Model
     /// <param name="contextPath">Path to the parent of the Provider config node</param>
     public void AddDataProvider(DataProvider provider, string contextPath) {
       string name = provider.Name;
-      IDataPath path = ((IDataPath)new DataPath(contextPath)).GetChildPath(name);
+      IDataPath path = new DataPath(contextPath).GetChildPath(name);
       IModelHandle handle = GetModelHandle(path.ToString(), DataNodeType.GROUP);
 
       if (providers == null) {
