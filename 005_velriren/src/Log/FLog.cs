@@ -167,7 +167,7 @@ namespace VelriRen.Log
             defaultLogger.Log(module, level, category, evnt, content, code);
         }
 
-        public static void error(string module, int level, string category, string evnt, Exception e, string content = null, int code = 0)
+        public static void Error(string module, int level, string category, string evnt, Exception e, string content = null, int code = 0)
         {
             defaultLogger.Error(module, level, category, evnt, e, content, code);
         }
