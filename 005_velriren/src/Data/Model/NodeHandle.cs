@@ -166,13 +166,13 @@ namespace VelriRen.Data.Model
     protected class DataTransaction : HandleTransaction
     {
       internal List<ITransaction> updates;
-      private readonly bool internl;
+      private readonly bool intern;
       private int UnknownDataPolicy;
       IList<LogEvent> errors;
 
-      internal DataTransaction(NodeHandle handle, IDataUpdateSubscriber owner, Action<bool> callback, bool internl)
+      internal DataTransaction(NodeHandle handle, IDataUpdateSubscriber owner, Action<bool> callback, bool intern)
                                           : base(handle, owner, callback) {
-        this.internl = internl;
+        this.intern = intern;
         updates = new List<ITransaction>();
       }
 

@@ -6,7 +6,7 @@ namespace VelriRen.Data.Node
     {
         private readonly IGroupNode target;
         private readonly IDataNode newNode;
-        private bool internl;
+        private bool intern;
         private int unknownPolicy;
 
         public AddNode(IGroupNode target, IDataNode newNode, int unknownPolicy = 0)
@@ -18,7 +18,7 @@ namespace VelriRen.Data.Node
 
         public TransactionResult Execute(Logger log = null)
         {
-            target.AddNode(newNode, this.internl, unknownPolicy);
+            target.AddNode(newNode, this.intern, unknownPolicy);
             return TransactionResult.NODE;
         }
     }

@@ -10,7 +10,7 @@ namespace VelriRen.Data.Node
         private readonly String nodeName;
         private readonly String predicate;
         private readonly String newName;
-        private bool internl;
+        private bool intern;
 
         public ChangeNodeName(IGroupNode target, String nodeName, String predicate, String newName)
         {
@@ -34,7 +34,7 @@ namespace VelriRen.Data.Node
             {
                 if (result[0].Meta != null) //first item decides meta status
                     throw new DataRestrictionException("Can't change name of node which has MetaNode");
-                target.RemoveNodes(nodeName, pred, internl);
+                target.RemoveNodes(nodeName, pred, intern);
                 foreach(IDataNode old in result)
                 {
                     if(old.GetGroupNode() != null)

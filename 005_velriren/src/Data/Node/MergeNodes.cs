@@ -11,7 +11,7 @@ namespace VelriRen.Data.Node
     {
         private readonly IGroupNode target;
         private readonly IDataNode newNode;
-        protected bool internl;
+        protected bool intern;
 
         public bool CloneNodes { get; set; }
 
@@ -19,11 +19,11 @@ namespace VelriRen.Data.Node
         /// Constructor from target node to merge into
         /// and a new DataNode to adopt.
         /// </summary>
-        public MergeNodes(IGroupNode target, IDataNode newNode, bool internl = false)
+        public MergeNodes(IGroupNode target, IDataNode newNode, bool intern = false)
         {
             this.target = target;
             this.newNode = newNode;
-            this.internl = internl;
+            this.intern = intern;
             if (newNode.Meta != null)
             {
                 this.CloneNodes = true;
@@ -53,7 +53,7 @@ namespace VelriRen.Data.Node
             // and number in either list is greater than one.
             if (infoNode != null && infoNode.IsMultiple())
             {
-                if (infoNode.ReadOnly && !internl)
+                if (infoNode.ReadOnly && !intern)
                 {
                     throw new DataRestrictionException("Attempt to modify read-only DataNode");
                 }
@@ -77,7 +77,7 @@ namespace VelriRen.Data.Node
                     IValueNode newValue = newNodes[i].GetValueNode();
                     if (currValue != null && newValue != null)
                     {
-                        currValue.SetValue(newValue.Value, internl);
+                        currValue.SetValue(newValue.Value, intern);
                     }
                     else // data types not compatible
                     {
@@ -110,7 +110,7 @@ namespace VelriRen.Data.Node
             else if (currChild.Count == 0 && newNodes.Count == 1)
             {
                 IDataNode newNode = (this.CloneNodes ? CloneNode(newNodes[0]) : newNodes[0]);
-                target.AddNode(newNode, internl);
+                target.AddNode(newNode, intern);
                 return TransactionResult.NODE;
             }
             else if (currChild.Count == 1 && newNodes.Count == 1)
@@ -120,7 +120,7 @@ namespace VelriRen.Data.Node
                 IValueNode newValue = newNodes[0].GetValueNode();
                 if (currValue != null && newValue != null)
                 {
-                    currValue.SetValue(newValue.Value, internl);
+                    currValue.SetValue(newValue.Value, intern);
                     result = TransactionResult.VALUE;
                 }
                 else if (currValue == null && newValue == null)

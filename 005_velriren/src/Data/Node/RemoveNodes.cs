@@ -11,14 +11,14 @@ namespace VelriRen.Data.Node
         private readonly IGroupNode target;
         private IDataPath remPath;
         private DataNodeType nodeType;
-        private bool internl;
+        private bool intern;
 
-        public RemoveNodes(IGroupNode target, IDataPath path, DataNodeType type = DataNodeType.NONE, bool internl = false)
+        public RemoveNodes(IGroupNode target, IDataPath path, DataNodeType type = DataNodeType.NONE, bool intern = false)
         {
             this.target = target;
             this.remPath = path;
             this.nodeType = type;
-            this.internl = internl;
+            this.intern = intern;
         }
 
         public TransactionResult Execute(Logger log = null)
@@ -65,7 +65,7 @@ namespace VelriRen.Data.Node
                 var exprParser = new ExprParser();
                 predicate = exprParser.Parse(pred, null, null);
             }
-            group.RemoveNodes(name, predicate, internl);
+            group.RemoveNodes(name, predicate, intern);
             if (group.IsModified)
             {
                 return TransactionResult.NODE;

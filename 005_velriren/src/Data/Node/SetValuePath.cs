@@ -15,7 +15,7 @@ namespace VelriRen.Data.Node
         private readonly IDataPath targetPath;
         private readonly IConvertible value;
         private readonly IList<IConvertible> values;
-        private bool internl;
+        private bool intern;
         private ExprParser parser;
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace VelriRen.Data.Node
             {
                 if (pred == null)
                 {
-                    target.AddNode(new DataValueNode(name, value), internl);
+                    target.AddNode(new DataValueNode(name, value), intern);
                     return TransactionResult.NODE;
                 }
                 else
@@ -101,7 +101,7 @@ namespace VelriRen.Data.Node
                 IValueNode existing = matchingEntries[0].GetValueNode();
                 if (existing != null)
                 {
-                    existing.SetValue(value, internl);
+                    existing.SetValue(value, intern);
                     if (existing.IsModified)
                     {
                         return TransactionResult.VALUE;
@@ -123,8 +123,8 @@ namespace VelriRen.Data.Node
                         throw new DataRestrictionException("Attempt to set value in group node");
                     }
                 }
-                target.RemoveNodes(name, null, internl);
-                target.AddNode(new DataValueNode(name, value), internl);
+                target.RemoveNodes(name, null, intern);
+                target.AddNode(new DataValueNode(name, value), intern);
                 return TransactionResult.NODE;
             }
         }
@@ -135,7 +135,7 @@ namespace VelriRen.Data.Node
             if (target.GroupMeta != null)
             {
                 MetaGroupNode parntMeta = target.GroupMeta;
-                if (parntMeta.ReadOnly && !internl)
+                if (parntMeta.ReadOnly && !intern)
                 {
                     throw new DataRestrictionException("Attempt to modify read-only DataNode");
                 }
@@ -154,7 +154,7 @@ namespace VelriRen.Data.Node
             {
                 if (infoNode.IsMultiple() && (infoNode is MetaItemNode))
                 {
-                    if (infoNode.ReadOnly && !internl)
+                    if (infoNode.ReadOnly && !intern)
                     {
                         throw new DataRestrictionException("Attempt to modify read-only DataNode");
                     }
@@ -184,7 +184,7 @@ namespace VelriRen.Data.Node
                 for (int i = 0; i < matchingEntries.Count; i++)
                 {
                     IValueNode itm = matchingEntries[i].GetValueNode();
-                    itm.SetValue(values[i], internl);
+                    itm.SetValue(values[i], intern);
                     if (itm.IsModified)
                     {
                         valuesModified = true;
@@ -203,7 +203,7 @@ namespace VelriRen.Data.Node
                 target.RemoveNodes(name, null, true);
                 foreach (IConvertible val in values)
                 {
-                    target.AddNode(new DataValueNode(name, val), internl);
+                    target.AddNode(new DataValueNode(name, val), intern);
                 }
                 if (!target.IsModified)
                 {
@@ -239,7 +239,7 @@ namespace VelriRen.Data.Node
                     return SetValueImpl(target, name, predicate);
                 }
             }
-            IList<IDataNode> children = target.GetOrCreateNodes(name, predicate, path.MoreLeft(), internl);
+            IList<IDataNode> children = target.GetOrCreateNodes(name, predicate, path.MoreLeft(), intern);
             if (children.Count == 0)
             {
                 return TransactionResult.NONE;

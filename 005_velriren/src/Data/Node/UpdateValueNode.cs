@@ -10,18 +10,18 @@ namespace VelriRen.Data.Node
     {
         private readonly IValueNode target;
         private readonly IConvertible value;
-        private bool internl;
+        private bool intern;
 
-        public UpdateValueNode(IValueNode target, IConvertible value, bool internl = false)
+        public UpdateValueNode(IValueNode target, IConvertible value, bool intern = false)
         {
             this.target = target;
             this.value = value;
-            this.internl = internl;
+            this.intern = intern;
         }
 
         public TransactionResult Execute(Logger log = null)
         {
-            target.SetValue(value, internl);
+            target.SetValue(value, intern);
             if (target.IsModified)
             {
                 return TransactionResult.VALUE;
