@@ -236,7 +236,7 @@ namespace VelriRen.Data.Model
             }
         }
 
-        protected SubscriberHandle MakeSubHandle(string path, IDataUpdateSubscriber sub, string subPath, string pred, DataNodeType cr)
+        protected SubscriberHandle MakeSubHandle(string path, IDataUpdateSubscriber sub, string subPath, string pred, DataNodeType createNode)
         {
             SubscriberHandle h;
             var nodes = GetDataNodes(path);
@@ -264,7 +264,7 @@ namespace VelriRen.Data.Model
                 if (h.subPred.DataType != MetaType.BOOLEAN)
                     throw new ExprParserException("predicate must be boolean expression");
             }
-            var t = new AddSubHandle(this, h, cr);
+            var t = new AddSubHandle(this, h, createNode);
             DoTransaction(t);
             return h;
         }

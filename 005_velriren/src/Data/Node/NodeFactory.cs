@@ -118,24 +118,24 @@ namespace VelriRen.Data.Node
                         {
                             // If any one of these is modified, clone them all
                             bool cloneAll = false;
-                            foreach (IDataNode xdupe in dupes)
+                            foreach (IDataNode dupe in dupes)
                             {
-                                if (xdupe.IsModified)
+                                if (dupe.IsModified)
                                 {
                                     cloneAll = true;
                                 }
                             }
                             if (cloneAll)
                             {
-                                foreach (IDataNode jdupe in dupes)
+                                foreach (IDataNode dupe in dupes)
                                 {
-                                    if (jdupe.GetValueNode() != null)
+                                    if (dupe.GetValueNode() != null)
                                     {
-                                        child.Add(CloneValue(jdupe.GetValueNode(), jdupe.Name));
+                                        child.Add(CloneValue(dupe.GetValueNode(), dupe.Name));
                                     }
                                     else
                                     {
-                                        child.Add(CloneGroup(jdupe.GetGroupNode(), jdupe.Name));
+                                        child.Add(CloneGroup(dupe.GetGroupNode(), dupe.Name));
                                     }
                                 }
                             }

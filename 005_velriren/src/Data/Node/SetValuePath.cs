@@ -134,12 +134,12 @@ namespace VelriRen.Data.Node
             MetaNode infoNode = null;
             if (target.GroupMeta != null)
             {
-                MetaGroupNode parntMeta = target.GroupMeta;
-                if (parntMeta.ReadOnly && !intern)
+                MetaGroupNode parentMeta = target.GroupMeta;
+                if (parentMeta.ReadOnly && !intern)
                 {
                     throw new DataRestrictionException("Attempt to modify read-only DataNode");
                 }
-                infoNode = parntMeta.GetNode(name);
+                infoNode = parentMeta.GetNode(name);
             }
             IList<IDataNode> matchingEntries = new List<IDataNode>();
             target.GetChildNodes(matchingEntries, name);
