@@ -265,8 +265,8 @@ namespace VelriRen.Data.Model
       try {
         if (processors.ContainsKey(proc.Id)) {
           log.Warn("Duplicate DataProcessor $", proc.Id);
-          DataProcessor remv = processors[proc.Id];
-          RemoveSubscription(remv);
+          DataProcessor removed = processors[proc.Id];
+          RemoveSubscription(removed);
           processors.Remove(proc.Id);
         }
         processors.Add(proc.Id, proc);
@@ -286,41 +286,41 @@ namespace VelriRen.Data.Model
 
 
     public void AddProcessor(DataProcessor proc, IList<string> subscrPaths, string contextPath=null) {
-      IModelHandle handl = null;
+      IModelHandle handle = null;
 
       if (contextPath != null) {
-        handl = GetModelHandle(contextPath, DataNodeType.GROUP);
+        handle = GetModelHandle(contextPath, DataNodeType.GROUP);
       }
-      if (handl != null) {
-        proc.modelHandle = handl;
+      if (handle != null) {
+        proc.modelHandle = handle;
       } else {
         proc.modelHandle = this;
       }
 
-      IList<IDataPath> subscPaths = new List<IDataPath>();
+      IList<IDataPath> dataPaths = new List<IDataPath>();
       foreach (var p in subscrPaths) {
-        subscPaths.Add(new DataPath(p));
+        dataPaths.Add(new DataPath(p));
       }
-      AddProcessor(proc, null, subscPaths);
+      AddProcessor(proc, null, dataPaths);
     }
 
 
     public void AddProcessor(string id, string contextPath, string expr) {
-      IModelHandle handl = null;
+      IModelHandle handle = null;
 
       if (contextPath != null) {
-        handl = GetModelHandle(contextPath, DataNodeType.GROUP);
+        handle = GetModelHandle(contextPath, DataNodeType.GROUP);
       }
       int i = expr.IndexOf('=');
       if (i==-1) {
         throw new ExprParserException("Not a valid expression, must have '='", 0);
       }
-      string restName = expr.Substring(0, i);
-      string restValues = expr.Substring(i+1);
-      ExprNode eres = parser.Parse(restValues.TrimStart(), handl);
-      ExprProcessor exprProc = new ExprProcessor(id, restName.TrimEnd(), eres);
-      if (handl != null) {
-        exprProc.modelHandle = handl;
+      string resultPath = expr.Substring(0, i);
+      string exprText = expr.Substring(i+1);
+      ExprNode expression = parser.Parse(exprText.TrimStart(), handle);
+      ExprProcessor exprProc = new ExprProcessor(id, resultPath.TrimEnd(), expression);
+      if (handle != null) {
+        exprProc.modelHandle = handle;
       } else {
         exprProc.modelHandle = this;
       }
@@ -329,21 +329,21 @@ namespace VelriRen.Data.Model
 
 
     public void AddProcessor(string id, string contextPath, string objNode, string expr) {
-      IModelHandle handl = null;
+      IModelHandle handle = null;
 
       if (contextPath != null) {
-        handl = GetModelHandle(contextPath, DataNodeType.GROUP);
+        handle = GetModelHandle(contextPath, DataNodeType.GROUP);
       }
       int i = expr.IndexOf('=');
       if (i==-1) {
         throw new ExprParserException("Not a valid expression, must have '='", 0);
       }
-      string restName = expr.Substring(0, i);
-      string restValues = expr.Substring(i+1);
-      ExprNode eres = parser.Parse(restValues.TrimStart(), handl);
-      ExprProcessor exprProc = new ExprProcessor(id, objNode, restName.TrimEnd(), eres);
-      if (handl != null) {
-        exprProc.modelHandle = handl;
+      string resultPath = expr.Substring(0, i);
+      string exprText = expr.Substring(i+1);
+      ExprNode expression = parser.Parse(exprText.TrimStart(), handle);
+      ExprProcessor exprProc = new ExprProcessor(id, objNode, resultPath.TrimEnd(), expression);
+      if (handle != null) {
+        exprProc.modelHandle = handle;
       } else {
         exprProc.modelHandle = this;
       }
