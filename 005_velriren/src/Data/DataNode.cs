@@ -12,7 +12,7 @@ namespace VelriRen.Data
         public const string READONLY_EX = "Node is read only";
         public const string UNKNOWN_EX = "Node is not defined by the meta data";
         public const string NODEMETA_EX = "Node to add already has meta data";
-        public const string CARDINALTY_EX = "Meta data allows only one node with this name";
+        public const string CARDINALITY_EX = "Meta data allows only one node with this name";
 
         public string Name { get; protected set; }
 

@@ -368,7 +368,7 @@ namespace VelriRen.Data.Node
                     return;
                 }
                 if(!m.IsMultiple() && GetChildCount(node.Name) > 0)
-                    throw new DataRestrictionException(CARDINALTY_EX);
+                    throw new DataRestrictionException(CARDINALITY_EX);
                 IGroupNode grp = node.GetGroupNode();
                 if (grp != null && m is MetaGroupNode)
                     grp.SetMeta((MetaGroupNode)m, dropUnknown);
