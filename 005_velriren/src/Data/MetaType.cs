@@ -7,13 +7,13 @@ namespace VelriRen.Data
 	{
 		public delegate IConvertible ConvertDelegate(IConvertible val);
 
-		private readonly TypeCode ic;
-		public TypeCode Code => ic;
+		private readonly TypeCode code;
+		public TypeCode Code => code;
 		public ConvertDelegate Convert;
 
 		public MetaDataType(TypeCode c, ConvertDelegate con)
 		{
-			ic = c;
+			code = c;
 			Convert = con;
 		}
 
