@@ -22,8 +22,8 @@ namespace VelriRen.Data
 
     }
 
-    // A lightweight model def, where divine nodes are not inclided. Use for publication of a model
-    // identifying information but not the actual divine model.
+    // A lightweight model def, where data nodes are not included. Use for publication of a model
+    // identifying information but not the actual data model.
     public class DataMessageDef
     {
         public readonly string Address;

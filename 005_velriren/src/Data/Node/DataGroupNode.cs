@@ -308,7 +308,7 @@ namespace VelriRen.Data.Node
                     {
                         if (mgn.AllowUnknown)
                         {
-                            if (dropUnknown == MetaNode.UNKNOWN_DROP_ALL) // U)drop
+                            if (dropUnknown == MetaNode.UNKNOWN_DROP_ALL)
                                 RemoveAt(i);
                             else if(node.GetGroupNode() == null)
                                 node.Meta = null;
@@ -317,10 +317,10 @@ namespace VelriRen.Data.Node
                         }
                         else
                         {
-                            if (dropUnknown == MetaNode.UNKNOWN_ERROR) // ?)exception
+                            if (dropUnknown == MetaNode.UNKNOWN_ERROR)
                                 throw new DataRestrictionException(UNKNOWN_EX);
                             else
-                                RemoveAt(i); // K)drop
+                                RemoveAt(i);
                         }
                         continue;
                     }
