@@ -17,14 +17,14 @@ namespace VelriRen.Data.Model {
         protected IDictionary<string, FileInfo> instanceFiles;
 
         public ModelHandle() {
-            metaData = new MetaGroupNode("model", 1);
-            MetaGroupNode defNode = new MetaGroupNode("", 5);
+            metaData = new MetaGroupNode("model", MetaNode.CARD_ONE);
+            MetaGroupNode defNode = new MetaGroupNode("", MetaNode.CARD_INSTANCE);
             metaData.PutNode(defNode);
             data = new DataGroupNode(metaData);
         }
         public ModelHandle(Logger logger, int queueSize = 32) : base(logger, queueSize) {
-            metaData = new MetaGroupNode("model", 1);
-            MetaGroupNode defNode = new MetaGroupNode("", 5);
+            metaData = new MetaGroupNode("model", MetaNode.CARD_ONE);
+            MetaGroupNode defNode = new MetaGroupNode("", MetaNode.CARD_INSTANCE);
             metaData.PutNode(defNode);
             data = new DataGroupNode(metaData);
         }
@@ -53,7 +53,7 @@ namespace VelriRen.Data.Model {
             if(contextNodes != null) {
                 throw new TransactionException("Can't AddMetaInstance to initialized DataModel");
             }
-            if((instanceMeta.Cardinality & 4) == 0) {
+            if((instanceMeta.Cardinality & MetaNode.CARD_FLAG_INSTANCE) == 0) {
                 throw new TransactionException("Meta added by AddMetaInstance must be defined as INSTANCE");
             }
             metaData.PutNode(instanceMeta);
@@ -61,7 +61,7 @@ namespace VelriRen.Data.Model {
         protected void InitHandle() {
             if(contextNodes == null) {
                 data.ClearModified();
-                contextNodes = new IDataNode[] { ((IDataNode)data).GetGroupNode("") };
+                contextNodes = new IDataNode[] { data.GetGroupNode("") };
                 index = 0;
             }
         }
@@ -151,9 +151,9 @@ namespace VelriRen.Data.Model {
         public void WriteToFile(string instanceName, FileInfo file) {
             IGroupNode instGroup;
             if(instanceName == null) {
-                instGroup = ((IDataNode)data).GetGroupNode("");
+                instGroup = data.GetGroupNode("");
             } else {
-                instGroup = ((IDataNode)data).GetGroupNode(instanceName);
+                instGroup = data.GetGroupNode(instanceName);
             }
             if(instGroup == null) {
                 log.Warn("No data instance found with name $", instanceName, 0);
@@ -284,7 +284,7 @@ namespace VelriRen.Data.Model {
             log.Info("Copy values from model");
             DataTransaction trans = new DataTransaction(this, subscriber, onDone, true);
             IList<IDataNode> instances = new List<IDataNode>();
-            ((IDataNode)source.data).GetChildNodes(instances, instance);
+            source.data.GetChildNodes(instances, instance);
             foreach(IDataNode node in instances) {
                 MergeNodes mergeCmd = new MergeNodes(data, node, true);
                 mergeCmd.CloneNodes = true;
