@@ -128,8 +128,8 @@ namespace Responder.Droid
             dralavanApp.SetAppService(new NetworkManager(c));
             dralavanApp.SetSoundManager(new SoundManager(c));
 
-            int carColor = Android.Graphics.Color.Argb(255, 2, 54, 32).ToArgb();
-            BrowserService bServ = new BrowserService(carColor);
+            int toolbarColor = Android.Graphics.Color.Argb(255, 2, 54, 32).ToArgb();
+            BrowserService bServ = new BrowserService(toolbarColor);
             dralavanApp.SetAppService(bServ);
 
             // start up
