@@ -79,8 +79,8 @@ namespace VelriRen.Droid
             }
             builder.SetShowTitle(true);
             builder.SetUrlBarHidingEnabled(true);
-            var customTabsIntnt = builder.Build();
-            customTabsIntnt.Intent.AddFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTop);
+            var customTabsIntent = builder.Build();
+            customTabsIntent.Intent.AddFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTop);
 
             Action<string> callback = null;
             callback = response =>
@@ -92,7 +92,7 @@ namespace VelriRen.Droid
             Callbacks = null;
             Callbacks += callback;
 
-            customTabsIntnt.LaunchUrl(activity, Android.Net.Uri.Parse(url));
+            customTabsIntent.LaunchUrl(activity, Android.Net.Uri.Parse(url));
 
             return task.Task;
         }
