@@ -42,8 +42,8 @@ namespace Droid.Renderers
                     using (RectF rect = new RectF(borderHalfWidth, borderHalfWidth, canvas.Width - borderHalfWidth, canvas.Height - borderHalfWidth))
                     {
 
-                        var cournerRadius = Android.App.Application.Context.ToPixels(Element.CornerRadius);
-                        path.AddRoundRect(rect, cournerRadius, cournerRadius, direction);
+                        var cornerRadius = Android.App.Application.Context.ToPixels(Element.CornerRadius);
+                        path.AddRoundRect(rect, cornerRadius, cornerRadius, direction);
 
                         paint.StrokeWidth = Context.Resources.DisplayMetrics.Density * owner.BorderWidth;
                         paint.SetStyle(style);
