@@ -56,7 +56,7 @@ namespace VelriRen.Droid
             handle.SetValue("enabled", enabled);
 
             handle.SetValue("wanted", (int)Importance);
-            int test = (int)Importance - (int)nc.Importance;
+            int shortfall = (int)Importance - (int)nc.Importance;
 
             
             handle.SetValue("visibility", nc.LockscreenVisibility);
@@ -73,10 +73,10 @@ namespace VelriRen.Droid
             handle.SetValue("vibrate", nc.ShouldVibrate());
 
 
-            if (test > 0)
+            if (shortfall > 0)
             {
                 status = 2;
-                if(test > 2)
+                if(shortfall > 2)
                 {
 
                     status = 1;
