@@ -54,7 +54,7 @@ namespace VelriRen.Droid
         public void SetAppNotif(string title, string body, int icon)
         {
             var id = context.ApplicationInfo.PackageName + ".bg";
-            if (appNotif == null && (int) Android.OS.Build.VERSION.SdkInt >= 26)
+            if (appNotif == null && Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
             {
                 channels.Add(new ChannelConfig(id)
                 {
@@ -79,7 +79,7 @@ namespace VelriRen.Droid
             var notMan = (NotificationManager)context.GetSystemService("notification");
 
             // Create all notification channels for API 26+
-            if ((int) Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
             {
                 foreach (var c in channels)
                 {
@@ -125,7 +125,7 @@ namespace VelriRen.Droid
                 log.Warn("Notifications are disabled");
 
             // Check channels
-            if ((int) Android.OS.Build.VERSION.SdkInt < 26)
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.O)
                 return;
             var channels = notMan.NotificationChannels;
             if (channels == null)
