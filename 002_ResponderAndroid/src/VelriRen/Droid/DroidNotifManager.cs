@@ -197,19 +197,19 @@ namespace VelriRen.Droid
                     .SetContentTitle(title)
                     .SetContentText(body);
 
-                if (notif.Message.Priority == 7)
+                if (notif.Message.Priority == UserMessage.PRI_MAX)
                 {
                     nb.SetPriority(NotificationCompat.PriorityMax);
                     nb.SetFullScreenIntent(pinIntent, true);
                     nb.SetContentIntent(pinIntent);
                     nb.SetCategory(NotificationCompat.CategoryCall);
                 }
-                else if (notif.Message.Priority >= 6)
+                else if (notif.Message.Priority >= UserMessage.PRI_HIGH)
                 {
                     nb.SetPriority(NotificationCompat.PriorityHigh);
                     nb.SetContentIntent(pinIntent);
                 }
-                else if (notif.Message.Priority >= 4)
+                else if (notif.Message.Priority >= UserMessage.PRI_MED)
                 {
                     nb.SetPriority(NotificationCompat.PriorityDefault);
                     nb.SetContentIntent(pinIntent);
