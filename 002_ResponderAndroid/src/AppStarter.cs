@@ -38,7 +38,7 @@ namespace Responder.Droid
                 alog.SetLogLevel(App.LOG_BASE_LEVEL);
                 FLog.AddLogOutput(alog);
 
-                FLog.GetLogger("TCResp.App.StateReg").SetLogLevel(5);
+                FLog.GetLogger("TCResp.App.StateReg").SetLogLevel(Logger.WARN);
             }
         }
 
@@ -57,13 +57,13 @@ namespace Responder.Droid
 
             // add memory log for debugging
             MemoryLog memLog = new MemoryLog(50);
-            memLog.SetLogLevel(1);
+            memLog.SetLogLevel(Logger.DEBUG);
             FLog.AddLogOutput(memLog);
 
             // start diagnostics
             AppCenterService diag = new AppCenterService("APPCENTER_APP_SECRET", memLog);
             LogOutput diagLog = new DiagnosticsErrorLog(diag);
-            diagLog.SetLogLevel(6);
+            diagLog.SetLogLevel(Logger.ERROR);
             FLog.AddLogOutput(diagLog);
             dralavanApp.SetDiagnosticsHandler(diag);
 
