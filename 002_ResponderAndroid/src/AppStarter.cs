@@ -120,7 +120,7 @@ namespace Responder.Droid
                         MultiText = Strings.notif_multi_alarmhi,
                     },
                 }, 
-                ReplyAddress = "Main", ReplyId = 12
+                ReplyAddress = "Main", ReplyId = ZaldaTia.Session.DralavanSessionController.MES_NOTIFICATION
             });
             dralavanApp.SetMessageService(msgService);
 
