@@ -2,6 +2,7 @@ using Android.App;
 using Android.Media;
 using Android.Net;
 using VelriRen.Data;
+using VelriRen.Mes;
 
 namespace VelriRen.Droid
 {
@@ -48,7 +49,7 @@ namespace VelriRen.Droid
         /// </summary>
         public int CheckChannel(NotificationChannel nc, IDataHandle handle)
         {
-            int status = 3;
+            int status = NotifStatus.GOOD;
 
             handle.SetValue("name", nc.Name);
             handle.SetValue("importance", (int)nc.Importance);
