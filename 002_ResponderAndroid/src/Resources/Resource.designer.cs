@@ -1,17 +1,14 @@
-namespace Responder.Droid
-{
-	public partial class Resource
-	{
-		public partial class Style
-		{
-			static Style()
-			{
-				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
-			}
+#pragma warning disable 1591
 
-			private Style()
-			{
-			}
+namespace Responder.Droid {
+	
+	
+	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "12.3.3.31")]
+	public partial class Resource {
+		
+		static Resource() {
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
 	}
 }
+#pragma warning restore 1591

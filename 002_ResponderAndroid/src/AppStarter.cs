@@ -38,7 +38,7 @@ namespace Responder.Droid
                 alog.SetLogLevel(App.LOG_BASE_LEVEL);
                 FLog.AddLogOutput(alog);
 
-                FLog.GetLogger("TCResp.App.StateReg").SetLogLevel(5);
+                FLog.GetLogger("TCResp.App.StateReg").SetLogLevel(Logger.WARN);
             }
         }
 
@@ -57,13 +57,13 @@ namespace Responder.Droid
 
             // add memory log for debugging
             MemoryLog memLog = new MemoryLog(50);
-            memLog.SetLogLevel(1);
+            memLog.SetLogLevel(Logger.DEBUG);
             FLog.AddLogOutput(memLog);
 
             // start diagnostics
             AppCenterService diag = new AppCenterService("APPCENTER_APP_SECRET", memLog);
             LogOutput diagLog = new DiagnosticsErrorLog(diag);
-            diagLog.SetLogLevel(6);
+            diagLog.SetLogLevel(Logger.ERROR);
             FLog.AddLogOutput(diagLog);
             dralavanApp.SetDiagnosticsHandler(diag);
 
@@ -120,7 +120,7 @@ namespace Responder.Droid
                         MultiText = Strings.notif_multi_alarmhi,
                     },
                 }, 
-                ReplyAddress = "Main", ReplyId = 12
+                ReplyAddress = "Main", ReplyId = ZaldaTia.Session.DralavanSessionController.MES_NOTIFICATION
             });
             dralavanApp.SetMessageService(msgService);
 
@@ -128,8 +128,8 @@ namespace Responder.Droid
             dralavanApp.SetAppService(new NetworkManager(c));
             dralavanApp.SetSoundManager(new SoundManager(c));
 
-            int carColor = Android.Graphics.Color.Argb(255, 2, 54, 32).ToArgb();
-            BrowserService bServ = new BrowserService(carColor);
+            int toolbarColor = Android.Graphics.Color.Argb(255, 2, 54, 32).ToArgb();
+            BrowserService bServ = new BrowserService(toolbarColor);
             dralavanApp.SetAppService(bServ);
 
             // start up

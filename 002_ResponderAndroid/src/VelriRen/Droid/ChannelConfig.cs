@@ -2,6 +2,7 @@ using Android.App;
 using Android.Media;
 using Android.Net;
 using VelriRen.Data;
+using VelriRen.Mes;
 
 namespace VelriRen.Droid
 {
@@ -48,7 +49,7 @@ namespace VelriRen.Droid
         /// </summary>
         public int CheckChannel(NotificationChannel nc, IDataHandle handle)
         {
-            int status = 3;
+            int status = NotifStatus.GOOD;
 
             handle.SetValue("name", nc.Name);
             handle.SetValue("importance", (int)nc.Importance);
@@ -56,7 +57,7 @@ namespace VelriRen.Droid
             handle.SetValue("enabled", enabled);
 
             handle.SetValue("wanted", (int)Importance);
-            int test = (int)Importance - (int)nc.Importance;
+            int shortfall = (int)Importance - (int)nc.Importance;
 
             
             handle.SetValue("visibility", nc.LockscreenVisibility);
@@ -73,10 +74,10 @@ namespace VelriRen.Droid
             handle.SetValue("vibrate", nc.ShouldVibrate());
 
 
-            if (test > 0)
+            if (shortfall > 0)
             {
                 status = 2;
-                if(test > 2)
+                if(shortfall > 2)
                 {
 
                     status = 1;
