@@ -48,7 +48,7 @@ namespace ZaldaTia.Session
 
     public AuthLaunchVM (ModuleController mc, string id) : base (mc, id, null)
     {
-      sessionContr = (DralavanSessionController)(object)mc;
+      sessionContr = (DralavanSessionController)mc;
       string name = App.GetStateManager().GetHandle("Device").GetString("name", "");
       IDataHandle persist = App.GetPersistentProperties().GetHandle(mc.ModuleId);
       DeviceName = persist.GetString("deviceName", name);
