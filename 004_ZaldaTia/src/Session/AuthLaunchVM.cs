@@ -79,7 +79,7 @@ namespace ZaldaTia.Session
     {
       int statusId = data.GetInt("StateId", 0);
 
-      if (statusId == 12)
+      if (statusId == DralavanSessionController.STATE_LOGGED_OUT)
       {
         if ((sessionData.Deployment.Status & 4) != 0)
           StatusCat = 2;
@@ -97,7 +97,7 @@ namespace ZaldaTia.Session
         else MainButton = LibStrings.session_login_button;
       }
 
-      else if (statusId == 7)
+      else if (statusId == DralavanSessionController.STATE_INVALID_APP)
       {
         StatusCat = 1;
         StatusText = HealthStrings.session_launch_statusapp;
@@ -107,7 +107,7 @@ namespace ZaldaTia.Session
         else MainButton = HealthStrings.session_launch_storeios;
       }
 
-      else if (statusId == 8)
+      else if (statusId == DralavanSessionController.STATE_INVALID_OS)
       {
         StatusCat = 1;
         StatusText = HealthStrings.session_launch_statusos;
@@ -117,7 +117,7 @@ namespace ZaldaTia.Session
         MainButton = null;
       }
 
-      else if (statusId == 6)
+      else if (statusId == DralavanSessionController.STATE_INVALID)
       {
         StatusCat = 1;
         StatusText = HealthStrings.session_launch_statusinv;

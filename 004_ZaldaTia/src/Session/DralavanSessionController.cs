@@ -59,7 +59,7 @@ namespace ZaldaTia.Session
 
 		protected IDataHandle currentMessage;
 
-		protected int LoggedInState = 14;
+		protected int LoggedInState = STATE_LOGGED_IN;
 
 		protected virtual string ServiceAuthUrl { get; } = "patientAuthURL";
 
@@ -655,7 +655,7 @@ namespace ZaldaTia.Session
 
 		private bool OnLoggedInMessage(DataMessage mes)
 		{
-			if (mes.Id == 1) {
+			if (mes.Id == MES_LOGOUT) {
 				SetState(STATE_LOGGING_OUT);
 				return true;
 			}
