@@ -338,9 +338,8 @@ namespace ZaldaTia.Session
 				OnEnter = OnServiceEnter,
 				OnExit = OnServiceExit
 			};
-			State svc = serviceState;
 
-			svc.AddChild(new ProcessState(STATE_CHECKAUTH, "checkAuth") {
+			serviceState.AddChild(new ProcessState(STATE_CHECKAUTH, "checkAuth") {
 				ViewId = "sessionWait",
 				Status = ModuleController.STATUS_WAIT,
 				StatusText = HealthStrings.session_status_checkauth,
@@ -349,13 +348,11 @@ namespace ZaldaTia.Session
 				OnClose = OnCheckAuthClose
 			});
 
-			svc.AddChild(new State(STATE_LOGGED_OUT, "loggedOut") {
+			serviceState.AddChild(new State(STATE_LOGGED_OUT, "loggedOut") {
 				OnEnter = OnLoggedOutEnter
 			});
 
-			State login = svc;
-
-			login.AddChild(new ProcessState(STATE_LOGGING_IN, "loggingIn") {
+			serviceState.AddChild(new ProcessState(STATE_LOGGING_IN, "loggingIn") {
 				ViewId = "sessionWait",
 				Status = ModuleController.STATUS_WAIT,
 				StatusText = HealthStrings.session_status_extauth,
