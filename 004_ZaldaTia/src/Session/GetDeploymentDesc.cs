@@ -54,16 +54,16 @@ namespace ZaldaTia.Session
 
 			if (deplList.CurrentDeployment != null && deplList.CurrentDeployment.Url != "offline")
 			{
-				this.Status |= 2;
-				this.Status |= 16;
+				this.Status |= BUSY;
+				this.Status |= WORKING;
 				OnUpdate?.Invoke(this);
 
 				cancelSource = new CancellationTokenSource();
 				result = await GetDescription(deplList.CurrentDeployment, cancelSource.Token);
 				deplList.UpdateStateReg();
 
-				this.Status &= ~2;
-				this.Status &= ~16;
+				this.Status &= ~BUSY;
+				this.Status &= ~WORKING;
 				if (result != null && result.IsError)
 				{
 					OnError?.Invoke(this);

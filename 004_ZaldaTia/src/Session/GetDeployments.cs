@@ -38,14 +38,14 @@ namespace ZaldaTia.Session
 
 		public override async void Run()
 		{
-			this.Status |= 1;
+			this.Status |= RUNNABLE;
 
 			if (!deplList.IsUpToDate)
 			{
 				if (deplList.RetrieveUrl != null)
 				{
-					this.Status |= 2;
-					this.Status |= 16;
+					this.Status |= BUSY;
+					this.Status |= WORKING;
 					OnUpdate?.Invoke(this);
 
 					log.Info("Get list of deployments from $", deplList.RetrieveUrl);
@@ -53,19 +53,19 @@ namespace ZaldaTia.Session
 					cancelSource = new CancellationTokenSource();
 					LogEvent result = await UpdateList(deplList.RetrieveUrl, cancelSource.Token);
 
-					this.Status &= ~2;
-					this.Status &= ~16;
+					this.Status &= ~BUSY;
+					this.Status &= ~WORKING;
 
 					if (result != null)
 					{
 						if (result.IsError)
 						{
-							this.Status |= 4;
+							this.Status |= ERROR;
 							OnError?.Invoke(this);
 						}
 						else
 						{
-							this.Status &= ~4;
+							this.Status &= ~ERROR;
 							OnSuccess?.Invoke(this);
 						}
 					}
@@ -75,16 +75,16 @@ namespace ZaldaTia.Session
 				else
 				{
 					log.Error("RetrieveUrl not specified for deployment list");
-					this.Status |= 4;
+					this.Status |= ERROR;
 					OnError?.Invoke(this);
 					OnUpdate?.Invoke(this);
 				}
 			}
 
 			// If successfully updated - continue to get description
-			if ((Status & 1) != 0)
+			if ((Status & RUNNABLE) != 0)
 			{
-				this.Status &= ~1;
+				this.Status &= ~RUNNABLE;
 				OnDone?.Invoke(this);
 			}
 		}
@@ -102,7 +102,7 @@ namespace ZaldaTia.Session
 
 		protected override void Exit(State newState)
 		{
-			this.Status &= ~1;
+			this.Status &= ~RUNNABLE;
 			base.Exit(newState);
 		}
 
