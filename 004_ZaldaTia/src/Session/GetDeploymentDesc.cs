@@ -146,7 +146,7 @@ namespace ZaldaTia.Session
 								log.Info("Deployment description parsed successfully");
 								depl = result.Data;
 								// DEBUG
-								if (log.IsLevel(0))
+								if (log.IsLevel(Logger.LOG_TRACE))
 								{
 									MemoryStream ms = new MemoryStream();
 									TextWriter writer = new StreamWriter(ms);
@@ -155,7 +155,7 @@ namespace ZaldaTia.Session
 									ms.Flush();
 									ms.Seek(0, System.IO.SeekOrigin.Begin);
 									TextReader reader2 = new StreamReader(ms);
-									log.Log(0, reader2.ReadToEnd());
+									log.Log(Logger.LOG_TRACE, reader2.ReadToEnd());
 								}
 
 								stat = new LogEvent("OK");

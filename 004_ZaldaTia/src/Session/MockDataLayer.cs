@@ -51,7 +51,7 @@ namespace ZaldaTia.Session
 				using (StreamReader r = new StreamReader(s))
 				{
 					string json = await r.ReadToEndAsync();
-					if (log.IsLevel(0)) log.Log(0, json);
+					if (log.IsLevel(Logger.LOG_TRACE)) log.Log(Logger.LOG_TRACE, json);
 					ProcessJson(json, response);
 				}
 			}
