@@ -80,7 +80,7 @@ public MedicalFormTask(ModuleController mc, string id, Task task) : base(mc, id,
     // Transact to download and parse current active Questionnaire
 
     QueryState<string> qs = new QueryState<string>(1, "getQuestionnaire", Controller);
-    qs.Status = 64; qs.StatusText = HealthStrings.question_get_active;
+    qs.Status = ProcessStatus.Wait; qs.StatusText = HealthStrings.question_get_active;
 
     qs.MakeQuery = (IDataLayer dataLayer) => {
         return new Queries.GetQuestionnaireJson() {
@@ -229,7 +229,7 @@ public void ShowSummary() {
     string? json = data!.GetResponseString();
 
     TransactionState sendTrans = new TransactionState(0, "send", Controller);
-    sendTrans.Status = 64; sendTrans.StatusText = string.Format(HealthStrings.question_send_active, fhirTask.For.display);
+    sendTrans.Status = ProcessStatus.Wait; sendTrans.StatusText = string.Format(HealthStrings.question_send_active, fhirTask.For.display);
 
     sendTrans.MakeTransaction = (IDataLayer dl) => {
         return new Queries.CreateQuestionnaireResponseForTask() { TaskId = fhirTask.id, ResponseJson = json, Cacheable = 0 };
