@@ -53,7 +53,7 @@ namespace ZaldaTia.Question
          */
         public FhirQuestModel(Logger logger) : base(logger, 32)
         {
-            this.UnknownDataPolicy = 2;
+            this.UnknownDataPolicy = MetaNode.UNKNOWN_DROP_ALL;
 
             // Use JSON as FHIR interchange format
             jsonParser = new JsonSerializer();
@@ -90,11 +90,11 @@ namespace ZaldaTia.Question
             metaData.PutNode(ResponseMeta());
             CloneNodes cloner = new CloneNodes(result.Data);
             cloner.Execute(log);
-            data.AddNode(cloner.Result, true, 2);
+            data.AddNode(cloner.Result, true, MetaNode.UNKNOWN_DROP_ALL);
 
-            metaData.PutNode(new MetaGroupNode("options", 5));
+            metaData.PutNode(new MetaGroupNode("options", MetaNode.CARD_INSTANCE));
             IGroupNode optionsNode = new DataGroupNode("options");
-            MetaGroupNode formMeta = new MetaGroupNode("form", 5);
+            MetaGroupNode formMeta = new MetaGroupNode("form", MetaNode.CARD_INSTANCE);
 
             IDataHandle qHandle = new BasicHandle(result.Data);
 
@@ -149,9 +149,9 @@ namespace ZaldaTia.Question
                 }
 
                 // Add remaining content nodes to initiated DataModel
-                data.AddNode(optionsNode, false, 0);
+                data.AddNode(optionsNode, false, MetaNode.UNKNOWN_ERROR);
                 metaData.PutNode(formMeta);    // add these nodes to data model meta data
-                data.AddNode(new DataGroupNode("form"), true, 0); // Add root form group for Form data
+                data.AddNode(new DataGroupNode("form"), true, MetaNode.UNKNOWN_ERROR); // Add root form group for Form data
 
                 // Initiate and populate ModelHandle, here "this"
                 InitHandle();
@@ -437,7 +437,7 @@ namespace ZaldaTia.Question
                 log.Debug("choice has # options of type $", typeName, options_used.Count);
 
                 // In use enablers to options
-                options.AddNode(new DataGroupNode(linkId, options_used), false, 0);
+                options.AddNode(new DataGroupNode(linkId, options_used), false, MetaNode.UNKNOWN_ERROR);
 
                 // meta group for elected enabler
                 MetaGroupNode optionMeta = new MetaGroupNode(linkId, MetaNode.REQUIRED);
@@ -663,7 +663,7 @@ namespace ZaldaTia.Question
                             }))
                 }));
 
-            MetaGroupNode qResponseMeta = new MetaGroupNode("" , 5, false, false,
+            MetaGroupNode qResponseMeta = new MetaGroupNode("" , MetaNode.CARD_INSTANCE, false, false,
                 (new List<MetaNode>() {
                     new MetaItemNode("id", MetaType.STRING),
                     new MetaItemNode("questionnaire", MetaType.STRING),
