@@ -23,7 +23,7 @@ namespace VelriRen.Mes
         public DBDelete(DatabaseTable t)
             : base("Delete_" + t.Name)
         {
-            Cacheable = 0;
+            Cacheable = CACHE_NEVER;
             table = t;
         }
 
@@ -51,7 +51,7 @@ namespace VelriRen.Mes
             Timestamp = DateTime.UtcNow.Ticks;
             table.OnTableUpdate(i * -1);
 
-            return new LogEvent(null, null, "Delete completed", 0);
+            return new LogEvent(null, null, "Delete completed", RESULT_OK);
         }
     }
 
@@ -63,7 +63,7 @@ namespace VelriRen.Mes
         public DBInit(IList<DatabaseTable> tabs) 
             : base("DBInit")
         {
-            Cacheable = 0;
+            Cacheable = CACHE_NEVER;
             tables = tabs;
         }
 
@@ -111,7 +111,7 @@ namespace VelriRen.Mes
                     log.Debug("Message database has non-topic table $", d.name);
             }
 
-            return new LogEvent(null, null, "Init completed", 0);
+            return new LogEvent(null, null, "Init completed", RESULT_OK);
         }
     }
 
@@ -125,7 +125,7 @@ namespace VelriRen.Mes
         public DBInsert(DatabaseTable t) 
             : base("Insert_" + t.Name)
         {
-            Cacheable = 0;
+            Cacheable = CACHE_NEVER;
             table = t;
         }
 
@@ -148,7 +148,7 @@ namespace VelriRen.Mes
 
             Timestamp = DateTime.UtcNow.Ticks;
             table.OnTableUpdate(i);
-            return new LogEvent(null, null, "Insert completed", 0);
+            return new LogEvent(null, null, "Insert completed", RESULT_OK);
         }
     }
 
@@ -166,7 +166,7 @@ namespace VelriRen.Mes
         public DBQuery(string tableName) 
             : base("Get_" + tableName)
         {
-            Cacheable = 0;
+            Cacheable = CACHE_NEVER;
             table = tableName;
         }
 
@@ -200,7 +200,7 @@ namespace VelriRen.Mes
             Timestamp = DateTime.UtcNow.Ticks;
             if (queryListener != null)
                 queryListener.OnQueryData(DataName, Data);
-            return new LogEvent(null, null, "Query completed", 0);
+            return new LogEvent(null, null, "Query completed", RESULT_OK);
         }
     }
 
@@ -216,7 +216,7 @@ namespace VelriRen.Mes
         public DBUpdate(DatabaseTable t)
             : base("Update_" + t.Name)
         {
-            Cacheable = 0;
+            Cacheable = CACHE_NEVER;
             table = t;
         }
 
@@ -240,7 +240,7 @@ namespace VelriRen.Mes
             Timestamp = DateTime.UtcNow.Ticks;
             table.OnTableUpdate(count);
 
-            return new LogEvent(null, null, "Update completed", 0);
+            return new LogEvent(null, null, "Update completed", RESULT_OK);
         }
     }
 }

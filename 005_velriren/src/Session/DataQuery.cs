@@ -69,7 +69,7 @@ namespace VelriRen.Session
                     queryListener.OnQueryData(DataName, Data);
                 }
 
-                return new LogEvent(null, null, "Returned cached data", 0);                
+                return new LogEvent(null, null, "Returned cached data", RESULT_OK);                
             }
 
             return await ExecuteQuery(log);

@@ -201,11 +201,11 @@ namespace VelriRen.Session
                 catch (HttpRequestException e)
                 {
                     this.log.Error("Transaction failed with HttpRequestException", e);
-                    log = new LogEvent(null, null, e, "HTTP request failed", 3);
+                    log = new LogEvent(null, null, e, "HTTP request failed", Transaction.RESULT_TEMP_ERROR);
                 }
                 catch (System.Threading.Tasks.TaskCanceledException) when (t.tokenSource == null || t.tokenSource.IsCancellationRequested)
                 {
-                    log = new LogEvent(null, null, "Cancelled", 1);
+                    log = new LogEvent(null, null, "Cancelled", Transaction.RESULT_CANCELED);
                 }
                 catch (Exception e)
                 {
@@ -213,20 +213,20 @@ namespace VelriRen.Session
                     // Simulate cancel, because eventually exception arrives after Cancel has been called
                     if (t.tokenSource == null || t.tokenSource.IsCancellationRequested)
                     {
-                        log = new LogEvent(null, null, "Cancelled", 1);
+                        log = new LogEvent(null, null, "Cancelled", Transaction.RESULT_CANCELED);
                     }
                     else
                     {
                         String err = "Transaction terminated with Exception " + e.GetType().ToString();
                         this.log.Error(err, e);
-                        log = new LogEvent(null, null, e, err, 4);
+                        log = new LogEvent(null, null, e, err, Transaction.RESULT_ERROR);
                     }
                 }
 
                 t.tokenSource = null;
                 t.Status &= ~16; 
 
-                if (log.Code == 2) // Authentication issue, stop executing queue
+                if (log.Code == Transaction.RESULT_AUTH_ERROR) // Authentication issue, stop executing queue
                 {
                     this.log.Warn("Transaction authentication error, execution on hold");
 
@@ -243,7 +243,7 @@ namespace VelriRen.Session
                 {
                     bool remove = false;
 
-                    if (log.Code == 0)  // Transaction returned sucessfully
+                    if (log.Code == Transaction.RESULT_OK)  // Transaction returned sucessfully
                     {
                         this.log.Info("Transaction $ completed successfully", t.DataName, 0);
                         t.Status &= ~4;
@@ -258,18 +258,18 @@ namespace VelriRen.Session
                         {
                             t.Status &= ~2;
 
-                            if (OffCache == 0 || (t.Cacheable & 1) == 0)  // Probably won't happen
+                            if (OffCache == 0 || (t.Cacheable & Transaction.CACHE_FINISHED) == 0)  // Probably won't happen
                             {
                                 remove = true;
                             }
                         }
                     }
-                    else if (log.Code == 1) // Cancelled
+                    else if (log.Code == Transaction.RESULT_CANCELED) // Cancelled
                     {
                         this.log.Info("Transaction $ cancelled", t.DataName, 0);
                         t.Status &= ~2;
 
-                        if (OffCache == 0 || (t.Cacheable & 4) == 0)  // Probably won't happen
+                        if (OffCache == 0 || (t.Cacheable & Transaction.CACHE_CANCELED) == 0)  // Probably won't happen
                         {
                             remove = true;
                         }
@@ -279,12 +279,12 @@ namespace VelriRen.Session
                         this.log.Warn("Transaction $ failed", t.DataName, 0);
                         t.Status |= 4;
 
-                        if (log.Code == 4)
+                        if (log.Code == Transaction.RESULT_ERROR)
                         {
                             DisplayError(t.ErrorMessage);
                         }
 
-                        if (log.Code == 3 && t.RetryRate > 0)
+                        if (log.Code == Transaction.RESULT_TEMP_ERROR && t.RetryRate > 0)
                         {
                             this.log.Debug("Retry transaction $ in # ms", t.DataName, t.RetryRate);
                             t.Schedule(t.RetryRate);
@@ -293,7 +293,7 @@ namespace VelriRen.Session
                         {
                             t.Status &= ~2;
 
-                            if (FailedCache == 0 || (t.Cacheable & 2) == 0)
+                            if (FailedCache == 0 || (t.Cacheable & Transaction.CACHE_FAILED) == 0)
                             {
                                 remove = true;
                             }
@@ -318,7 +318,7 @@ namespace VelriRen.Session
                     }
 
                     // Indications from above have been processed, tell clients they are done
-                    if (log.Code != 1) t.StatusUpdated();
+                    if (log.Code != Transaction.RESULT_CANCELED) t.StatusUpdated();
                 }
 
                 // Forward log event of failed or successful transactions to listeners
