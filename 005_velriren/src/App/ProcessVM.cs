@@ -15,7 +15,7 @@ namespace VelriRen.App {
       }
 
       State = ps;
-      if ((State.Status & 2) == 0) {
+      if ((State.Status & ProcessState.BUSY) == 0) {
         ExitMode = ViewExitMode.CLOSE;
       } else if (State.CanCancel()) {
         ExitMode = ViewExitMode.CANCEL;
@@ -42,7 +42,7 @@ namespace VelriRen.App {
     }
 
     public void Update(ProcessState ps) {
-      if ((ps.Status & 2) == 0) {
+      if ((ps.Status & ProcessState.BUSY) == 0) {
         ExitMode = ViewExitMode.CLOSE;
       } else if (ps.CanCancel()) {
         ExitMode = ViewExitMode.CANCEL;

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using VelriRen.Data;
 using VelriRen.Log;
+using VelriRen.Util;
 
 namespace VelriRen.App
 {
@@ -58,7 +59,7 @@ namespace VelriRen.App
 
         public bool IsActive()
         {
-            return (Status & 16) != 0;
+            return (Status & ProcessState.WORKING) != 0;
         }
 
         public virtual string LogString()
@@ -70,7 +71,7 @@ namespace VelriRen.App
         {
             Attempts = 0;
             Timestamp = 0;
-            if (manager != null && (Status & 2) != 0)
+            if (manager != null && (Status & ProcessState.BUSY) != 0)
             {
                 manager.CancelTransaction(this, false);
             }
@@ -82,7 +83,7 @@ namespace VelriRen.App
         {
             if (manager == null)
                 throw new InvalidOperationException("Transaction must be conntected to a DataLayer to run");
-            if ((Status & 2) == 0)
+            if ((Status & ProcessState.BUSY) == 0)
             {
                 manager.RunTransaction(this);
             }

@@ -53,7 +53,7 @@ namespace VelriRen.Session
 
         public override async Task<LogEvent> Execute(Logger log)
         {
-            if ((Status & 4) != 0)
+            if ((Status & TRANS_ERROR) != 0)
             {
                 Timestamp = 0L;
             }

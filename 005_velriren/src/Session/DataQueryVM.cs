@@ -95,7 +95,7 @@ namespace VelriRen.Session
         {
             if (listener != null)
             {
-                bool updating = (status & 16) != 0;
+                bool updating = (status & ProcessState.WORKING) != 0;
                 listener.OnViewStatus(ServiceStatus.StatusCatFromFlags((byte) status), updating);
             }
         }

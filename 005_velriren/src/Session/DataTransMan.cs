@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using VelriRen.App;
 using System.Runtime.CompilerServices;
 using VelriRen.Log;
+using VelriRen.Util;
 using System.Linq;
 using System.Net.Http;
 
@@ -75,11 +76,11 @@ namespace VelriRen.Session
 
             for (int i = 0; i < transactions.Count; i++)
             {
-                if ((transactions[i].Status & 2) != 0) // Active transactions
+                if ((transactions[i].Status & ProcessState.BUSY) != 0) // Active transactions
                 {
                     current++;
                 }
-                else if ((transactions[i].Status & 4) != 0) // On-line error
+                else if ((transactions[i].Status & Transaction.TRANS_ERROR) != 0) // On-line error
                 {
                     fail++;
 
@@ -152,7 +153,7 @@ namespace VelriRen.Session
                 transactions.Add(trans);
             }
 
-            trans.Status |= 2;
+            trans.Status |= ProcessState.BUSY;
             transQueue.Enqueue(trans);
 
             // Queue empty and not paused then execute
@@ -186,7 +187,7 @@ namespace VelriRen.Session
 
                 t.Attempts++;
                 this.log.Info("Executing transaction $, attempt #", t.LogString(), t.Attempts);
-                t.Status |= 16;
+                t.Status |= ProcessState.WORKING;
                 t.StatusUpdated();
 
                 PreTransaction(t);
@@ -224,14 +225,14 @@ namespace VelriRen.Session
                 }
 
                 t.tokenSource = null;
-                t.Status &= ~16; 
+                t.Status &= ~ProcessState.WORKING; 
 
                 if (log.Code == Transaction.RESULT_AUTH_ERROR) // Authentication issue, stop executing queue
                 {
                     this.log.Warn("Transaction authentication error, execution on hold");
 
                     Status = 2;
-                    t.Status |= 4;
+                    t.Status |= Transaction.TRANS_ERROR;
                     t.StatusUpdated();
 
                     if (session != null)
@@ -246,7 +247,7 @@ namespace VelriRen.Session
                     if (log.Code == Transaction.RESULT_OK)  // Transaction returned sucessfully
                     {
                         this.log.Info("Transaction $ completed successfully", t.DataName, 0);
-                        t.Status &= ~4;
+                        t.Status &= ~Transaction.TRANS_ERROR;
                         t.Attempts = 0;
 
                         if (t.RefreshRate > 0)
@@ -256,7 +257,7 @@ namespace VelriRen.Session
                         }
                         else
                         {
-                            t.Status &= ~2;
+                            t.Status &= ~ProcessState.BUSY;
 
                             if (OffCache == 0 || (t.Cacheable & Transaction.CACHE_FINISHED) == 0)  // Probably won't happen
                             {
@@ -267,7 +268,7 @@ namespace VelriRen.Session
                     else if (log.Code == Transaction.RESULT_CANCELED) // Cancelled
                     {
                         this.log.Info("Transaction $ cancelled", t.DataName, 0);
-                        t.Status &= ~2;
+                        t.Status &= ~ProcessState.BUSY;
 
                         if (OffCache == 0 || (t.Cacheable & Transaction.CACHE_CANCELED) == 0)  // Probably won't happen
                         {
@@ -277,7 +278,7 @@ namespace VelriRen.Session
                     else // Failed error or exception 
                     {
                         this.log.Warn("Transaction $ failed", t.DataName, 0);
-                        t.Status |= 4;
+                        t.Status |= Transaction.TRANS_ERROR;
 
                         if (log.Code == Transaction.RESULT_ERROR)
                         {
@@ -291,7 +292,7 @@ namespace VelriRen.Session
                         }
                         else
                         {
-                            t.Status &= ~2;
+                            t.Status &= ~ProcessState.BUSY;
 
                             if (FailedCache == 0 || (t.Cacheable & Transaction.CACHE_FAILED) == 0)
                             {
@@ -376,7 +377,7 @@ namespace VelriRen.Session
                 trans.tokenSource.Cancel();
             }
             trans.tokenSource = null;
-            trans.Status &= ~2;
+            trans.Status &= ~ProcessState.BUSY;
             
             if (remove) // Don't need to cache transactions the client cancelled
             {
@@ -409,7 +410,7 @@ namespace VelriRen.Session
         {
             if (transactions.Contains(trans))
             {
-                if ((trans.Status & 2) != 0)
+                if ((trans.Status & ProcessState.BUSY) != 0)
                 {
                     CancelTransaction(trans, true);
                     return;  // Cancel will clear the transaction in this case
@@ -459,7 +460,7 @@ namespace VelriRen.Session
             {
                 if (t.tokenSource != null) t.tokenSource.Cancel();
                 t.tokenSource = null;
-                t.Status &= ~2;
+                t.Status &= ~ProcessState.BUSY;
             }
         }
 

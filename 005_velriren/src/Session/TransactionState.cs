@@ -40,7 +40,7 @@ namespace VelriRen.Session
 
         public void OnTransactionStatus(string name, int status)
         {
-            if ((status & 2) == 0)
+            if ((status & ProcessState.BUSY) == 0)
             {
                 if ((status & Transaction.TRANS_ERROR) != 0)
                 {
