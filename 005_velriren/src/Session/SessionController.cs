@@ -90,7 +90,7 @@ namespace VelriRen.Session
         protected virtual void StoreUser()
         {
             // Store the new user deployment in preferences
-            IDataHandle dh = (IDataHandle)confHandle.GetHandle(CONF_SESSIONS + "/" + currentSession.UserId);
+            IDataHandle dh = confHandle.GetHandle(CONF_SESSIONS + "/" + currentSession.UserId);
             if (dh.HasNode)
             {
                 // Exists (and we *expect* it to be the same variant), just update
@@ -105,7 +105,7 @@ namespace VelriRen.Session
                 // Create an entry
                 this.Log.Debug("Creating new stored user entry");
 
-                dh = (IDataHandle)confHandle.GetHandle(CONF_SESSIONS);
+                dh = confHandle.GetHandle(CONF_SESSIONS);
                 dh.StartTransaction(null);
                 DataGroupNode s = new DataGroupNode(currentSession.UserId);
                 IDataHandle sh = new BasicHandle(s);
@@ -133,7 +133,7 @@ namespace VelriRen.Session
             confHandle = App.GetPersistentProperties().GetModelHandle(ModuleId, DataNodeType.RECORD);
 
             // Stored Users
-            IDataHandle dh = (IDataHandle)confHandle.GetHandle(CONF_SESSIONS);
+            IDataHandle dh = confHandle.GetHandle(CONF_SESSIONS);
             if (dh.HasNode)
             {
                 Log.Info("Has # stored users", null, dh.ChildCount);

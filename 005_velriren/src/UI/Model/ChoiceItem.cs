@@ -96,7 +96,7 @@ namespace VelriRen.UI.Model
                 if (metaUnit != null)
                 {   // convert from gui unit to meta unit
                     double baseValue = guiUnit.ConvertToBase(value);
-                    value = (IConvertible)metaUnit.ConvertFromBase((IConvertible)baseValue);
+                    value = metaUnit.ConvertFromBase(baseValue);
                 }
                 return guiUnit.Format(value);
             }
@@ -227,10 +227,10 @@ namespace VelriRen.UI.Model
                 MetaDataType type = MetaData != null ? MetaData.DataType : MetaType.NOTYPE;
                 if (type == MetaType.INTEGER)
                 {
-                    return (IConvertible)index;
+                    return index;
                 }
 
-                if (type == MetaType.LONG) { return (IConvertible)(long)index; }
+                if (type == MetaType.LONG) { return (long)index; }
             }
             return null;
         }

@@ -25,7 +25,7 @@ namespace VelriRen.UI.Model
                 if (val != null && metaUnit != null)
                 {
                     double baseValue = metaUnit.ConvertToBase(val);
-                    return (IConvertible)guiUnit.ConvertFromBase((IConvertible)baseValue);
+                    return guiUnit.ConvertFromBase(baseValue);
                 }
                 return val;
             }
@@ -34,7 +34,7 @@ namespace VelriRen.UI.Model
                 if (value != null && metaUnit != null)
                 {
                     double baseValue = guiUnit.ConvertToBase(value);
-                    val = (IConvertible)metaUnit.ConvertFromBase((IConvertible)baseValue);
+                    val = metaUnit.ConvertFromBase(baseValue);
                 }
                 else
                 {
