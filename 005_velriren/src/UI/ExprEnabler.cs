@@ -39,8 +39,7 @@ namespace VelriRen.UI
             // evaluate expr
             try
             {
-                bool value = (bool)handle.Eval(expr);
-                return value;
+                return (bool)handle.Eval(expr);
             }
             catch (Exception)
             {   // assume that no such path = not yet set, set disabled

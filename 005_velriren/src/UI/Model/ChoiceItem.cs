@@ -209,8 +209,7 @@ namespace VelriRen.UI.Model
                 return "";
             }
 
-            string str = GetChoiceLabel(Value);
-            return str;
+            return GetChoiceLabel(Value);
         }
 
         protected virtual IConvertible IndexToValue(int index)

@@ -192,7 +192,7 @@ namespace VelriRen.UI.Model
             }
             else
             {   // else, type value based on value it self, if value was string
-                Value = value; ;
+                Value = value;
             }
             return true;
         }
@@ -205,13 +205,11 @@ namespace VelriRen.UI.Model
             }
             if (guiUnit != null)
             {
-                string str = guiUnit.Format(Value);
-                return str;
+                return guiUnit.Format(Value);
             }
             else
             {
-                string str = Value.ToString();
-                return str;
+                return Value.ToString();
             }
         }
 
