@@ -174,7 +174,7 @@ private bool ParseForm(string dataStr) {
     return !error;
 }
 
-public void ShowUserPompt(string title, string msg) {
+public void ShowUserPrompt(string title, string msg) {
     App.GetViewManager().ShowAlert(title, msg, LibStrings.common_button_ok);
 }
 

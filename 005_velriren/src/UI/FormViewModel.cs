@@ -67,7 +67,7 @@ namespace VelriRen.UI
         /// </summary>
         /// <param name="title">Prompt title text</param>
         /// <param name="msg">Prompt message text</param>
-        public virtual void ShowUserPompt(string title, string msg)
+        public virtual void ShowUserPrompt(string title, string msg)
         {
             Gui?.ShowAlert(title, msg, LibStrings.common_button_ok);
         }

@@ -80,7 +80,7 @@ namespace ZaldaTia.Measure
             return fvm;
         }
 
-        public void ShowUserPompt(string title, string msg)
+        public void ShowUserPrompt(string title, string msg)
         {
             App.GetViewManager().ShowAlert(title, msg, LibStrings.common_button_ok);
         }

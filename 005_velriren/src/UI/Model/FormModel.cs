@@ -134,7 +134,7 @@ namespace VelriRen.UI.Model
 
         public override void ShowMessage(string title, string msg)
         {
-            formListener.ShowUserPompt(title, msg);
+            formListener.ShowUserPrompt(title, msg);
         }
 
         public override void DisplayInfo(ViewItem vi = null)
@@ -144,7 +144,7 @@ namespace VelriRen.UI.Model
             string title = vi?.Label;
             string msg = vi?.Info;
             if (title != null && msg != null)
-                formListener.ShowUserPompt(title, msg);
+                formListener.ShowUserPrompt(title, msg);
         }
 
         public override void SelectPage(String itemId)

@@ -7,7 +7,7 @@ namespace VelriRen.UI.Model
     /// </summary>
     public interface IFormListener
     {
-        void ShowUserPompt(string title, string msg);
+        void ShowUserPrompt(string title, string msg);
 
         void OnFormEvent(string formId, DataMessage message);
 
