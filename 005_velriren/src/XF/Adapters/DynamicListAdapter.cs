@@ -89,7 +89,7 @@ namespace VelriRen.XF.Adapters
             return result;
         }
 
-        protected override void RefreshVisibile()
+        protected override void RefreshVisible()
         {
         }
 

@@ -56,7 +56,7 @@ namespace VelriRen.XF.Adapters
             clickableFrames = null;
         }
 
-        protected virtual void RefreshVisibile()
+        protected virtual void RefreshVisible()
         {
             bool vis = true;
             if (viewItem != null)
@@ -113,7 +113,7 @@ namespace VelriRen.XF.Adapters
             {
                 if ((flag & UIFlags.Visible) != 0)
                 {
-                    RefreshVisibile();
+                    RefreshVisible();
                 }
 
                 if ((flag & UIFlags.Changed) != 0)
