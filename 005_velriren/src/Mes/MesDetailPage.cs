@@ -27,7 +27,7 @@ namespace VelriRen.Mes
         public MesDetailPage(DralavanViewModel vm)
             : base(vm)
         {
-            Label localLabel1 = new Label()
+            Label titleLabel = new Label()
             {
                 Text = LibStrings.mesbox_details_title,
                 Style = (Style)Application.Current.Resources["Heading3Style"],
@@ -62,20 +62,20 @@ namespace VelriRen.Mes
                 Style = (Style)Application.Current.Resources["SmallTextStyle"]
             };
 
-            StackLayout localStackLayout1 = new StackLayout()
+            StackLayout layout = new StackLayout()
             {
                 Margin = new Thickness(LibStyles.Dims[15], LibStyles.Dims[11])
             };
-            localStackLayout1.Children.Add(localLabel1);
-            localStackLayout1.Children.Add(module);
-            localStackLayout1.Children.Add(time);
-            localStackLayout1.Children.Add(subject);
-            localStackLayout1.Children.Add(content);
-            localStackLayout1.Children.Add(code);
-            localStackLayout1.Children.Add(priority);
-            localStackLayout1.Children.Add(category);
+            layout.Children.Add(titleLabel);
+            layout.Children.Add(module);
+            layout.Children.Add(time);
+            layout.Children.Add(subject);
+            layout.Children.Add(content);
+            layout.Children.Add(code);
+            layout.Children.Add(priority);
+            layout.Children.Add(category);
 
-            AddChildView(localStackLayout1);
+            AddChildView(layout);
         }
         
         public void OnViewData(UserMessage data)

@@ -21,7 +21,7 @@ namespace VelriRen.Mes
         {
             model = vm as MesListVM;
             
-            Label localLabel1 = new Label()
+            Label titleLabel = new Label()
             {
                 Text = LibStrings.mesbox_list_title,
                 Style = (Style)Application.Current.Resources["Heading3Style"],
@@ -58,27 +58,27 @@ namespace VelriRen.Mes
             grid.VerticalOptions = LayoutOptions.End;
             grid.HorizontalOptions = LayoutOptions.FillAndExpand;
 
-            Button positiveButton = new Button()
+            Button clearButton = new Button()
             {
                 Text = LibStrings.mesbox_list_clear,
                 Style = (Style)Application.Current.Resources["NegativeButtonStyle"],
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            positiveButton.Clicked += (sender, args) => OnClear();
-            grid.Children.Add(positiveButton, 1, 0);
+            clearButton.Clicked += (sender, args) => OnClear();
+            grid.Children.Add(clearButton, 1, 0);
 
-            StackLayout localStackLayout1 = new StackLayout()
+            StackLayout layout = new StackLayout()
             {
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Margin = new Thickness(LibStyles.Dims[15], 0, LibStyles.Dims[15], LibStyles.Dims[11])
             };
-            localStackLayout1.Children.Add(localLabel1);
-            localStackLayout1.Children.Add(emptyLabel);
-            localStackLayout1.Children.Add(listView);
-            localStackLayout1.Children.Add(grid);
+            layout.Children.Add(titleLabel);
+            layout.Children.Add(emptyLabel);
+            layout.Children.Add(listView);
+            layout.Children.Add(grid);
 
-            AddChildView(localStackLayout1);
+            AddChildView(layout);
         }
 
 
