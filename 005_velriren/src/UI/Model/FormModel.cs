@@ -126,7 +126,7 @@ namespace VelriRen.UI.Model
 
         public override void SendMessage(DataMessage message)
         {
-            if (message.Address == null && message.Id == 100)
+            if (message.Address == null && message.Id == ActionItem.MES_BACK)
                 OnBackButton();
             else
                 formListener.OnFormEvent(Id, message);
