@@ -123,7 +123,7 @@ namespace VelriRen.UI
         /// <summary>
         /// In some cases the gui adapter is directly referenced to the item for status update. 
         /// </summary>
-        protected IAdapter er;
+        protected IAdapter guiAdapter;
 
         internal ViewGroup Parent;
 
@@ -184,7 +184,7 @@ namespace VelriRen.UI
         public virtual void SetState(UIFlags flag)
         {
             ViewState |= flag;
-            er?.Refresh(flag);
+            guiAdapter?.Refresh(flag);
             if ((flag & UIFlags.Valid) != 0)
             {
                 Parent?.ChildValid(this, true);
@@ -194,7 +194,7 @@ namespace VelriRen.UI
         public virtual void RemoveState(UIFlags flag)
         {
             ViewState &= ~flag;
-            er?.Refresh(flag);
+            guiAdapter?.Refresh(flag);
             if ((flag & UIFlags.Valid) != 0)
             {
                 Parent?.ChildValid(this, false);
@@ -299,17 +299,17 @@ namespace VelriRen.UI
         
         public virtual void OnShown(IAdapter ad)
         {
-            er = ad;  // any init data etc
-            er.Refresh(UIFlags.All);
+            guiAdapter = ad;  // any init data etc
+            guiAdapter.Refresh(UIFlags.All);
         }
 
         public virtual void OnHidden(IAdapter ad)
         {
-            er = null;  // any init data etc
+            guiAdapter = null;  // any init data etc
         }
 
         /// <summary>
-        /// DisplayInfo called by an item wishing to display its Info in Widget. ViewItem passes this to its er. 
+        /// DisplayInfo called by an item wishing to display its Info in Widget. ViewItem passes this to its guiAdapter. 
         /// This item set as default. 
         /// </summary>
         /// <param name="vi"></param>
@@ -326,12 +326,12 @@ namespace VelriRen.UI
         }
 
         /// <summary>
-        /// Generic data update event. Only updates ER, subclasses override with own implementations.
+        /// Generic data update event. Only updates guiAdapter, subclasses override with own implementations.
         /// </summary>
         /// <param name="handle"></param>
         public virtual void OnDataValueUpdate(IModelHandle handle)
         {
-            er?.Refresh(UIFlags.Changed);
+            guiAdapter?.Refresh(UIFlags.Changed);
             if (handle.IsValid && !HasState(UIFlags.Valid))
             {
                 SetState(UIFlags.Valid);

@@ -240,7 +240,7 @@ namespace VelriRen.UI.Model
             {
                 if (modelHandle.IsValid && !HasState(UIFlags.Valid))
                 {
-                    SetState(UIFlags.Valid);  // also calls er
+                    SetState(UIFlags.Valid);  // also calls guiAdapter
                 }
                 else if (!modelHandle.IsValid && HasState(UIFlags.Valid))
                 {

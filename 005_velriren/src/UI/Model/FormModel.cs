@@ -82,7 +82,7 @@ namespace VelriRen.UI.Model
             if (a != null)
             {
                 if (log != null) log.Info("Form $ shown - render current page", Id);
-                er = ad;
+                guiAdapter = ad;
                 adapter = a;
                 Activate();
                 adapter.SetPage(GetCurrentPage());

@@ -70,7 +70,7 @@ namespace VelriRen.UI.Model
             }
             else
                 items[index].SetState(value);
-            er?.Refresh(value);
+            guiAdapter?.Refresh(value);
         }
 
         public void RemoveViewState(int index, UIFlags value)
@@ -82,7 +82,7 @@ namespace VelriRen.UI.Model
             }
             else
                 items[index].RemoveState(value);
-            er?.Refresh(value);
+            guiAdapter?.Refresh(value);
 
         }
 

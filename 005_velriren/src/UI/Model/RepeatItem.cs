@@ -149,7 +149,7 @@ namespace VelriRen.UI.Model
             {
                 UndoItems();
                 CreateItems();
-                er.Refresh(UIFlags.Changed);
+                guiAdapter.Refresh(UIFlags.Changed);
             }
         }
 

@@ -85,7 +85,7 @@ namespace VelriRen.UI.Model
                 // Clear valid flag
                 ViewState &= ~UIFlags.Valid;
 
-                er?.Refresh(UIFlags.Valid);
+                guiAdapter?.Refresh(UIFlags.Valid);
                 Parent?.ChildValid(this, false);
             }
             else if (HasState(UIFlags.Valid) == false)
@@ -102,7 +102,7 @@ namespace VelriRen.UI.Model
                 {
                     ViewState |= UIFlags.Valid;
 
-                    er?.Refresh(UIFlags.Valid);
+                    guiAdapter?.Refresh(UIFlags.Valid);
                     Parent?.ChildValid(this, true);
                 }
             }
