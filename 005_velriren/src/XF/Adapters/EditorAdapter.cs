@@ -28,7 +28,7 @@ namespace VelriRen.XF.Adapters
             {
                 Style = (Style)res["EditorStyle"],
                 Placeholder = LibStrings.common_form_placeholder,
-                IsEnabled = dk.HasState(UIFlags.Enabled)
+                IsEnabled = dataItem.HasState(UIFlags.Enabled)
             };
 
             editor.TextChanged += Editor_TextChanged;
@@ -49,10 +49,10 @@ namespace VelriRen.XF.Adapters
         {
             if (editor != null)
             {
-                if (dk.MetaData == null || dk.MetaData.IsRequired())
+                if (dataItem.MetaData == null || dataItem.MetaData.IsRequired())
                 {
                     editor.Focus();
-                    dk.SetState(UIFlags.Active);
+                    dataItem.SetState(UIFlags.Active);
                     return true;
                 }
             }
@@ -65,7 +65,7 @@ namespace VelriRen.XF.Adapters
             {
                 if ((flag & UIFlags.Enabled) != 0)
                 {
-                    editor.IsEnabled = dk.HasState(UIFlags.Enabled);
+                    editor.IsEnabled = dataItem.HasState(UIFlags.Enabled);
                 }
 
                 if ((flag & UIFlags.Changed) != 0)
@@ -75,9 +75,9 @@ namespace VelriRen.XF.Adapters
                     {
                         editor.Text = invalidValue;
                     }
-                    else if (dk.Value != null)
+                    else if (dataItem.Value != null)
                     {
-                        editor.Text = dk.Value.ToString();
+                        editor.Text = dataItem.Value.ToString();
                     }
                     else
                     {
@@ -86,9 +86,9 @@ namespace VelriRen.XF.Adapters
                     listenerEnabled = true;
                 }
 
-                if (dk.MetaData != null && (invalidValue != null || dk.Value != null))
+                if (dataItem.MetaData != null && (invalidValue != null || dataItem.Value != null))
                 {
-                    if (dk.HasState(UIFlags.Valid))
+                    if (dataItem.HasState(UIFlags.Valid))
                     {
                         editor.BorderColor = (Color)Xamarin.Forms.Application.Current.Resources["ColorStatusGreenFront"];
                     }
@@ -97,7 +97,7 @@ namespace VelriRen.XF.Adapters
                         editor.BorderColor = (Color)Xamarin.Forms.Application.Current.Resources["ColorStatusRedFront"];
                     }
                 }
-                else if (dk.HasState(UIFlags.Active))
+                else if (dataItem.HasState(UIFlags.Active))
                 {
                     editor.BorderColor = (Color)Xamarin.Forms.Application.Current.Resources["InputFocusColor"];
                 }
@@ -114,7 +114,7 @@ namespace VelriRen.XF.Adapters
         {
             if (listenerEnabled)
             {
-                if (dk.SetValue(e.NewTextValue))
+                if (dataItem.SetValue(e.NewTextValue))
                 {
                     invalidValue = null;
                 }
@@ -127,12 +127,12 @@ namespace VelriRen.XF.Adapters
 
         protected void Editor_Focused(object sender, FocusEventArgs e)
         {
-            dk.SetState(UIFlags.Active);
+            dataItem.SetState(UIFlags.Active);
         }
 
         protected void Editor_Unfocused(object sender, FocusEventArgs e)
         {
-            dk.RemoveState(UIFlags.Active);
+            dataItem.RemoveState(UIFlags.Active);
         }
 
     }

@@ -8,7 +8,7 @@ namespace VelriRen.XF.Adapters
 
     public class InputAdapter : XamAdapter
     {
-        protected DataItem dk;
+        protected DataItem dataItem;
         private DralavanEntry entry;
         private Label error;
         protected string invalidValue;
@@ -17,24 +17,24 @@ namespace VelriRen.XF.Adapters
         public InputAdapter(DataItem m)
             :base(m)
         {
-            dk = m;
+            dataItem = m;
         }
 
         protected override IList<View> CreateImpl(int layoutSpace, ResourceDictionary res)
         {
             IList<View> ret = new List<View>();
-            if (layoutSpace < 2 && dk.RenderSize == ViewItem.RENDERSIZE_MINIMAL)
+            if (layoutSpace < 2 && dataItem.RenderSize == ViewItem.RENDERSIZE_MINIMAL)
             {
                 StackLayout sl = new StackLayout
                 {
                     Orientation = StackOrientation.Horizontal
                 };
-                if (dk.Label != null)
+                if (dataItem.Label != null)
                 {
                     Label lbl = new Label
                     {
                         Style = (Style)res["Heading4Style"],
-                        Text = dk.Label,
+                        Text = dataItem.Label,
                         VerticalOptions = LayoutOptions.Center,
                         Margin = new Thickness(0,0,LibStyles.Dims[11],0)
                     };
@@ -48,7 +48,7 @@ namespace VelriRen.XF.Adapters
                     VerticalOptions = LayoutOptions.Center,
                     WidthRequest = LibStyles.Dims[29],
                     HorizontalTextAlignment = TextAlignment.Center,
-                    IsEnabled = dk.HasState(UIFlags.Enabled)
+                    IsEnabled = dataItem.HasState(UIFlags.Enabled)
                 };
 
                 sl.Children.Add(entry);
@@ -67,16 +67,16 @@ namespace VelriRen.XF.Adapters
                 {
                     Style = (Style)res["InputStyle"],
                     HorizontalOptions = LayoutOptions.FillAndExpand,
-                    IsEnabled = dk.HasState(UIFlags.Enabled)
+                    IsEnabled = dataItem.HasState(UIFlags.Enabled)
                 };
 
                 ret.Add(entry);
 
-                if (dk.InvalidString != null)
+                if (dataItem.InvalidString != null)
                 {
                     error = new Label
                     {
-                        Text = dk.InvalidString,
+                        Text = dataItem.InvalidString,
                         Style = (Style)res["SmallTextStyle"],
                         TextColor = (Color)res["ColorStatusRedFront"],
                         IsVisible = false
@@ -95,7 +95,7 @@ namespace VelriRen.XF.Adapters
                 }
             }
 
-            switch (dk.MetaData)
+            switch (dataItem.MetaData)
             {
                 default:
                     entry.Keyboard = Keyboard.Text;
@@ -122,10 +122,10 @@ namespace VelriRen.XF.Adapters
         {
             if (entry != null)
             {
-                if (dk.MetaData == null || dk.MetaData.IsRequired())
+                if (dataItem.MetaData == null || dataItem.MetaData.IsRequired())
                 {
                     entry.Focus();
-                    dk.SetState(UIFlags.Active);
+                    dataItem.SetState(UIFlags.Active);
                     return true;
                 }
             }
@@ -138,7 +138,7 @@ namespace VelriRen.XF.Adapters
             {
                 if ((flag & UIFlags.Enabled) != 0)
                 {
-                    entry.IsEnabled = dk.HasState(UIFlags.Enabled);
+                    entry.IsEnabled = dataItem.HasState(UIFlags.Enabled);
                 }
 
                 if ((flag & UIFlags.Changed) != 0)
@@ -148,9 +148,9 @@ namespace VelriRen.XF.Adapters
                     {
                         entry.Text = invalidValue;
                     }
-                    else if (dk.Value != null)
+                    else if (dataItem.Value != null)
                     {
-                        entry.Text = dk.Value.ToString();
+                        entry.Text = dataItem.Value.ToString();
                     }
                     else
                     {
@@ -160,11 +160,11 @@ namespace VelriRen.XF.Adapters
                 }
 
                 bool showError = false;
-                if (dk.MetaData != null && (invalidValue != null || dk.Value != null))
+                if (dataItem.MetaData != null && (invalidValue != null || dataItem.Value != null))
                 {
                     showError = true;
                     entry.ThickBorder = true;
-                    if (dk.HasState(UIFlags.Valid))
+                    if (dataItem.HasState(UIFlags.Valid))
                     {
                         entry.BorderColor = (Color)Application.Current.Resources["ColorStatusGreenFront"];
                     }
@@ -176,7 +176,7 @@ namespace VelriRen.XF.Adapters
                 else
                 {
                     entry.ThickBorder = false;
-                    if (dk.HasState(UIFlags.Active))
+                    if (dataItem.HasState(UIFlags.Active))
                     {
                         entry.BorderColor = (Color)Application.Current.Resources["InputFocusColor"];
                     }
@@ -202,9 +202,9 @@ namespace VelriRen.XF.Adapters
 
                 if (error != null)
                 {
-                    if (showError && dk.HasState(UIFlags.Visible))
+                    if (showError && dataItem.HasState(UIFlags.Visible))
                     {
-                        error.IsVisible = !dk.HasState(UIFlags.Valid);
+                        error.IsVisible = !dataItem.HasState(UIFlags.Valid);
                     }
                     else
                     {
@@ -218,7 +218,7 @@ namespace VelriRen.XF.Adapters
         {
             if (listenerEnabled)
             {
-                if (dk.SetValue(e.NewTextValue))
+                if (dataItem.SetValue(e.NewTextValue))
                 {
                     invalidValue = null;
                 }
@@ -231,17 +231,17 @@ namespace VelriRen.XF.Adapters
 
         protected void Entry_Completed(object sender, System.EventArgs e)
         {
-            dk.OnDone(null);
+            dataItem.OnDone(null);
         }
 
         protected void Entry_Focused(object sender, FocusEventArgs e)
         {
-            dk.SetState(UIFlags.Active);
+            dataItem.SetState(UIFlags.Active);
         }
 
         protected void Entry_Unfocused(object sender, FocusEventArgs e)
         {
-            dk.RemoveState(UIFlags.Active);
+            dataItem.RemoveState(UIFlags.Active);
         }
     }
 }
