@@ -7,14 +7,14 @@ namespace VelriRen.XF.Adapters
 
     public class GroupAdapter : XamAdapter
     {
-        protected ViewGroup dg;
+        protected ViewGroup viewGroup;
         protected List<XamAdapter> content;
         protected StackLayout layout;
 
         public GroupAdapter(ViewGroup gm)
             :base(gm)
         {
-            dg = gm;
+            viewGroup = gm;
             content = new List<XamAdapter>();
         }
 
@@ -45,14 +45,14 @@ namespace VelriRen.XF.Adapters
             };
 
 
-            if (dg.Label != null)
+            if (viewGroup.Label != null)
             {
                 Label lbl = new Label
                 {
-                    Text = dg.Label
+                    Text = viewGroup.Label
                 };
 
-                if (dg.RenderSize == ViewItem.RENDERSIZE_EXPANSIVE)
+                if (viewGroup.RenderSize == ViewItem.RENDERSIZE_EXPANSIVE)
                 {
                     lbl.Style = (Style)res["Heading3Style"];
                 }
@@ -61,7 +61,7 @@ namespace VelriRen.XF.Adapters
                     lbl.Style = (Style)res["Heading4Style"];
                 }
 
-                if (dg.Info == null)
+                if (viewGroup.Info == null)
                 {
                     lbl.Margin = new Thickness(0, 0, 0, LibStyles.Dims[12]);
                 }
@@ -69,11 +69,11 @@ namespace VelriRen.XF.Adapters
                 layout.Children.Add(lbl);
             }
 
-            if (dg.Info != null)
+            if (viewGroup.Info != null)
             {
                 Label lbl = new Label();
                 lbl.Style = (Style)res["BodyTextStyle"];
-                lbl.Text = dg.Info;
+                lbl.Text = viewGroup.Info;
                 lbl.Margin = new Thickness(0, 0, 0, LibStyles.Dims[12]);
                 layout.Children.Add(lbl);
             }
@@ -85,7 +85,7 @@ namespace VelriRen.XF.Adapters
                 content = xa.CreateViews(-1, res);
                 if (content.Count > 0)
                 {
-                    content[content.Count - 1].Margin = new Thickness(0, 0, 0, xa.GetMargin(dg.RenderSize));
+                    content[content.Count - 1].Margin = new Thickness(0, 0, 0, xa.GetMargin(viewGroup.RenderSize));
                 }
 
                 foreach (View child in content)

@@ -17,7 +17,7 @@ namespace VelriRen.XF.Adapters {
 
         public override IList<View> CreateViews(int layoutSpace, ResourceDictionary res) {
             var view = CreateImpl(layoutSpace, res);
-            dg.OnShown(this);
+            viewGroup.OnShown(this);
             return view;
         }
 
@@ -26,22 +26,22 @@ namespace VelriRen.XF.Adapters {
             IList<View> viewList = new List<View>();
 
             // Display a header for the view
-            if (dg.Label != null) {
+            if (viewGroup.Label != null) {
 
                 // Add label
                 Label label = new Label() {
-                    Text = dg.Label
+                    Text = viewGroup.Label
                 };
 
                 // Style
-                if (dg.RenderSize == ViewItem.RENDERSIZE_EXPANSIVE) {
+                if (viewGroup.RenderSize == ViewItem.RENDERSIZE_EXPANSIVE) {
                     label.Style = (Style)res["Heading2Style"];
                 }
                 else {
                     label.Style = (Style)res["Heading3Style"];
                 }
 
-                if(dg.Info == null) {
+                if(viewGroup.Info == null) {
                     label.Margin = new Thickness(0, 0, 0, LibStyles.Dims[12]);
                 }
 
@@ -49,10 +49,10 @@ namespace VelriRen.XF.Adapters {
             }
 
             // Add page information if available
-            if(dg.Info != null) {
+            if(viewGroup.Info != null) {
                 Label label = new Label() {
                     Style = (Style)res["BodyTextStyle"],
-                    Text = dg.Info,
+                    Text = viewGroup.Info,
                     Margin = new Thickness(0, 0, 0, LibStyles.Dims[12])
                 };
                 viewList.Add(label);
@@ -65,7 +65,7 @@ namespace VelriRen.XF.Adapters {
 
                 // Add spacing
                 if(views.Count > 0) {
-                    views[views.Count - 1].Margin = new Thickness(0, 0, 0, action.GetMargin(dg.RenderSize));
+                    views[views.Count - 1].Margin = new Thickness(0, 0, 0, action.GetMargin(viewGroup.RenderSize));
                 }
 
                 // Add generated view to the current page context
