@@ -63,7 +63,7 @@ namespace ZaldaTia.Careplan
             }
             else
             {
-                Controller.Log.Error("CarePlan selected invalid index #", (string)null, index);
+                Controller.Log.Error("CarePlan selected invalid index #", null, index);
             }
         }
 

@@ -50,7 +50,7 @@ namespace ZaldaTia.Careplan {
 			listView.OnItemClicked += OnItemClicked;
 
 			// and finally set the data as described above:
-			IList<View> views = listView.CreateViews(-1, (ResourceDictionary)Application.Current.Resources);
+			IList<View> views = listView.CreateViews(-1, Application.Current.Resources);
 			// this may give us several views - one for each section (Section header + cells),
 			// We add them individually.
 			foreach (View v in views) {

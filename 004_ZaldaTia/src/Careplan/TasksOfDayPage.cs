@@ -90,7 +90,7 @@ namespace ZaldaTia.Careplan {
 			todoList.CreateItem += CreateTodoTask;
 			todoList.OnItemClicked += OnTodoPressed;
 			// note: asking for the views ensures their creation
-			View todoView = todoList.CreateViews (1, (ResourceDictionary)Application.Current.Resources)[0];
+			View todoView = todoList.CreateViews (1, Application.Current.Resources)[0];
 			todoView.Margin = new Thickness (0, 0, 0, LibStyles.Dims[12]);
 			doneLabel = new Label () {
 				Text = HealthStrings.careplan_tasklist_done, 
@@ -100,7 +100,7 @@ namespace ZaldaTia.Careplan {
 			doneList.CreateItem += CreateDoneTask;
 			doneList.OnItemClicked += OnDonePressed;
 			// note: asking for the view ensures their creation
-			View doneView = doneList.CreateViews (1, (ResourceDictionary)Application.Current.Resources)[0];
+			View doneView = doneList.CreateViews (1, Application.Current.Resources)[0];
 			doneView.Margin = new Thickness (0, 0, 0, LibStyles.Dims[12]);
 
 			// Take the views and build them into a stackLayout, which is an invisible layout to

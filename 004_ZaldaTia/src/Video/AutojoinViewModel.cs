@@ -11,7 +11,7 @@ public class AutojoinViewModel : DralavanViewModel
 {
   public int Timeout { get; set; } = 10;
   private int count;
-  public float Progress => (float)count/(float)Timeout;
+  public float Progress => (float)count/Timeout;
 
   private CancellationTokenSource tokenSource;
   private DralavanPage page;

@@ -68,7 +68,7 @@ namespace ZaldaTia.Video {
             timePicker = new DralavanPicker {
                 Style = (Style) XF.Application.Current.Resources["PickerStyle"],
                 Image = "view_picker",
-                ItemsSource = (System.Collections.IList) viewModel.TimeOptions,
+                ItemsSource = viewModel.TimeOptions,
                 BindingContext = viewModel,
             };
             timePicker.SetBinding(Picker.SelectedIndexProperty, "TimeIndex");

@@ -166,7 +166,7 @@ namespace ZaldaTia.Video
 				{
 					if (nextMeeting != null)
 					{
-						if (be.Time >= (DateTimeOffset)nextMeeting) continue;
+						if (be.Time >= nextMeeting) continue;
 					}
 					nextMeeting = be.Time;
 				}
