@@ -131,8 +131,7 @@ namespace ZaldaTia.Alarm
             Controller.Log.Debug("********** ALARM TRIGGERED **********");
             SetState(AState.Sending);
 
-            AlarmController ac = (AlarmController) Controller;
-            ac.SendAlarm();
+            ((AlarmController) Controller).SendAlarm();
         }
 
 

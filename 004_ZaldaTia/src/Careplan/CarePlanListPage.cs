@@ -49,8 +49,7 @@ namespace ZaldaTia.Careplan
                 AddChildView(v);
             }
 
-            var homeButton = new HomeButtonAdapter(vm);
-            base.AddAdapterViews(homeButton);
+            base.AddAdapterViews(new HomeButtonAdapter(vm));
         }
 
         /// <summary>

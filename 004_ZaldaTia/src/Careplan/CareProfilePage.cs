@@ -72,8 +72,7 @@ namespace ZaldaTia.Careplan
             AddChildView(all);
 
             // Home button
-            var homeButton = new HomeButtonAdapter(vm);
-            base.AddAdapterViews(homeButton);
+            base.AddAdapterViews(new HomeButtonAdapter(vm));
         }
 
         public override void Refresh()

@@ -49,8 +49,7 @@ namespace ZaldaTia.History {
 		public IList<HistoryObservation> Data {
 			get {
 				if( data!=null ) return data;
-				IList<HistoryObservation> empty = new List<HistoryObservation>();
-				return empty;
+				return new List<HistoryObservation>();
 			}
 		}
 

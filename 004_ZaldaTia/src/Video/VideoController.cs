@@ -167,8 +167,7 @@ namespace ZaldaTia.Video {
                 return;
             }
             
-            string sid = ref_parts[1];
-            videoMenu.SelectTask(sid);
+            videoMenu.SelectTask(ref_parts[1]);
 
             string curViewId = Gui.CurrentViewId;
             if (curViewId != WEB_VIEW && curViewId != AUTOJOIN_VIEW) {

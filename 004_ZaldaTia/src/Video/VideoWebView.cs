@@ -14,13 +14,12 @@ namespace ZaldaTia.Video
 			: base(vm)
 		{
 			var video = (VideoWebVM)vm;
-			var view = new VideoWebView
+			browser = new VideoWebView
 			{
 				Source = video.Url,
 				VerticalOptions = LayoutOptions.FillAndExpand
 			};
-			browser = view;
-			AddChildView(view);
+			AddChildView(browser);
 		}
 
 		/// <summary>
