@@ -78,7 +78,7 @@ namespace ZaldaTia.Alarm
 				requestQuery.SetQueryListener(null);
 			}
 			requestQuery = new GetAssistanceRequest();
-			requestQuery.Cacheable = 0;
+			requestQuery.Cacheable = Transaction.CACHE_NEVER;
             requestQuery.DataValidTime = 0;
 			requestQuery.RefreshRate = 10000;
 			requestQuery.RetryRate = 5000;
@@ -162,7 +162,7 @@ namespace ZaldaTia.Alarm
             RequestAssistance sendq = new RequestAssistance();
             sendq.Type = "alarmButton";
             sendq.Priority = "asap";
-            sendq.Cacheable = 0;
+            sendq.Cacheable = Transaction.CACHE_NEVER;
             sendq.RetryRate = 5000;
             sendq.SetQueryListener(this);
             dataLayer.RunTransaction(sendq);

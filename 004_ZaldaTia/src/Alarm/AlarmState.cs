@@ -148,7 +148,7 @@ namespace ZaldaTia.Alarm
 				pos.longitude = data.Longitude;
 				SetPatientPosition trans = new SetPatientPosition();
 				trans.Position = pos;
-				trans.Cacheable = 0;
+				trans.Cacheable = Transaction.CACHE_NEVER;
 				trans.ErrorMessage = null;
 				trans.SetListener(this);
 				Controller.GetDataLayer().RunTransaction(trans);

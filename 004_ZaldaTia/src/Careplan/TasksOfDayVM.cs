@@ -68,7 +68,7 @@ namespace ZaldaTia.Careplan
 			if (query == null) {
 				query = new GetPatientTasksOfTheDay();
 				query.RefreshRate = 12000;
-				query.Cacheable = 7;
+				query.Cacheable = Transaction.CACHE_ALWAYS;
 				query.SelectedDate = SelectedDate;
 				dl.AddTransaction(query);
 			} else if (query.SelectedDate != SelectedDate) {

@@ -150,7 +150,7 @@ namespace ZaldaTia.Measure
                     {
                         TaskId = fhirTask.id,
                         Observation = obs,
-                        Cacheable = 0
+                        Cacheable = Transaction.CACHE_NEVER
                     };
                 }
                 return new AppDeviceMeasurement
@@ -158,7 +158,7 @@ namespace ZaldaTia.Measure
                     TaskId = fhirTask.id,
                     Observation = obs,
                     Device = dev,
-                    Cacheable = 0
+                    Cacheable = Transaction.CACHE_NEVER
                 };
             };
             td.OnSuccess = (ProcessState ps) =>

@@ -89,7 +89,7 @@ namespace ZaldaTia.Video
 			
 			settingsQuery = new GetPatientDeviceSettings
 			{
-				Cacheable = 0, DataValidTime = 0, RefreshRate=3000,
+				Cacheable = Transaction.CACHE_NEVER, DataValidTime = 0, RefreshRate=3000,
 				RetryRate=5000, Input = input
 			};
 			settingsQuery.SetQueryListener(this);
