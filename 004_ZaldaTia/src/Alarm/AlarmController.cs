@@ -127,7 +127,7 @@ namespace ZaldaTia.Alarm
             } else if (name == GetAssistanceRequest.NAME)
             {
                 // GetAssistanceRequest Query
-                if ((status & 4) != 0)
+                if ((status & Transaction.TRANS_ERROR) != 0)
                 {
                     alarm.SetState(AlarmState.AState.Error);
                 }

@@ -163,7 +163,7 @@ namespace ZaldaTia.Alarm
 		{
 			if (name == SetPatientPosition.NAME && (status & 2) == 0)
 			{
-				if ((status & 4) != 0)
+				if ((status & Transaction.TRANS_ERROR) != 0)
 				{
 					Controller.Log.Debug("Error posting position");
 				}

@@ -74,9 +74,9 @@ namespace ZaldaTia.Measure
       base.Refresh();
 
       int status = processVM.State.Status;
-      if ((status & 2) == 0)
+      if ((status & VelriRen.Util.ProcessState.BUSY) == 0)
       {
-        if ((status & 4) == 0)
+        if ((status & VelriRen.Util.ProcessState.ERROR) == 0)
           image.Source = "status_big_ok.png";
         else
           image.Source = "status_big_error.png";
