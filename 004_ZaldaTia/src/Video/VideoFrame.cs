@@ -35,7 +35,7 @@ namespace ZaldaTia.Video
             };
 
             this.status = new XF.Label {
-                FontSize = LibStyles.Dims[4],
+                FontSize = LibStyles.Dims[FontSizes.MEDIUM],
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
             };
