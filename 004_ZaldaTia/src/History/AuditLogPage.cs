@@ -355,25 +355,25 @@ namespace ZaldaTia.History
 
       if (qdata != null)
       {
-        AuditEntry job = null;
+        AuditEntry entry = null;
 
         foreach (PeldeVan.Fhir.Data.AuditEvent e in qdata)
         {
-          if (job == null)
-            job = new AuditEntry(e);
+          if (entry == null)
+            entry = new AuditEntry(e);
           else
           {
-            if (job.IsSameEntry(e) && e.recorded < job.EndTime + TimeSpan.FromHours(1))
-              job.AddEvent(e);
+            if (entry.IsSameEntry(e) && e.recorded < entry.EndTime + TimeSpan.FromHours(1))
+              entry.AddEvent(e);
             else
             {
-              newData.Add(job);
-              job = new AuditEntry(e);
+              newData.Add(entry);
+              entry = new AuditEntry(e);
             }
           }
         }
-        if (job != null)
-          newData.Add(job);
+        if (entry != null)
+          newData.Add(entry);
 
         Controller.Log.Debug("Created # audit entries", null, newData.Count);
 
