@@ -152,23 +152,23 @@ namespace ZaldaTia.Video
 			
 			log.Debug("Video meeting query returned # items", null, data.Count);
 			foreach (var task in data) {
-				TaskView be = null;
+				TaskView view = null;
 				if (task.status == "in-progress") {
-					be = new TaskView(task);
-					currents.Add(be);
+					view = new TaskView(task);
+					currents.Add(view);
 				}
 				else if (task.status == "ready") {
-					be = new TaskView(task);
-					planneds.Add(be);
+					view = new TaskView(task);
+					planneds.Add(view);
 				}
 				// Check out the earliest meeting
-				if (be != null)
+				if (view != null)
 				{
 					if (nextMeeting != null)
 					{
-						if (be.Time >= nextMeeting) continue;
+						if (view.Time >= nextMeeting) continue;
 					}
-					nextMeeting = be.Time;
+					nextMeeting = view.Time;
 				}
 			}
 			
