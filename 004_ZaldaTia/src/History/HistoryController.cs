@@ -74,9 +74,9 @@ namespace ZaldaTia.History
 
       if (parts[0].Equals("Observation", StringComparison.OrdinalIgnoreCase))
       {
-        ObservationVM oldVM = new ObservationVM(this, OBSERVATION_VIEW);
-        oldVM.QueryData(dataLayer, parts[1]);
-        Gui.RequestView(oldVM, ViewMode.Push);
+        ObservationVM obsVM = new ObservationVM(this, OBSERVATION_VIEW);
+        obsVM.QueryData(dataLayer, parts[1]);
+        Gui.RequestView(obsVM, ViewMode.Push);
       }
       else if (parts[0].Equals("QuestionnaireResponse", StringComparison.OrdinalIgnoreCase))
       {
