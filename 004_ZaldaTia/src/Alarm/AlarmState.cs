@@ -131,8 +131,7 @@ namespace ZaldaTia.Alarm
             Controller.Log.Debug("********** ALARM TRIGGERED **********");
             SetState(AState.Sending);
 
-            AlarmController ac = (AlarmController) Controller;
-            ac.SendAlarm();
+            ((AlarmController) Controller).SendAlarm();
         }
 
 
@@ -149,7 +148,7 @@ namespace ZaldaTia.Alarm
 				pos.longitude = data.Longitude;
 				SetPatientPosition trans = new SetPatientPosition();
 				trans.Position = pos;
-				trans.Cacheable = 0;
+				trans.Cacheable = Transaction.CACHE_NEVER;
 				trans.ErrorMessage = null;
 				trans.SetListener(this);
 				Controller.GetDataLayer().RunTransaction(trans);
@@ -164,7 +163,7 @@ namespace ZaldaTia.Alarm
 		{
 			if (name == SetPatientPosition.NAME && (status & 2) == 0)
 			{
-				if ((status & 4) != 0)
+				if ((status & Transaction.TRANS_ERROR) != 0)
 				{
 					Controller.Log.Debug("Error posting position");
 				}
