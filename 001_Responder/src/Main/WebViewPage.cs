@@ -100,6 +100,7 @@ namespace Responder.Main
      async Task WaitForSession()
     {
       mesService.AddMessage(new UserMessage("Web", 5, true, null, "WaitForSession"));
+      CancellationTokenSource source = tokenSource;
       try
       {
         while (!hasSession)
@@ -134,7 +135,7 @@ namespace Responder.Main
             }
             hasSession = false;
           }
-          await Task.Delay(CHECK_INTERVAL, tokenSource.Token);
+          await Task.Delay(CHECK_INTERVAL, source.Token);
         }
       }
       catch (TaskCanceledException)
