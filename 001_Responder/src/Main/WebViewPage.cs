@@ -143,7 +143,8 @@ namespace Responder.Main
         // user has left
       }
       Controller.Log.Debug("Finished hasExternalSession checks");
-      tokenSource = null;
+      if (tokenSource == source)
+        tokenSource = null;
     }
 
     public bool OnNavigating(string url)
