@@ -74,5 +74,16 @@ namespace Dralavan.Tests
             Assert.True(hi.ShouldVibrate());
             Assert.Contains(ids[0] + " \"" + Responder.Strings.notif_channel_alarmlow + "\" importance Default", device.Run("notifications"));
         }
+
+        [Fact]
+        public void ChannelTheUserTurnedDownToMinimumIsAProblemNotDisabled()
+        {
+            Device device = StartUntil<DeploymentsPage>();
+
+            AndroidHost.SetChannelImportance("no.dralavan.app.responder.alarm3", NotificationImportance.Min);
+            device.Run("sleep");
+            device.Run("resume");
+            Assert.Equal(2, DralavanApp.GetDralavanApp().GetStateManager().GetInt("Message/notifManager/status", 0));
+        }
     }
 }

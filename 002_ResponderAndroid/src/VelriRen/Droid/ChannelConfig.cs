@@ -77,7 +77,7 @@ namespace VelriRen.Droid
             if (shortfall > 0)
             {
                 status = 2;
-                if(shortfall > 2)
+                if(!enabled)
                 {
 
                     status = 1;
