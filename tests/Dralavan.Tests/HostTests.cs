@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Dralavan.Host;
@@ -84,6 +85,22 @@ namespace Dralavan.Tests
             device.Run("sleep");
             device.Run("resume");
             Assert.Equal(2, DralavanApp.GetDralavanApp().GetStateManager().GetInt("Message/notifManager/status", 0));
+        }
+
+        [Fact]
+        public void SecondBrowserLaunchEndsTheFirstAsCancelledAndGetsTheResponse()
+        {
+            Device device = StartUntil<DeploymentsPage>();
+            var browser = (IBrowserService)DralavanApp.GetDralavanApp().GetAppService("Browser");
+            string callback = "no.dralavan.app.tellucare://callback/?code=c2";
+
+            Task<BrowserResult> first = browser.LaunchBrowserAsync("about:blank#1", "no.dralavan.app.tellucare://callback");
+            Task<BrowserResult> second = browser.LaunchBrowserAsync("about:blank#2", "no.dralavan.app.tellucare://callback");
+            AndroidHost.Deliver(new Intent(Intent.ActionView, Android.Net.Uri.Parse(callback)));
+            device.Pump(500);
+
+            Assert.True(first.IsCanceled);
+            Assert.Equal(callback, second.Result.Response);
         }
     }
 }

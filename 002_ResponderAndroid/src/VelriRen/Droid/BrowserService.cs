@@ -86,9 +86,13 @@ namespace VelriRen.Droid
             callback = response =>
             {
                 Callbacks -= callback;
-                task.SetResult(new BrowserResult { Response = response });
+                if (response == null)
+                    task.TrySetCanceled();
+                else
+                    task.SetResult(new BrowserResult { Response = response });
             };
 
+            Callbacks?.Invoke(null);
             Callbacks = null;
             Callbacks += callback;
 
