@@ -38,6 +38,17 @@ namespace Dralavan.Tests
         }
 
         [Fact]
+        public void DeviceNameWithQuotesReachesThePushSubscriptionAsTyped()
+        {
+            Device device = StartAtAuthLaunch();
+            device.Run("type #1 Ola's \"night\" phone");
+            LogIn(device);
+            Until(device, () => PageState(device).Contains("pushId"));
+
+            Assert.Contains("\"deviceName\":\"Ola's \\\"night\\\" phone\"", PageState(device));
+        }
+
+        [Fact]
         public void PushedAlarmIsPostedAndOpensTheAlarmOnlyForThisProviderAndUser()
         {
             Device device = Connected();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Newtonsoft.Json;
 
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -401,9 +402,9 @@ namespace Responder.Main
       if(name == "")
         name = stDevice.GetString("name", "");
       StringBuilder json = new StringBuilder();
-      json.Append("{ \"deviceName\": \"");
-      json.Append(name);
-      json.Append("\", \"os\": \"");
+      json.Append("{ \"deviceName\": ");
+      json.Append(JsonConvert.ToString(name));
+      json.Append(", \"os\": \"");
       json.Append(stDevice.GetString("platform", ""));
       json.Append("\", \"pushId\": \"");
       json.Append(token);
