@@ -38,7 +38,7 @@ namespace Droid.Renderers
                 using (Path.Direction direction = Path.Direction.Cw)
                 using (Paint.Style style = Paint.Style.Stroke)
                 {
-                    var borderHalfWidth = owner.BorderWidth / 2;
+                    var borderHalfWidth = Context.Resources.DisplayMetrics.Density * owner.BorderWidth / 2;
                     using (RectF rect = new RectF(borderHalfWidth, borderHalfWidth, canvas.Width - borderHalfWidth, canvas.Height - borderHalfWidth))
                     {
 
