@@ -231,8 +231,11 @@ namespace VelriRen.Droid
                 {
                     try
                     {
-                        var largeIcon = BitmapFactory.DecodeStream(context.Assets.Open(notif.IconFile));
-                        nb.SetLargeIcon(largeIcon);
+                        using (var iconStream = context.Assets.Open(notif.IconFile))
+                        {
+                            var largeIcon = BitmapFactory.DecodeStream(iconStream);
+                            nb.SetLargeIcon(largeIcon);
+                        }
                     }
                     catch (Exception)
                     {
