@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Dralavan.Host;
@@ -73,6 +74,33 @@ namespace Dralavan.Tests
             Assert.Equal(NotificationImportance.High, hi.Importance);
             Assert.True(hi.ShouldVibrate());
             Assert.Contains(ids[0] + " \"" + Responder.Strings.notif_channel_alarmlow + "\" importance Default", device.Run("notifications"));
+        }
+
+        [Fact]
+        public void ChannelTheUserTurnedDownToMinimumIsAProblemNotDisabled()
+        {
+            Device device = StartUntil<DeploymentsPage>();
+
+            AndroidHost.SetChannelImportance("no.dralavan.app.responder.alarm3", NotificationImportance.Min);
+            device.Run("sleep");
+            device.Run("resume");
+            Assert.Equal(2, DralavanApp.GetDralavanApp().GetStateManager().GetInt("Message/notifManager/status", 0));
+        }
+
+        [Fact]
+        public void SecondBrowserLaunchEndsTheFirstAsCancelledAndGetsTheResponse()
+        {
+            Device device = StartUntil<DeploymentsPage>();
+            var browser = (IBrowserService)DralavanApp.GetDralavanApp().GetAppService("Browser");
+            string callback = "no.dralavan.app.tellucare://callback/?code=c2";
+
+            Task<BrowserResult> first = browser.LaunchBrowserAsync("about:blank#1", "no.dralavan.app.tellucare://callback");
+            Task<BrowserResult> second = browser.LaunchBrowserAsync("about:blank#2", "no.dralavan.app.tellucare://callback");
+            AndroidHost.Deliver(new Intent(Intent.ActionView, Android.Net.Uri.Parse(callback)));
+            device.Pump(500);
+
+            Assert.True(first.IsCanceled);
+            Assert.Equal(callback, second.Result.Response);
         }
     }
 }
