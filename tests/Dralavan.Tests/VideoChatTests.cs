@@ -74,6 +74,22 @@ namespace Dralavan.Tests
         }
 
         [Fact]
+        public void AutoStartCountdownShownAgainAfterAnotherPageStillJoins()
+        {
+            Device device = OpenVideoMenu();
+            IDataHandle conf = DralavanApp.GetDralavanApp().GetPersistentProperties().GetHandle(VideoController.MODULE_ID);
+            conf.StartTransaction();
+            conf.SetValue(VideoController.CONF_AUTOSTART, true);
+            conf.CommitTransaction();
+            device.Run("tap Weekly follow-up");
+            var nav = (NavigationPage)Application.Current.MainPage; // another page shown over the countdown and closed
+            nav.PushAsync(new ContentPage(), false);
+            nav.PopAsync(false);
+            device.Run("wait 11000");
+            Assert.IsType<VideoWebPage>(FormsHost.ShownPage);
+        }
+
+        [Fact]
         public void AssistanceRequestRefusesAnInvalidTimeAndStoresAValidOne()
         {
             Device device = OpenVideoMenu();

@@ -38,9 +38,10 @@ public class AutojoinViewModel : DralavanViewModel
 
   private async Task Countdown()
   {
+    CancellationTokenSource source = tokenSource;
     try {
       while (count < Timeout) {
-        await Task.Delay(1000, tokenSource.Token);
+        await Task.Delay(1000, source.Token);
         count++;
         MainThread.BeginInvokeOnMainThread(() => page.Refresh());
       };
@@ -49,7 +50,7 @@ public class AutojoinViewModel : DralavanViewModel
       ((VideoController)Controller).JoinMeeting();
     }
     catch (TaskCanceledException) {
-      tokenSource = null;
+      if (tokenSource == source) tokenSource = null;
     };
   }
 
