@@ -43,7 +43,7 @@ public class AutojoinViewModel : DralavanViewModel
       while (count < Timeout) {
         await Task.Delay(1000, source.Token);
         count++;
-        MainThread.BeginInvokeOnMainThread(() => page.Refresh());
+        MainThread.BeginInvokeOnMainThread(() => page?.Refresh());
       };
       tokenSource = null;
       Controller.Gui.RemoveView("autoJoin");
