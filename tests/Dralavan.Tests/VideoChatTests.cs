@@ -74,6 +74,23 @@ namespace Dralavan.Tests
         }
 
         [Fact]
+        public void MeetingUrlCarriesADisplayNameWithAnAmpersand()
+        {
+            Dralavan.Servers.OidcUser nurse = LoginTests.Servers.Users.First(u => u.Username == "nurse");
+            nurse.Name = "Nina & Co";
+            try
+            {
+                Device device = OpenVideoMenu();
+                device.Run("tap Weekly follow-up");
+                Assert.Contains("/web/video/vn-1001?displayName=Nina%20%26%20Co&embed&", device.Screen());
+            }
+            finally
+            {
+                nurse.Name = "Nina Nurse";
+            }
+        }
+
+        [Fact]
         public void AutoStartCountdownShownAgainAfterAnotherPageStillJoins()
         {
             Device device = OpenVideoMenu();

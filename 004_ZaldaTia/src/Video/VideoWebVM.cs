@@ -26,11 +26,11 @@ namespace ZaldaTia.Video
 		{
 			var stb = new System.Text.StringBuilder();
 
-			stb.Append(url);
+			stb.Append(Uri.EscapeUriString(url));
 			if (name != null)
 			{
 				stb.Append("?displayName=");
-				stb.Append(name);
+				stb.Append(Uri.EscapeDataString(name));
 				stb.Append("&embed");
 			}
 			else
@@ -38,7 +38,7 @@ namespace ZaldaTia.Video
 				stb.Append("?embed");
 			}
 			stb.Append("&skipMediaPermissionPrompt");
-			return Uri.EscapeUriString(stb.ToString());
+			return stb.ToString();
 		}
 
 		public VideoWebVM(ModuleController mc, string id)
