@@ -137,6 +137,15 @@ namespace Dralavan.Tests
         }
 
         [Fact]
+        public void ChatMessageWithALinkTwiceShowsTextAndLinksInOrder()
+        {
+            LoginTests.Servers.EditStore(s => s["communications"].AsArray().First(o => (string)o["id"] == "com-1")["payload"][0]["contentString"] =
+                "Read https://care.example.org/diet first, then https://care.example.org/diet again");
+            string link = "{" + HealthStrings.chat_msg_link + "}";
+            Assert.Contains("Read " + link + " first, then " + link + " again", OpenChat().Screen());
+        }
+
+        [Fact]
         public void ChatMarksAnUnreadMessageRead()
         {
             Assert.Null(Stored("communications", "com-4")["received"]);

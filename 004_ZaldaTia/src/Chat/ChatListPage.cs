@@ -170,11 +170,11 @@ namespace ZaldaTia.Chat
                 string[] splitString;
                 if (loops == 0)
                 {
-                    splitString = text.Split(new string[] { match.Value }, StringSplitOptions.None);
+                    splitString = text.Split(new string[] { match.Value }, 2, StringSplitOptions.None);
                 }
                 else
                 {
-                    splitString = remainingString.Split(new string[] { match.Value }, StringSplitOptions.None);
+                    splitString = remainingString.Split(new string[] { match.Value }, 2, StringSplitOptions.None);
                 }
                 if (splitString[0].Length > 0)
                 {
