@@ -201,5 +201,28 @@ namespace Dralavan.Tests
             device.Run("tap " + VelriRen.LibStrings.session_login_button);
             Assert.Contains(HealthStrings.session_status_extauth, device.Screen());
         }
+
+        [Fact]
+        public void StoredCustomServerIsListedOnceAfterARestart()
+        {
+            var device = new Device();
+            device.Start(null, servers);
+            Until(device, () => FormsHost.ShownPage is ZaldaTia.Session.DeploymentsPage);
+            device.Run("type " + HealthStrings.session_deploy_custprov + " offline");
+            device.Run("tap " + HealthStrings.session_deploy_custname);
+            device.Run("tap " + HealthStrings.session_deploy_connect);
+            Until(device, () => FormsHost.ShownPage is AuthLaunchPage);
+            device.Stop();
+
+            var again = new Device();
+            again.Start(FileSystem.AppDataDirectory, servers);
+            Until(again, () => FormsHost.ShownPage is AuthLaunchPage);
+            again.Run("tap " + HealthStrings.session_service_change);
+            again.Run("tap " + HealthStrings.session_deploy_select);
+            Until(again, () => FormsHost.ShownPage is ZaldaTia.Session.DeploymentsPage);
+            string[] rows = again.Screen().Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            Assert.Contains(rows, r => r.Contains(HealthStrings.session_deploy_custname));
+            Assert.DoesNotContain(rows, r => r.Trim().Length == 0); // no unnamed copy of the custom server
+        }
     }
 }

@@ -33,6 +33,13 @@ namespace ZaldaTia.Session
         Deployments = new List<Deployment>();
       else Deployments = depls;
 
+      string customUrl = props.GetString(CONF_CUSTOMURL, null);
+      Custom = new Deployment();
+      Custom.Name = " - " + HealthStrings.session_deploy_custname;
+      Custom.ServiceProvider = HealthStrings.session_deploy_custprov;
+      Custom.Url = customUrl;
+      Deployments.Add(Custom);
+
       CurrentUrl = props.GetString(CONF_DEPLOYMENT_URL, null);
       if (CurrentUrl != null && CurrentUrl.Length > 0)
       {
@@ -44,13 +51,6 @@ namespace ZaldaTia.Session
           Deployments.Add(CurrentDeployment);
         }
       }
-
-      string customUrl = props.GetString(CONF_CUSTOMURL, null);
-      Custom = new Deployment();
-      Custom.Name = " - " + HealthStrings.session_deploy_custname;
-      Custom.ServiceProvider = HealthStrings.session_deploy_custprov;
-      Custom.Url = customUrl;
-      Deployments.Add(Custom);
 
       currentServiceId = props.GetString(CONF_SERVICE_ID, null);
       UpdateStateReg();
