@@ -219,7 +219,7 @@ namespace ZaldaTia.Careplan
             Gui.RequestView(cvm, ViewMode.VIEW);
         }
 
-        public void ShowDocument(FhirAttachement fa)
+        public async void ShowDocument(FhirAttachement fa)
         {
             if (fa != null && fa.url != null)
             {
@@ -234,7 +234,14 @@ namespace ZaldaTia.Careplan
                 }
 
                 Log.Info("Open external file $", url);
-                Xamarin.Essentials.Launcher.OpenAsync(url);
+                try
+                {
+                    await Xamarin.Essentials.Launcher.OpenAsync(url);
+                }
+                catch (Exception e)
+                {
+                    Log.Error("Could not open external file", e);
+                }
             }
             else
             {
