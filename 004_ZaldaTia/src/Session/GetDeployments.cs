@@ -115,14 +115,14 @@ namespace ZaldaTia.Session
 		/// <param name="ct">CancellationToken for the HTTP GET</param>
 		protected async Task<LogEvent> UpdateList(string url, CancellationToken ct)
 		{
-			HttpClient httpClient = new HttpClient();
+			using HttpClient httpClient = new HttpClient();
 			httpClient.Timeout = TimeSpan.FromSeconds(Timeout);
 
 			IDataHandle depls = null;
 			LogEvent stat = null;
 			try
 			{
-				HttpResponseMessage response = await httpClient.GetAsync(url, ct);
+				using HttpResponseMessage response = await httpClient.GetAsync(url, ct);
 				using (Stream s = await response.Content.ReadAsStreamAsync())
 				{
 					if (response.IsSuccessStatusCode)
