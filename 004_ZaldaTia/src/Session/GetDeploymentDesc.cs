@@ -115,14 +115,14 @@ namespace ZaldaTia.Session
 
 			log.Info("HTTP GET deployment description from $", url);
 
-			HttpClient httpClient = new HttpClient();
+			using HttpClient httpClient = new HttpClient();
 			httpClient.Timeout = TimeSpan.FromSeconds(Timeout);
 
 			IGroupNode depl = null;
 			LogEvent stat = null;
 			try
 			{
-				HttpResponseMessage response = await httpClient.GetAsync(url, ct);
+				using HttpResponseMessage response = await httpClient.GetAsync(url, ct);
 				using (Stream s = await response.Content.ReadAsStreamAsync())
 				{
 					if (response.IsSuccessStatusCode)
