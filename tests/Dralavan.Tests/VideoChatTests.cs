@@ -74,6 +74,39 @@ namespace Dralavan.Tests
         }
 
         [Fact]
+        public void MeetingUrlCarriesADisplayNameWithAnAmpersand()
+        {
+            Dralavan.Servers.OidcUser nurse = LoginTests.Servers.Users.First(u => u.Username == "nurse");
+            nurse.Name = "Nina & Co";
+            try
+            {
+                Device device = OpenVideoMenu();
+                device.Run("tap Weekly follow-up");
+                Assert.Contains("/web/video/vn-1001?displayName=Nina%20%26%20Co&embed&", device.Screen());
+            }
+            finally
+            {
+                nurse.Name = "Nina Nurse";
+            }
+        }
+
+        [Fact]
+        public void AutoStartCountdownShownAgainAfterAnotherPageStillJoins()
+        {
+            Device device = OpenVideoMenu();
+            IDataHandle conf = DralavanApp.GetDralavanApp().GetPersistentProperties().GetHandle(VideoController.MODULE_ID);
+            conf.StartTransaction();
+            conf.SetValue(VideoController.CONF_AUTOSTART, true);
+            conf.CommitTransaction();
+            device.Run("tap Weekly follow-up");
+            var nav = (NavigationPage)Application.Current.MainPage; // another page shown over the countdown and closed
+            nav.PushAsync(new ContentPage(), false);
+            nav.PopAsync(false);
+            device.Run("wait 11000");
+            Assert.IsType<VideoWebPage>(FormsHost.ShownPage);
+        }
+
+        [Fact]
         public void AssistanceRequestRefusesAnInvalidTimeAndStoresAValidOne()
         {
             Device device = OpenVideoMenu();
@@ -101,6 +134,15 @@ namespace Dralavan.Tests
             string screen = OpenChat().Screen();
             Assert.Contains("Ola Nordmann\n      Thank you, I will.\n      " + HealthStrings.chat_msg_read, screen);
             Assert.Contains(HealthStrings.chat_msg_other + "\n      We have booked a video meeting", screen);
+        }
+
+        [Fact]
+        public void ChatMessageWithALinkTwiceShowsTextAndLinksInOrder()
+        {
+            LoginTests.Servers.EditStore(s => s["communications"].AsArray().First(o => (string)o["id"] == "com-1")["payload"][0]["contentString"] =
+                "Read https://care.example.org/diet first, then https://care.example.org/diet again");
+            string link = "{" + HealthStrings.chat_msg_link + "}";
+            Assert.Contains("Read " + link + " first, then " + link + " again", OpenChat().Screen());
         }
 
         [Fact]

@@ -38,18 +38,19 @@ public class AutojoinViewModel : DralavanViewModel
 
   private async Task Countdown()
   {
+    CancellationTokenSource source = tokenSource;
     try {
       while (count < Timeout) {
-        await Task.Delay(1000, tokenSource.Token);
+        await Task.Delay(1000, source.Token);
         count++;
-        MainThread.BeginInvokeOnMainThread(() => page.Refresh());
+        MainThread.BeginInvokeOnMainThread(() => page?.Refresh());
       };
       tokenSource = null;
       Controller.Gui.RemoveView("autoJoin");
       ((VideoController)Controller).JoinMeeting();
     }
     catch (TaskCanceledException) {
-      tokenSource = null;
+      if (tokenSource == source) tokenSource = null;
     };
   }
 
