@@ -241,5 +241,24 @@ namespace Dralavan.Tests
             Assert.Equal(fallback, handle.GetDateTime("when", fallback));
             Assert.Equal(fallback, handle.GetDateTime("missing", fallback));
         }
+
+        [Fact]
+        public void StaticLoggingCreatesTheDefaultLoggerWhenNoneIsSet()
+        {
+            FLog.Reset();
+            var memory = new MemoryLog(4);
+            memory.SetLogLevel(Logger.DEBUG);
+            FLog.AddLogOutput(memory);
+
+            Assert.False(FLog.IsDebug());
+            FLog.SetLevelsFromOutputs();
+            FLog.Warn("battery low");
+
+            var text = new StringWriter();
+            memory.WriteLog(text);
+            Assert.Contains("battery low", text.ToString());
+            FLog.Reset();
+        }
+
     }
 }

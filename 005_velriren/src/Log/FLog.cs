@@ -144,52 +144,52 @@ namespace VelriRen.Log
 
         public static bool IsDebug()
         {
-            return defaultLogger.IsDebug();
+            return GetDefaultLogger().IsDebug();
         }
 
         public static bool IsInfo()
         {
-            return defaultLogger.IsInfo();
+            return GetDefaultLogger().IsInfo();
         }
 
         public static bool IsWarn()
         {
-            return defaultLogger.IsWarn();
+            return GetDefaultLogger().IsWarn();
         }
 
         public static bool IsError()
         {
-            return defaultLogger.IsError();
+            return GetDefaultLogger().IsError();
         }
 
         public static void Log(string module, int level, string category, string evnt, string content = null, int code = 0)
         {
-            defaultLogger.Log(module, level, category, evnt, content, code);
+            GetDefaultLogger().Log(module, level, category, evnt, content, code);
         }
 
         public static void Error(string module, int level, string category, string evnt, Exception e, string content = null, int code = 0)
         {
-            defaultLogger.Error(module, level, category, evnt, e, content, code);
+            GetDefaultLogger().Error(module, level, category, evnt, e, content, code);
         }
 
         public static void Debug(string mes)
         {
-            defaultLogger.Debug(mes);
+            GetDefaultLogger().Debug(mes);
         }
 
         public static void Info(string mes)
         {
-            defaultLogger.Info(mes);
+            GetDefaultLogger().Info(mes);
         }
 
         public static void Warn(string mes, Exception e = null)
         {
-            defaultLogger.Warn(mes, e);
+            GetDefaultLogger().Warn(mes, e);
         }
 
         public static void Error(string mes, Exception e = null)
         {
-            defaultLogger.Error(mes, e);
+            GetDefaultLogger().Error(mes, e);
         }
     }
 }
