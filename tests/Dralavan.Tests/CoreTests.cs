@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using VelriRen.App;
 using VelriRen.Data;
 using VelriRen.Data.Model;
 using VelriRen.Data.Node;
+using VelriRen.Data.Unit;
 using VelriRen.Log;
 using VelriRen.Util;
 using Xamarin.Essentials;
@@ -258,6 +260,35 @@ namespace Dralavan.Tests
             memory.WriteLog(text);
             Assert.Contains("battery low", text.ToString());
             FLog.Reset();
+        }
+
+        [Fact]
+        public void NumbersAreReadInTheFormattingCultureNotTheDisplayLanguage()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture, ui = CultureInfo.CurrentUICulture;
+            try
+            {
+                var format = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+                format.NumberFormat.NumberDecimalSeparator = ",";
+                format.NumberFormat.NumberGroupSeparator = ".";
+                CultureInfo.CurrentCulture = format;
+                CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
+                var patient = new MetaGroupNode("Patient", MetaNode.CARD_ONE, false, false);
+                patient.PutNode(new MetaItemNode("temp", 36.6));
+                var model = new ModelHandle(FLog.GetLogger("model"));
+                model.AddMetaNode(null, patient);
+                model.InitFromMeta();
+
+                model.SetValueTrans("Patient/temp", "37,5");
+
+                Assert.Equal(37.5, model.GetDouble("Patient/temp"));
+                Assert.Equal(37.5, new SimpleUnit(1, 1, "C", 1).ConvertToBase("37,5"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                CultureInfo.CurrentUICulture = ui;
+            }
         }
 
     }

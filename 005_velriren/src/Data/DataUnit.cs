@@ -43,7 +43,7 @@ namespace VelriRen.Data
             {
                 return double.NaN;
             }
-            return value.ToDouble(CultureInfo.CurrentUICulture);
+            return value.ToDouble(CultureInfo.CurrentCulture);
 
         }
 

@@ -64,17 +64,17 @@ namespace VelriRen.Data
 		} );
 
 		public static readonly MetaDataType FLOAT = new MetaDataType(TypeCode.Single, val => {
-			try { return val.ToSingle(CultureInfo.CurrentUICulture); } catch (Exception) { }
+			try { return val.ToSingle(CultureInfo.CurrentCulture); } catch (Exception) { }
 			try { return val.ToSingle(CultureInfo.InvariantCulture); } catch (Exception) { return null; } 
 		} );
 
 		public static readonly MetaDataType DOUBLE = new MetaDataType(TypeCode.Double, val => {
-			try { return val.ToDouble(CultureInfo.CurrentUICulture); } catch (Exception) { }
+			try { return val.ToDouble(CultureInfo.CurrentCulture); } catch (Exception) { }
 			try { return val.ToDouble(CultureInfo.InvariantCulture); } catch (Exception) { return null; } 
 		} );
 
 		public static readonly MetaDataType DATETIME = new MetaDataType(TypeCode.DateTime, val => {
-			try { return val.ToDateTime(CultureInfo.CurrentUICulture); } catch (Exception) { }
+			try { return val.ToDateTime(CultureInfo.CurrentCulture); } catch (Exception) { }
 			try { return val.ToDateTime(CultureInfo.InvariantCulture); } catch (Exception) { return null; } 
 		} );
 

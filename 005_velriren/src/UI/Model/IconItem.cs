@@ -88,7 +88,7 @@ namespace VelriRen.UI.Model
                 }
                 else if(val != null)
                 {
-                    double d = val.ToDouble(CultureInfo.CurrentUICulture);
+                    double d = val.ToDouble(CultureInfo.CurrentCulture);
                     if (d >= 0)
                         ordinal = (int)d;
                 }
