@@ -291,5 +291,20 @@ namespace Dralavan.Tests
             }
         }
 
+        [Fact]
+        public void RemovingARootedPathOfOneNameRemovesItFromTheRoot()
+        {
+            var root = new DataGroupNode("root");
+            var child = new DataGroupNode("ab");
+            root.Add(child);
+            root.Add(new DataGroupNode("b"));
+            child.Add(new DataGroupNode("b"));
+
+            new RemoveNodes(child, new DataPath("/b")).Execute();
+
+            Assert.Equal(new[] { "ab" }, root.Select(n => n.Name));
+            Assert.Equal("b", Assert.Single(child).Name);
+        }
+
     }
 }

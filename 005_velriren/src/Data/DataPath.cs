@@ -214,7 +214,7 @@ namespace VelriRen.Data
             }
             if (last > -1)
             {
-                return new DataPath(path.Substring(0, last));
+                return new DataPath(path.Substring(0, last > 0 ? last : 1));
             }
             else
             {
