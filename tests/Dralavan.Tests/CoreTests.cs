@@ -306,5 +306,22 @@ namespace Dralavan.Tests
             Assert.Equal("b", Assert.Single(child).Name);
         }
 
+        [Fact]
+        public void ItemMetaOverAGroupIsReportedAsIncompatible()
+        {
+            var log = new Logger("model");
+            var capture = new Capture();
+            log.AddOutput(capture);
+            log.SetLogLevel(Logger.DEBUG);
+            ModelHandle model = NewDeviceModel(log);
+
+            model.StartTransaction();
+            model.AddMetaNode(null, new MetaItemNode("Device", "none"));
+            model.CommitTransaction();
+
+            Assert.Contains(capture.Events, e => e.error && e.evnt == "Couldn't add MetaNode - incompatible");
+            Assert.DoesNotContain(capture.Events, e => e.evnt == "A DataTransaction operation failed");
+        }
+
     }
 }

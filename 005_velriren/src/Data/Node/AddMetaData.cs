@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using VelriRen.Log;
 
@@ -54,7 +55,7 @@ namespace VelriRen.Data.Node
                                     exist.GetGroupNode().SetMeta((MetaGroupNode)meta);
                                 result = TransactionResult.NODE;
                             }
-                            catch (DataRestrictionException)
+                            catch (Exception e) when (e is DataRestrictionException || e is InvalidCastException)
                             {
                                 allowed = false;
                                 break;
