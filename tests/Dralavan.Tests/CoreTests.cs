@@ -323,5 +323,14 @@ namespace Dralavan.Tests
             Assert.DoesNotContain(capture.Events, e => e.evnt == "A DataTransaction operation failed");
         }
 
+        [Fact]
+        public void IntegerDivisionByZeroIsAnEvaluationError()
+        {
+            ModelHandle model = NewDeviceModel();
+
+            Assert.Throws<ExprEvaluationException>(() => model.Eval(new ExprParser().Parse("Device/level / 0")));
+            Assert.Throws<ExprEvaluationException>(() => model.Eval(new ExprParser().Parse("Device/level % 0")));
+        }
+
     }
 }

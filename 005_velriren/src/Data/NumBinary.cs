@@ -77,6 +77,10 @@ namespace VelriRen.Data
             {
                 long v1 = ic1.ToInt64(CultureInfo.InvariantCulture);
                 long v2 = ic2.ToInt64(CultureInfo.InvariantCulture);
+                if (v2 == 0 && (op == '/' || op == '%'))
+                {
+                    throw new ExprEvaluationException("Division by zero for " + op);
+                }
                 if (op == '+')
                 {
                     return v1 + v2;
