@@ -332,5 +332,15 @@ namespace Dralavan.Tests
             Assert.Throws<ExprEvaluationException>(() => model.Eval(new ExprParser().Parse("Device/level % 0")));
         }
 
+        [Fact]
+        public void MetaPathBeyondALeafFindsNoNode()
+        {
+            var device = new MetaGroupNode("Device", MetaNode.CARD_ONE, false, false);
+            device.PutNode(new MetaNumberNode("level", 1, 0, 10));
+
+            Assert.NotNull(device.FindNode(new DataPath("level")));
+            Assert.Null(device.FindNode(new DataPath("level/max")));
+        }
+
     }
 }

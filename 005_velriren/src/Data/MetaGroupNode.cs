@@ -77,7 +77,7 @@ namespace VelriRen.Data
 					current = null;
 			}
 
-			return node;
+			return path.MoreLeft() ? null : node;
 		}
 
 		//Remove a child node. Use with care... 
