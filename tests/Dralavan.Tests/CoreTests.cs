@@ -342,5 +342,35 @@ namespace Dralavan.Tests
             Assert.Null(device.FindNode(new DataPath("level/max")));
         }
 
+        private class FailingProvider : DataProvider
+        {
+            public int Starts;
+
+            public FailingProvider() : base("battery") { }
+
+            public override bool NeedsConfig() => false;
+            public override void OnStart(IDataHandle configs)
+            {
+                if (++Starts == 1)
+                    throw new InvalidOperationException("no service yet");
+            }
+            public override void OnConfigUpdate(IDataHandle configs) { }
+            public override void OnStop() { }
+        }
+
+        [Fact]
+        public void ProviderThatFailedToStartIsStartedByTheNextSubscriber()
+        {
+            ModelHandle model = NewDeviceModel();
+            var provider = new FailingProvider();
+            model.AddDataProvider(provider, null);
+
+            model.ActivateProvider(new Subscriber(), "battery", null);
+            Assert.Equal(0, provider.ActivationCount());
+            model.ActivateProvider(new Subscriber(), "battery", null);
+
+            Assert.Equal(2, provider.Starts);
+            Assert.Equal(1, provider.ActivationCount());
+        }
     }
 }

@@ -54,7 +54,17 @@ namespace VelriRen.Data
             subscribers[sub] = cfg;
             config = cfg;
             if (start)
-                Start();
+            {
+                try
+                {
+                    Start();
+                }
+                catch
+                {
+                    subscribers.Remove(sub);
+                    throw;
+                }
+            }
             else
                 OnConfigUpdate(new BasicHandle(cfg));
         }
