@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using VelriRen.App;
 using VelriRen.Data;
 using VelriRen.Data.Model;
 using VelriRen.Data.Node;
+using VelriRen.Data.Unit;
 using VelriRen.Log;
 using VelriRen.Util;
 using Xamarin.Essentials;
@@ -240,6 +242,135 @@ namespace Dralavan.Tests
 
             Assert.Equal(fallback, handle.GetDateTime("when", fallback));
             Assert.Equal(fallback, handle.GetDateTime("missing", fallback));
+        }
+
+        [Fact]
+        public void StaticLoggingCreatesTheDefaultLoggerWhenNoneIsSet()
+        {
+            FLog.Reset();
+            var memory = new MemoryLog(4);
+            memory.SetLogLevel(Logger.DEBUG);
+            FLog.AddLogOutput(memory);
+
+            Assert.False(FLog.IsDebug());
+            FLog.SetLevelsFromOutputs();
+            FLog.Warn("battery low");
+
+            var text = new StringWriter();
+            memory.WriteLog(text);
+            Assert.Contains("battery low", text.ToString());
+            FLog.Reset();
+        }
+
+        [Fact]
+        public void NumbersAreReadInTheFormattingCultureNotTheDisplayLanguage()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture, ui = CultureInfo.CurrentUICulture;
+            try
+            {
+                var format = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+                format.NumberFormat.NumberDecimalSeparator = ",";
+                format.NumberFormat.NumberGroupSeparator = ".";
+                CultureInfo.CurrentCulture = format;
+                CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
+                var patient = new MetaGroupNode("Patient", MetaNode.CARD_ONE, false, false);
+                patient.PutNode(new MetaItemNode("temp", 36.6));
+                var model = new ModelHandle(FLog.GetLogger("model"));
+                model.AddMetaNode(null, patient);
+                model.InitFromMeta();
+
+                model.SetValueTrans("Patient/temp", "37,5");
+
+                Assert.Equal(37.5, model.GetDouble("Patient/temp"));
+                Assert.Equal(37.5, new SimpleUnit(1, 1, "C", 1).ConvertToBase("37,5"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                CultureInfo.CurrentUICulture = ui;
+            }
+        }
+
+        [Fact]
+        public void RemovingARootedPathOfOneNameRemovesItFromTheRoot()
+        {
+            var root = new DataGroupNode("root");
+            var child = new DataGroupNode("ab");
+            root.Add(child);
+            root.Add(new DataGroupNode("b"));
+            child.Add(new DataGroupNode("b"));
+
+            new RemoveNodes(child, new DataPath("/b")).Execute();
+
+            Assert.Equal(new[] { "ab" }, root.Select(n => n.Name));
+            Assert.Equal("b", Assert.Single(child).Name);
+        }
+
+        [Fact]
+        public void ItemMetaOverAGroupIsReportedAsIncompatible()
+        {
+            var log = new Logger("model");
+            var capture = new Capture();
+            log.AddOutput(capture);
+            log.SetLogLevel(Logger.DEBUG);
+            ModelHandle model = NewDeviceModel(log);
+
+            model.StartTransaction();
+            model.AddMetaNode(null, new MetaItemNode("Device", "none"));
+            model.CommitTransaction();
+
+            Assert.Contains(capture.Events, e => e.error && e.evnt == "Couldn't add MetaNode - incompatible");
+            Assert.DoesNotContain(capture.Events, e => e.evnt == "A DataTransaction operation failed");
+        }
+
+        [Fact]
+        public void IntegerDivisionByZeroIsAnEvaluationError()
+        {
+            ModelHandle model = NewDeviceModel();
+
+            Assert.Throws<ExprEvaluationException>(() => model.Eval(new ExprParser().Parse("Device/level / 0")));
+            Assert.Throws<ExprEvaluationException>(() => model.Eval(new ExprParser().Parse("Device/level % 0")));
+        }
+
+        [Fact]
+        public void MetaPathBeyondALeafFindsNoNode()
+        {
+            var device = new MetaGroupNode("Device", MetaNode.CARD_ONE, false, false);
+            device.PutNode(new MetaNumberNode("level", 1, 0, 10));
+
+            Assert.NotNull(device.FindNode(new DataPath("level")));
+            Assert.Null(device.FindNode(new DataPath("level/max")));
+        }
+
+        private class FailingProvider : DataProvider
+        {
+            public int Starts;
+
+            public FailingProvider() : base("battery") { }
+
+            public override bool NeedsConfig() => false;
+            public override void OnStart(IDataHandle configs)
+            {
+                if (++Starts == 1)
+                    throw new InvalidOperationException("no service yet");
+            }
+            public override void OnConfigUpdate(IDataHandle configs) { }
+            public override void OnStop() { }
+        }
+
+        [Fact]
+        public void ProviderThatFailedToStartIsStartedByTheNextSubscriber()
+        {
+            ModelHandle model = NewDeviceModel();
+            var provider = new FailingProvider();
+            model.AddDataProvider(provider, null);
+
+            model.ActivateProvider(new Subscriber(), "battery", null);
+            Assert.Equal(0, provider.ActivationCount());
+            model.ActivateProvider(new Subscriber(), "battery", null);
+
+            Assert.Equal(2, provider.Starts);
+            Assert.Equal(1, provider.ActivationCount());
         }
     }
 }
