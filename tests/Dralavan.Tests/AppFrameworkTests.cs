@@ -247,6 +247,29 @@ namespace Dralavan.Tests
         }
 
         [Fact]
+        public async Task CacheOverBothLimitsDropsTheOldestFailedAndTheOldestDone()
+        {
+            var order = new List<string>();
+            var man = new DataTransMan("data", FLog.GetLogger("trans"));
+            foreach (Step s in new[] { new Step("failed1", order, Transaction.RESULT_ERROR), new Step("failed2", order, Transaction.RESULT_ERROR),
+                new Step("done1", order, Transaction.RESULT_OK), new Step("done2", order, Transaction.RESULT_OK) })
+            {
+                s.Cacheable = Transaction.CACHE_ALWAYS;
+                man.RunTransaction(s);
+            }
+            await Task.Delay(50);
+            man.FailedCache = 1;
+            man.OffCache = 1;
+
+            man.RunTransaction(new Step("done3", order, Transaction.RESULT_OK) { Cacheable = Transaction.CACHE_ALWAYS });
+            await Task.Delay(50);
+
+            Assert.Null(man.GetTransaction("failed1"));
+            Assert.Null(man.GetTransaction("done1"));
+            Assert.NotNull(man.GetTransaction("done2"));
+        }
+
+        [Fact]
         public async Task MockAuthLogsInAtItsLevelAndLogsOut()
         {
             NewApp();

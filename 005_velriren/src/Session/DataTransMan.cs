@@ -117,6 +117,7 @@ namespace VelriRen.Session
                 log.Debug("Removing failed cached transaction $ at index #", transactions[failOn].DataName, failOn); 
                 transactions[failOn].manager = null;
                 transactions.RemoveAt(failOn);
+                if (failOff > failOn) failOff--;
             }
 
             if (succ > OffCache)
