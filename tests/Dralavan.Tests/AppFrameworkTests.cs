@@ -52,6 +52,16 @@ namespace Dralavan.Tests
             }
         }
 
+        private class Stamped : Step
+        {
+            public Stamped(string name, List<string> log, params int[] codes) : base(name, log, codes) { }
+            public override Task<LogEvent> Execute(Logger l)
+            {
+                Timestamp = DateTime.UtcNow.Ticks;
+                return base.Execute(l);
+            }
+        }
+
         private class Gate : Transaction
         {
             public readonly TaskCompletionSource<LogEvent> Done = new TaskCompletionSource<LogEvent>();
@@ -267,6 +277,20 @@ namespace Dralavan.Tests
             Assert.Null(man.GetTransaction("failed1"));
             Assert.Null(man.GetTransaction("done1"));
             Assert.NotNull(man.GetTransaction("done2"));
+        }
+
+        [Fact]
+        public async Task FailedEntryOfUnknownAgeIsDroppedBeforeATimestampedOne()
+        {
+            var order = new List<string>();
+            var man = new DataTransMan("data", FLog.GetLogger("trans")) { FailedCache = 1 };
+
+            man.RunTransaction(new Step("unknownAge", order, Transaction.RESULT_ERROR));
+            man.RunTransaction(new Stamped("stamped", order, Transaction.RESULT_ERROR));
+            await Task.Delay(50);
+
+            Assert.Null(man.GetTransaction("unknownAge"));
+            Assert.NotNull(man.GetTransaction("stamped"));
         }
 
         [Fact]

@@ -86,8 +86,11 @@ namespace VelriRen.Session
 
                     if (transactions[i].Timestamp == 0)  // An old fail of unknown age, select to remove
                     {
-                        if (failOn == -1) 
+                        if (failOnTS != 0) 
+                        {
                             failOn = i; 
+                            failOnTS = 0;
+                        }
                     }
                     else if (transactions[i].Timestamp < failOnTS)
                     {
@@ -101,8 +104,11 @@ namespace VelriRen.Session
 
                     if (transactions[i].Timestamp == 0)  // An old success of unknown age, select to remove
                     {
-                        if (failOff == -1) 
+                        if (failOffTS != 0) 
+                        {
                             failOff = i; 
+                            failOffTS = 0;
+                        }
                     }
                     else if (transactions[i].Timestamp < failOffTS)
                     {
