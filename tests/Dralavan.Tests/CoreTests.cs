@@ -241,5 +241,20 @@ namespace Dralavan.Tests
             Assert.Equal(fallback, handle.GetDateTime("when", fallback));
             Assert.Equal(fallback, handle.GetDateTime("missing", fallback));
         }
+
+        [Fact]
+        public void MergingAnUninitializedModelOnlyWarns()
+        {
+            var log = new Logger("model");
+            var capture = new Capture();
+            log.AddOutput(capture);
+            log.SetLogLevel(Logger.DEBUG);
+            ModelHandle model = NewDeviceModel(log);
+
+            model.MergeInstance(new ModelHandle(FLog.GetLogger("source")), true);
+
+            Assert.Contains(capture.Events, e => e.evnt == "No GroupNode to merge in ModelHandle");
+            Assert.Equal(1, model.GetInt("Device/level"));
+        }
     }
 }

@@ -311,7 +311,7 @@ namespace VelriRen.Data.Model {
         /// </summary>
         /// <param name="source">ModelHandle whose first GroupNode will be merged</param>
         public void MergeInstance(ModelHandle source, bool clone, Action<bool> onDone = null) {
-            IGroupNode instance = source.contextNodes[0]?.GetGroupNode();
+            IGroupNode instance = source.contextNodes?[0]?.GetGroupNode();
             if(instance != null) {
                 log.Info("Merge data nodes as instance");
                 DataTransaction trans = new DataTransaction(this, subscriber, onDone, true);
