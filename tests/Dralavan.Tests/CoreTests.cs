@@ -256,5 +256,18 @@ namespace Dralavan.Tests
             Assert.Contains(capture.Events, e => e.evnt == "No GroupNode to merge in ModelHandle");
             Assert.Equal(1, model.GetInt("Device/level"));
         }
+
+        [Fact]
+        public void ModelIsWrittenToAFileAfterAWriteWithoutSerializerFailed()
+        {
+            ModelHandle model = NewDeviceModel();
+            var file = new FileInfo(Path.Combine(Path.GetTempPath(), "dralavan-model-" + Guid.NewGuid() + ".json"));
+            Assert.Throws<IOException>(() => model.WriteToFile(null, file));
+
+            model.SetMainSerializer(new JsonSerializer());
+            model.WriteToFile(null, file);
+
+            Assert.Contains("level", File.ReadAllText(file.FullName));
+        }
     }
 }

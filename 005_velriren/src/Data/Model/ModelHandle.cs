@@ -161,8 +161,11 @@ namespace VelriRen.Data.Model {
             }
             FileStream fs = file.Open(FileMode.Create, FileAccess.Write);
             StreamWriter sw = new StreamWriter(fs);
-            WriteToStream(instGroup, sw);
-            fs.Close();
+            try {
+                WriteToStream(instGroup, sw);
+            } finally {
+                sw.Close();
+            }
         }
 
         protected virtual TextReader GetInputReader(string instanceName) {
