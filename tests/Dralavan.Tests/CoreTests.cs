@@ -269,5 +269,26 @@ namespace Dralavan.Tests
 
             Assert.Contains("level", File.ReadAllText(file.FullName));
         }
+
+        [Fact]
+        public void ModelFileThatFailedToLoadIsFreeToBeWritten()
+        {
+            var file = new FileInfo(Path.Combine(Path.GetTempPath(), "dralavan-model-" + Guid.NewGuid() + ".json"));
+            File.WriteAllText(file.FullName, "{\"Device\":{\"level\":\"high\"}}");
+            var device = new MetaGroupNode("Device", MetaNode.CARD_ONE, false, false);
+            device.PutNode(new MetaNumberNode("level", 1, 0, 10));
+            var model = new ModelHandle(FLog.GetLogger("model"));
+            model.AddMetaNode(null, device);
+            var ser = new JsonSerializer();
+            ser.SetMetaOptions(MetaFlags.InvalidException);
+            model.SetMainSerializer(ser);
+            model.SetMainFile(file);
+
+            Assert.Throws<DataRestrictionException>(() => model.InitFromFile());
+            model.InitFromMeta();
+            model.WriteToFile(null, file);
+
+            Assert.Contains("\"level\":1", File.ReadAllText(file.FullName));
+        }
     }
 }

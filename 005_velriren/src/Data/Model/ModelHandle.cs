@@ -103,8 +103,12 @@ namespace VelriRen.Data.Model {
                 throw new IOException("No data file specified");
             }
             serializer.SetIncludeMeta(true);
-            ParseResult result = serializer.DeSerialize(tr, (MetaGroupNode)metaData.GetNode(""));
-            tr.Close();
+            ParseResult result;
+            try {
+                result = serializer.DeSerialize(tr, (MetaGroupNode)metaData.GetNode(""));
+            } finally {
+                tr.Close();
+            }
 
             foreach(LogEvent le in result.Errors) { log.Log(le); }
             if(result.Data == null) {
