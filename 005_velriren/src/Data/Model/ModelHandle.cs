@@ -217,8 +217,11 @@ namespace VelriRen.Data.Model {
                         } else {
                             log.Info("Writing data instance $ to file", instData.Name, 0);
                         }
-                        WriteToStream(instData, tw);
-                        tw.Close();
+                        try {
+                            WriteToStream(instData, tw);
+                        } finally {
+                            tw.Close();
+                        }
                     }
                 } catch(Exception e) {
                     log.Error("Error writing data to file", e);
