@@ -290,5 +290,14 @@ namespace Dralavan.Tests
 
             Assert.Contains("\"level\":1", File.ReadAllText(file.FullName));
         }
+
+        [Fact]
+        public void StateMachineInAStateIsNotInTheNoneState()
+        {
+            var m = new Machine();
+            m.Go(2);
+
+            Assert.False(m.IsInState(-1));
+        }
     }
 }

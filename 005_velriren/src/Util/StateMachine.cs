@@ -44,7 +44,7 @@ namespace VelriRen.Util
 
         protected bool HasState(int stateId)
         {
-            return stateId < states.Length && states[stateId] != null;
+            return stateId >= 0 && stateId < states.Length && states[stateId] != null;
         }
 
         public string GetStateName(int stateId)
@@ -82,7 +82,7 @@ namespace VelriRen.Util
             {
                 return true;
             }
-            return stateId < states.Length && currentState != null && states[stateId] != null && currentState.ContainedIn(states[stateId]);
+            return stateId >= 0 && stateId < states.Length && currentState != null && states[stateId] != null && currentState.ContainedIn(states[stateId]);
         }
 
         public bool IsInTransition()
