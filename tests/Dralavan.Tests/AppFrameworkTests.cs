@@ -52,6 +52,16 @@ namespace Dralavan.Tests
             }
         }
 
+        private class Stamped : Step
+        {
+            public Stamped(string name, List<string> log, params int[] codes) : base(name, log, codes) { }
+            public override Task<LogEvent> Execute(Logger l)
+            {
+                Timestamp = DateTime.UtcNow.Ticks;
+                return base.Execute(l);
+            }
+        }
+
         private class Gate : Transaction
         {
             public readonly TaskCompletionSource<LogEvent> Done = new TaskCompletionSource<LogEvent>();
@@ -244,6 +254,43 @@ namespace Dralavan.Tests
             timedOut.Done.SetException(new TaskCanceledException());
             await Task.Delay(50);
             Assert.Equal(Transaction.TRANS_ERROR, timedOut.Status & Transaction.TRANS_ERROR);
+        }
+
+        [Fact]
+        public async Task CacheOverBothLimitsDropsTheOldestFailedAndTheOldestDone()
+        {
+            var order = new List<string>();
+            var man = new DataTransMan("data", FLog.GetLogger("trans"));
+            foreach (Step s in new[] { new Step("failed1", order, Transaction.RESULT_ERROR), new Step("failed2", order, Transaction.RESULT_ERROR),
+                new Step("done1", order, Transaction.RESULT_OK), new Step("done2", order, Transaction.RESULT_OK) })
+            {
+                s.Cacheable = Transaction.CACHE_ALWAYS;
+                man.RunTransaction(s);
+            }
+            await Task.Delay(50);
+            man.FailedCache = 1;
+            man.OffCache = 1;
+
+            man.RunTransaction(new Step("done3", order, Transaction.RESULT_OK) { Cacheable = Transaction.CACHE_ALWAYS });
+            await Task.Delay(50);
+
+            Assert.Null(man.GetTransaction("failed1"));
+            Assert.Null(man.GetTransaction("done1"));
+            Assert.NotNull(man.GetTransaction("done2"));
+        }
+
+        [Fact]
+        public async Task FailedEntryOfUnknownAgeIsDroppedBeforeATimestampedOne()
+        {
+            var order = new List<string>();
+            var man = new DataTransMan("data", FLog.GetLogger("trans")) { FailedCache = 1 };
+
+            man.RunTransaction(new Step("unknownAge", order, Transaction.RESULT_ERROR));
+            man.RunTransaction(new Stamped("stamped", order, Transaction.RESULT_ERROR));
+            await Task.Delay(50);
+
+            Assert.Null(man.GetTransaction("unknownAge"));
+            Assert.NotNull(man.GetTransaction("stamped"));
         }
 
         [Fact]

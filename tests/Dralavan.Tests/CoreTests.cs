@@ -372,5 +372,63 @@ namespace Dralavan.Tests
             Assert.Equal(2, provider.Starts);
             Assert.Equal(1, provider.ActivationCount());
         }
+
+        [Fact]
+        public void MergingAnUninitializedModelOnlyWarns()
+        {
+            var log = new Logger("model");
+            var capture = new Capture();
+            log.AddOutput(capture);
+            log.SetLogLevel(Logger.DEBUG);
+            ModelHandle model = NewDeviceModel(log);
+
+            model.MergeInstance(new ModelHandle(FLog.GetLogger("source")), true);
+
+            Assert.Contains(capture.Events, e => e.evnt == "No GroupNode to merge in ModelHandle");
+            Assert.Equal(1, model.GetInt("Device/level"));
+        }
+
+        [Fact]
+        public void ModelIsWrittenToAFileAfterAWriteWithoutSerializerFailed()
+        {
+            ModelHandle model = NewDeviceModel();
+            var file = new FileInfo(Path.Combine(Path.GetTempPath(), "dralavan-model-" + Guid.NewGuid() + ".json"));
+            Assert.Throws<IOException>(() => model.WriteToFile(null, file));
+
+            model.SetMainSerializer(new JsonSerializer());
+            model.WriteToFile(null, file);
+
+            Assert.Contains("level", File.ReadAllText(file.FullName));
+        }
+
+        [Fact]
+        public void ModelFileThatFailedToLoadIsFreeToBeWritten()
+        {
+            var file = new FileInfo(Path.Combine(Path.GetTempPath(), "dralavan-model-" + Guid.NewGuid() + ".json"));
+            File.WriteAllText(file.FullName, "{\"Device\":{\"level\":\"high\"}}");
+            var device = new MetaGroupNode("Device", MetaNode.CARD_ONE, false, false);
+            device.PutNode(new MetaNumberNode("level", 1, 0, 10));
+            var model = new ModelHandle(FLog.GetLogger("model"));
+            model.AddMetaNode(null, device);
+            var ser = new JsonSerializer();
+            ser.SetMetaOptions(MetaFlags.InvalidException);
+            model.SetMainSerializer(ser);
+            model.SetMainFile(file);
+
+            Assert.Throws<DataRestrictionException>(() => model.InitFromFile());
+            model.InitFromMeta();
+            model.WriteToFile(null, file);
+
+            Assert.Contains("\"level\":1", File.ReadAllText(file.FullName));
+        }
+
+        [Fact]
+        public void StateMachineInAStateIsNotInTheNoneState()
+        {
+            var m = new Machine();
+            m.Go(2);
+
+            Assert.False(m.IsInState(-1));
+        }
     }
 }

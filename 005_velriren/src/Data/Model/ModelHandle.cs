@@ -103,8 +103,12 @@ namespace VelriRen.Data.Model {
                 throw new IOException("No data file specified");
             }
             serializer.SetIncludeMeta(true);
-            ParseResult result = serializer.DeSerialize(tr, (MetaGroupNode)metaData.GetNode(""));
-            tr.Close();
+            ParseResult result;
+            try {
+                result = serializer.DeSerialize(tr, (MetaGroupNode)metaData.GetNode(""));
+            } finally {
+                tr.Close();
+            }
 
             foreach(LogEvent le in result.Errors) { log.Log(le); }
             if(result.Data == null) {
@@ -161,8 +165,11 @@ namespace VelriRen.Data.Model {
             }
             FileStream fs = file.Open(FileMode.Create, FileAccess.Write);
             StreamWriter sw = new StreamWriter(fs);
-            WriteToStream(instGroup, sw);
-            fs.Close();
+            try {
+                WriteToStream(instGroup, sw);
+            } finally {
+                sw.Close();
+            }
         }
 
         protected virtual TextReader GetInputReader(string instanceName) {
@@ -210,8 +217,11 @@ namespace VelriRen.Data.Model {
                         } else {
                             log.Info("Writing data instance $ to file", instData.Name, 0);
                         }
-                        WriteToStream(instData, tw);
-                        tw.Close();
+                        try {
+                            WriteToStream(instData, tw);
+                        } finally {
+                            tw.Close();
+                        }
                     }
                 } catch(Exception e) {
                     log.Error("Error writing data to file", e);
@@ -311,7 +321,7 @@ namespace VelriRen.Data.Model {
         /// </summary>
         /// <param name="source">ModelHandle whose first GroupNode will be merged</param>
         public void MergeInstance(ModelHandle source, bool clone, Action<bool> onDone = null) {
-            IGroupNode instance = source.contextNodes[0]?.GetGroupNode();
+            IGroupNode instance = source.contextNodes?[0]?.GetGroupNode();
             if(instance != null) {
                 log.Info("Merge data nodes as instance");
                 DataTransaction trans = new DataTransaction(this, subscriber, onDone, true);
