@@ -266,5 +266,21 @@ namespace Dralavan.Tests
             Assert.Equal(0, state.GetInt(SessionAuth.PROP_LEVEL));
             Assert.Equal(0, auth.StatusCat);
         }
+
+        public class Failing : ModuleController
+        {
+            public Failing(DralavanApp app, ModuleDef def) : base(app, def) { }
+            public override void OnStart() => throw new InvalidOperationException("no configuration");
+        }
+
+        [Fact]
+        public void ModuleWhoseStartFailsIsNotRegistered()
+        {
+            DralavanApp app = NewApp(new ModuleDef("broken", typeof(Failing)));
+            app.ApplicationInit();
+
+            Assert.Null(app.CreateModule("broken"));
+            Assert.Null(app.GetModuleController("broken"));
+        }
     }
 }

@@ -429,6 +429,7 @@ namespace VelriRen.App {
               SendStoredMsg(mc);
             }
           } catch (Exception e) {
+            mDef.ControllerRef = null;
             if (e.GetBaseException() != null) {
               e = e.GetBaseException();
             }

@@ -192,7 +192,7 @@ namespace VelriRen.XF {
 			if (md.ControllerRef == null)
 				app.CreateModule(md.ModuleId);
 
-			DralavanViewModel vm = md.ControllerRef.GetViewModel(viewId);
+			DralavanViewModel vm = md.ControllerRef?.GetViewModel(viewId);
 			if (vm == null) {
 				log.Warn("Module " + md.ModuleId + " can't show view $", viewId, 0);
 				return;
