@@ -282,5 +282,18 @@ namespace Dralavan.Tests
             Assert.Null(app.CreateModule("broken"));
             Assert.Null(app.GetModuleController("broken"));
         }
+
+        [Fact]
+        public void MessagesStoredBeforeTheModuleExistsArriveInTheOrderSent()
+        {
+            DralavanApp app = NewApp(new ModuleDef("late", typeof(Recorder)));
+            app.ApplicationInit();
+            app.SendMessage(new DataMessage("late", 1));
+            app.SendMessage(new DataMessage("late", 2));
+            app.SendMessage(new DataMessage("late", 3));
+
+            var late = (Recorder)app.CreateModule("late");
+            Assert.Equal(new[] { 1, 2, 3 }, late.Received);
+        }
     }
 }

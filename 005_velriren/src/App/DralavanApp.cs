@@ -529,11 +529,11 @@ namespace VelriRen.App {
     }
 
     protected void SendStoredMsg(ModuleController mc) {
-      for (int i = messageStore.Count - 1; i >= 0; --i) {
+      for (int i = 0; i < messageStore.Count; ++i) {
         if (messageStore[i].Address == mc.ModuleId) {
           log.Debug("Sending stored message with id # to module $", mc.ModuleId, messageStore[i].Id);
           mc.OnMessage(messageStore[i]);
-          messageStore.RemoveAt(i);
+          messageStore.RemoveAt(i--);
         }
       }
     }
