@@ -295,5 +295,18 @@ namespace Dralavan.Tests
             var late = (Recorder)app.CreateModule("late");
             Assert.Equal(new[] { 1, 2, 3 }, late.Received);
         }
+
+        [Fact]
+        public void PushTokenArrivingWhileAPropertyTransactionIsOpenIsKept()
+        {
+            DralavanApp app = NewApp();
+            app.ApplicationInit();
+            IModelHandle props = app.GetPersistentProperties();
+            props.StartTransaction();
+            app.OnPushToken("token-1");
+            props.CommitTransaction();
+
+            Assert.Equal("token-1", props.GetString(DralavanApp.APP_PROPERTY_PUSHID));
+        }
     }
 }

@@ -165,6 +165,7 @@ namespace VelriRen.App {
       log.Info("Firebase Cloud Messaging InstanceID: $", token);
 
       if (propertyManager.HasOpenTransaction()) {
+        propertyManager.SetValue(APP_PROPERTY_PUSHID, token);
         return;
       }
 
