@@ -308,5 +308,13 @@ namespace Dralavan.Tests
 
             Assert.Equal("token-1", props.GetString(DralavanApp.APP_PROPERTY_PUSHID));
         }
+
+        [Fact]
+        public async Task SchedulingATransactionWithoutDataLayerFailsToTheCaller()
+        {
+            var lone = new Step("lone", new List<string>(), Transaction.RESULT_OK);
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => lone.Schedule(10));
+        }
     }
 }

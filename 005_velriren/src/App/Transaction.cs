@@ -103,7 +103,7 @@ namespace VelriRen.App
                 listener.OnTransactionStatus(DataName, Status);
         }
 
-        public async void Schedule(int millis)
+        public async Task Schedule(int millis)
         {
             if (manager == null)
                 throw new InvalidOperationException("Transaction must be conntected to a DataLayer to run");
