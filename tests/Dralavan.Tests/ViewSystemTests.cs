@@ -198,6 +198,38 @@ namespace Dralavan.Tests
             Assert.Equal(new[] { "e" }, Stack());
         }
 
+        private class BackStates : IViewNav
+        {
+            public int Count;
+            public void OnViewShown(string viewId, string title, ViewMode mode, ViewExitMode exitMode) { }
+            public void OnExitMode(ViewExitMode exitMode) { }
+            public void OnBackState(bool canBack) => Count++;
+        }
+
+        [Fact]
+        public void BackAfterTheAppCameBackFromBackgroundIsHandledOnce()
+        {
+            DralavanApp app = Screen.Start(null, Flow.Define());
+            app.CreateModule("flow");
+            IViewManager gui = app.GetViewManager();
+            gui.RequestView("a", ViewMode.STACK_START);
+            gui.RequestView("b", ViewMode.STACK_STACK);
+            Screen.Settle();
+            Application forms = Application.Current;
+            for (int i = 0; i < 3; i++)
+            {
+                app.OnGuiSleep();
+                app.OnGuiResume(forms);
+            }
+            var states = new BackStates();
+            ((PageManager)gui).SetNavListener(states);
+
+            ((NavigationPage)forms.MainPage).PopAsync(false);
+            Screen.Settle();
+            Assert.Equal(new[] { "a" }, Stack());
+            Assert.Equal(2, states.Count); // once as page a appears, once for the pop
+        }
+
         [Fact]
         public void StateChangeShowsTheStateViewWithProcessTextAndProgress()
         {

@@ -104,8 +104,10 @@ namespace VelriRen.XF {
 			stateReg.SetModified("HasGUI");
 
 			DralavanPage page = GetGuiPage();
-			if (navPage != null)
+			if (navPage != null) {
+				navPage.Popped -= StackPopped;
 				navPage.Popped += StackPopped;
+			}
 
 			if (page != null) {
 				// App was in background, gets back
