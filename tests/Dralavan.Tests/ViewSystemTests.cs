@@ -251,6 +251,15 @@ namespace Dralavan.Tests
             Assert.Contains(Screen.All<Button>(), b => b.IsVisible && b.Text == VelriRen.LibStrings.common_button_ok);
         }
 
+        [Fact]
+        public void PressingALabelOnAMenuWithoutItemsIsOnlyWarned()
+        {
+            DralavanApp app = Screen.Start(null, FormHost.Define());
+            var menu = new MenuVM(app.CreateModule("forms"), "menu");
+
+            Assert.Null(Record.Exception(() => menu.OnItemPressed("Tasks of the day")));
+        }
+
         private static MessageService Messages(DralavanApp app, MessageBox box)
         {
             var ms = new MessageService();

@@ -59,7 +59,7 @@ namespace VelriRen.App
 
         public void OnItemPressed(string itemLabel)
         {
-            foreach (var i in items)
+            foreach (var i in items ?? new List<MenuItem>())
             {
                 if (i.Label == itemLabel)
                 {
