@@ -260,6 +260,14 @@ namespace Dralavan.Tests
             Assert.Null(Record.Exception(() => menu.OnItemPressed("Tasks of the day")));
         }
 
+        [Fact]
+        public void DialogWithOnlyTitleAndMessageFindsNoValueForALabel()
+        {
+            var dialog = new DialogDef("Alarm", "Room 4 needs help");
+
+            Assert.Equal(-1, dialog.GetValue("OK"));
+        }
+
         private static MessageService Messages(DralavanApp app, MessageBox box)
         {
             var ms = new MessageService();

@@ -45,7 +45,7 @@ namespace VelriRen.App
         public int GetValue(string alt)
         {
             int index = -1;
-            for (int i = 0; i < AltLabels.Length; i++)
+            for (int i = 0; AltLabels != null && i < AltLabels.Length; i++)
             {
                 if (alt == AltLabels[i])
                     index = i;
