@@ -268,6 +268,20 @@ namespace Dralavan.Tests
             Assert.Equal(-1, dialog.GetValue("OK"));
         }
 
+        [Fact]
+        public void DialogWithOnlyTitleAndMessageIsShownAndAnsweredWithNoChoice()
+        {
+            DralavanApp app = Screen.Start(null, Flow.Define());
+            app.CreateModule("flow");
+            IViewManager gui = app.GetViewManager();
+            gui.RequestView("a", ViewMode.STACK_START);
+            Screen.Settle();
+
+            System.Threading.Tasks.Task<int> answer = gui.ShowDialog(new DialogDef("Alarm", "Room 4 needs help"));
+            Screen.Settle();
+            Assert.Equal(-1, answer.Result);
+        }
+
         private static MessageService Messages(DralavanApp app, MessageBox box)
         {
             var ms = new MessageService();

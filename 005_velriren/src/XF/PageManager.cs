@@ -273,10 +273,10 @@ namespace VelriRen.XF {
 			}
 			if (shownView.Page != null) {
 				log.Debug("Show dialog $", dialog.Title, 0);
-				if (dialog.AltLabels.Length == 1) {
+				if (dialog.AltLabels?.Length == 1) {
 					await shownView.Page.DisplayAlert(dialog.Title, dialog.Message, dialog.AltLabels[0]);
 					return dialog.GetValue(0);
-				} else if (dialog.AltLabels.Length == 2) {
+				} else if (dialog.AltLabels?.Length == 2) {
 					bool yes = await shownView.Page.DisplayAlert(dialog.Title, dialog.Message,
 						dialog.AltLabels[0], dialog.AltLabels[1]);
 					return dialog.GetValue(yes? 0: 1);
