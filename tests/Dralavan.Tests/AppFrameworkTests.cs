@@ -313,5 +313,55 @@ namespace Dralavan.Tests
             Assert.Equal(0, state.GetInt(SessionAuth.PROP_LEVEL));
             Assert.Equal(0, auth.StatusCat);
         }
+
+        public class Failing : ModuleController
+        {
+            public Failing(DralavanApp app, ModuleDef def) : base(app, def) { }
+            public override void OnStart() => throw new InvalidOperationException("no configuration");
+        }
+
+        [Fact]
+        public void ModuleWhoseStartFailsIsNotRegistered()
+        {
+            DralavanApp app = NewApp(new ModuleDef("broken", typeof(Failing)));
+            app.ApplicationInit();
+
+            Assert.Null(app.CreateModule("broken"));
+            Assert.Null(app.GetModuleController("broken"));
+        }
+
+        [Fact]
+        public void MessagesStoredBeforeTheModuleExistsArriveInTheOrderSent()
+        {
+            DralavanApp app = NewApp(new ModuleDef("late", typeof(Recorder)));
+            app.ApplicationInit();
+            app.SendMessage(new DataMessage("late", 1));
+            app.SendMessage(new DataMessage("late", 2));
+            app.SendMessage(new DataMessage("late", 3));
+
+            var late = (Recorder)app.CreateModule("late");
+            Assert.Equal(new[] { 1, 2, 3 }, late.Received);
+        }
+
+        [Fact]
+        public void PushTokenArrivingWhileAPropertyTransactionIsOpenIsKept()
+        {
+            DralavanApp app = NewApp();
+            app.ApplicationInit();
+            IModelHandle props = app.GetPersistentProperties();
+            props.StartTransaction();
+            app.OnPushToken("token-1");
+            props.CommitTransaction();
+
+            Assert.Equal("token-1", props.GetString(DralavanApp.APP_PROPERTY_PUSHID));
+        }
+
+        [Fact]
+        public async Task SchedulingATransactionWithoutDataLayerFailsToTheCaller()
+        {
+            var lone = new Step("lone", new List<string>(), Transaction.RESULT_OK);
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => lone.Schedule(10));
+        }
     }
 }

@@ -198,6 +198,38 @@ namespace Dralavan.Tests
             Assert.Equal(new[] { "e" }, Stack());
         }
 
+        private class BackStates : IViewNav
+        {
+            public int Count;
+            public void OnViewShown(string viewId, string title, ViewMode mode, ViewExitMode exitMode) { }
+            public void OnExitMode(ViewExitMode exitMode) { }
+            public void OnBackState(bool canBack) => Count++;
+        }
+
+        [Fact]
+        public void BackAfterTheAppCameBackFromBackgroundIsHandledOnce()
+        {
+            DralavanApp app = Screen.Start(null, Flow.Define());
+            app.CreateModule("flow");
+            IViewManager gui = app.GetViewManager();
+            gui.RequestView("a", ViewMode.STACK_START);
+            gui.RequestView("b", ViewMode.STACK_STACK);
+            Screen.Settle();
+            Application forms = Application.Current;
+            for (int i = 0; i < 3; i++)
+            {
+                app.OnGuiSleep();
+                app.OnGuiResume(forms);
+            }
+            var states = new BackStates();
+            ((PageManager)gui).SetNavListener(states);
+
+            ((NavigationPage)forms.MainPage).PopAsync(false);
+            Screen.Settle();
+            Assert.Equal(new[] { "a" }, Stack());
+            Assert.Equal(2, states.Count); // once as page a appears, once for the pop
+        }
+
         [Fact]
         public void StateChangeShowsTheStateViewWithProcessTextAndProgress()
         {
@@ -217,6 +249,37 @@ namespace Dralavan.Tests
             Assert.Contains("Finished", Screen.Texts);
             Assert.False(Screen.All<ActivityIndicator>().Single().IsVisible);
             Assert.Contains(Screen.All<Button>(), b => b.IsVisible && b.Text == VelriRen.LibStrings.common_button_ok);
+        }
+
+        [Fact]
+        public void PressingALabelOnAMenuWithoutItemsIsOnlyWarned()
+        {
+            DralavanApp app = Screen.Start(null, FormHost.Define());
+            var menu = new MenuVM(app.CreateModule("forms"), "menu");
+
+            Assert.Null(Record.Exception(() => menu.OnItemPressed("Tasks of the day")));
+        }
+
+        [Fact]
+        public void DialogWithOnlyTitleAndMessageFindsNoValueForALabel()
+        {
+            var dialog = new DialogDef("Alarm", "Room 4 needs help");
+
+            Assert.Equal(-1, dialog.GetValue("OK"));
+        }
+
+        [Fact]
+        public void DialogWithOnlyTitleAndMessageIsShownAndAnsweredWithNoChoice()
+        {
+            DralavanApp app = Screen.Start(null, Flow.Define());
+            app.CreateModule("flow");
+            IViewManager gui = app.GetViewManager();
+            gui.RequestView("a", ViewMode.STACK_START);
+            Screen.Settle();
+
+            System.Threading.Tasks.Task<int> answer = gui.ShowDialog(new DialogDef("Alarm", "Room 4 needs help"));
+            Screen.Settle();
+            Assert.Equal(-1, answer.Result);
         }
 
         private static MessageService Messages(DralavanApp app, MessageBox box)

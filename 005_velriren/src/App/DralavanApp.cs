@@ -165,6 +165,7 @@ namespace VelriRen.App {
       log.Info("Firebase Cloud Messaging InstanceID: $", token);
 
       if (propertyManager.HasOpenTransaction()) {
+        propertyManager.SetValue(APP_PROPERTY_PUSHID, token);
         return;
       }
 
@@ -429,6 +430,7 @@ namespace VelriRen.App {
               SendStoredMsg(mc);
             }
           } catch (Exception e) {
+            mDef.ControllerRef = null;
             if (e.GetBaseException() != null) {
               e = e.GetBaseException();
             }
@@ -528,11 +530,11 @@ namespace VelriRen.App {
     }
 
     protected void SendStoredMsg(ModuleController mc) {
-      for (int i = messageStore.Count - 1; i >= 0; --i) {
+      for (int i = 0; i < messageStore.Count; ++i) {
         if (messageStore[i].Address == mc.ModuleId) {
           log.Debug("Sending stored message with id # to module $", mc.ModuleId, messageStore[i].Id);
           mc.OnMessage(messageStore[i]);
-          messageStore.RemoveAt(i);
+          messageStore.RemoveAt(i--);
         }
       }
     }

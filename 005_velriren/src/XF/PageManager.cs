@@ -104,8 +104,10 @@ namespace VelriRen.XF {
 			stateReg.SetModified("HasGUI");
 
 			DralavanPage page = GetGuiPage();
-			if (navPage != null)
+			if (navPage != null) {
+				navPage.Popped -= StackPopped;
 				navPage.Popped += StackPopped;
+			}
 
 			if (page != null) {
 				// App was in background, gets back
@@ -192,7 +194,7 @@ namespace VelriRen.XF {
 			if (md.ControllerRef == null)
 				app.CreateModule(md.ModuleId);
 
-			DralavanViewModel vm = md.ControllerRef.GetViewModel(viewId);
+			DralavanViewModel vm = md.ControllerRef?.GetViewModel(viewId);
 			if (vm == null) {
 				log.Warn("Module " + md.ModuleId + " can't show view $", viewId, 0);
 				return;
@@ -271,10 +273,10 @@ namespace VelriRen.XF {
 			}
 			if (shownView.Page != null) {
 				log.Debug("Show dialog $", dialog.Title, 0);
-				if (dialog.AltLabels.Length == 1) {
+				if (dialog.AltLabels?.Length == 1) {
 					await shownView.Page.DisplayAlert(dialog.Title, dialog.Message, dialog.AltLabels[0]);
 					return dialog.GetValue(0);
-				} else if (dialog.AltLabels.Length == 2) {
+				} else if (dialog.AltLabels?.Length == 2) {
 					bool yes = await shownView.Page.DisplayAlert(dialog.Title, dialog.Message,
 						dialog.AltLabels[0], dialog.AltLabels[1]);
 					return dialog.GetValue(yes? 0: 1);
