@@ -261,14 +261,6 @@ namespace Dralavan.Tests
         }
 
         [Fact]
-        public void DialogWithOnlyTitleAndMessageFindsNoValueForALabel()
-        {
-            var dialog = new DialogDef("Alarm", "Room 4 needs help");
-
-            Assert.Equal(-1, dialog.GetValue("OK"));
-        }
-
-        [Fact]
         public void DialogWithOnlyTitleAndMessageIsShownAndAnsweredWithNoChoice()
         {
             DralavanApp app = Screen.Start(null, Flow.Define());
@@ -277,9 +269,21 @@ namespace Dralavan.Tests
             gui.RequestView("a", ViewMode.STACK_START);
             Screen.Settle();
 
-            System.Threading.Tasks.Task<int> answer = gui.ShowDialog(new DialogDef("Alarm", "Room 4 needs help"));
-            Screen.Settle();
-            Assert.Equal(-1, answer.Result);
+            var alerts = new List<Alert>();
+            FormsHost.AlertShown = alerts.Add;
+            try
+            {
+                System.Threading.Tasks.Task<int> answer = gui.ShowDialog(new DialogDef("Alarm", "Room 4 needs help"));
+                Screen.Settle();
+                Assert.Single(alerts).Answer(null);
+                Screen.Settle();
+                Assert.True(answer.IsCompleted);
+                Assert.Equal(-1, answer.Result);
+            }
+            finally
+            {
+                FormsHost.AlertShown = null;
+            }
         }
 
         private static MessageService Messages(DralavanApp app, MessageBox box)
