@@ -107,11 +107,18 @@ namespace Dralavan.Tests
             public void OnDataValueUpdate(IModelHandle handle) => handle.SetValueTrans("level", handle.GetInt("level", 0) == 1 ? 2 : 1);
         }
 
-        private static ModelHandle NewDeviceModel(Logger log = null)
+        private static ModelHandle NewDeviceModel(Capture capture = null)
         {
+            Logger log = FLog.GetLogger("model");
+            if (capture != null)
+            {
+                log = new Logger("model");
+                log.AddOutput(capture);
+                log.SetLogLevel(Logger.DEBUG);
+            }
             var device = new MetaGroupNode("Device", MetaNode.CARD_ONE, false, false);
             device.PutNode(new MetaNumberNode("level", 1, 0, 10));
-            var model = new ModelHandle(log ?? FLog.GetLogger("model"));
+            var model = new ModelHandle(log);
             model.AddMetaNode(null, device);
             model.InitFromMeta();
             return model;
@@ -146,11 +153,8 @@ namespace Dralavan.Tests
         [Fact]
         public void FailedUpdatesAreLoggedAndLeaveTheModelOpenForTheNextTransaction()
         {
-            var log = new Logger("model");
             var capture = new Capture();
-            log.AddOutput(capture);
-            log.SetLogLevel(Logger.DEBUG);
-            ModelHandle model = NewDeviceModel(log);
+            ModelHandle model = NewDeviceModel(capture);
 
             model.StartTransaction();
             model.SetValue("Device/colour", "red");
@@ -309,11 +313,8 @@ namespace Dralavan.Tests
         [Fact]
         public void ItemMetaOverAGroupIsReportedAsIncompatible()
         {
-            var log = new Logger("model");
             var capture = new Capture();
-            log.AddOutput(capture);
-            log.SetLogLevel(Logger.DEBUG);
-            ModelHandle model = NewDeviceModel(log);
+            ModelHandle model = NewDeviceModel(capture);
 
             model.StartTransaction();
             model.AddMetaNode(null, new MetaItemNode("Device", "none"));
@@ -376,11 +377,8 @@ namespace Dralavan.Tests
         [Fact]
         public void MergingAnUninitializedModelOnlyWarns()
         {
-            var log = new Logger("model");
             var capture = new Capture();
-            log.AddOutput(capture);
-            log.SetLogLevel(Logger.DEBUG);
-            ModelHandle model = NewDeviceModel(log);
+            ModelHandle model = NewDeviceModel(capture);
 
             model.MergeInstance(new ModelHandle(FLog.GetLogger("source")), true);
 

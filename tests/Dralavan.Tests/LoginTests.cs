@@ -149,8 +149,7 @@ namespace Dralavan.Tests
             silent.Stop();
         }
 
-        [Fact]
-        public void OfflineDeploymentLogsInAsDemoWithoutAServer()
+        private Device StartOffline()
         {
             var device = new Device();
             device.Start(null, servers);
@@ -159,6 +158,13 @@ namespace Dralavan.Tests
             device.Run("tap " + HealthStrings.session_deploy_custname);
             device.Run("tap " + HealthStrings.session_deploy_connect);
             Until(device, () => FormsHost.ShownPage is AuthLaunchPage);
+            return device;
+        }
+
+        [Fact]
+        public void OfflineDeploymentLogsInAsDemoWithoutAServer()
+        {
+            Device device = StartOffline();
             int requests = servers.Requests.Count;
 
             device.Run("tap " + VelriRen.LibStrings.session_login_demo);
@@ -205,14 +211,7 @@ namespace Dralavan.Tests
         [Fact]
         public void StoredCustomServerIsListedOnceAfterARestart()
         {
-            var device = new Device();
-            device.Start(null, servers);
-            Until(device, () => FormsHost.ShownPage is ZaldaTia.Session.DeploymentsPage);
-            device.Run("type " + HealthStrings.session_deploy_custprov + " offline");
-            device.Run("tap " + HealthStrings.session_deploy_custname);
-            device.Run("tap " + HealthStrings.session_deploy_connect);
-            Until(device, () => FormsHost.ShownPage is AuthLaunchPage);
-            device.Stop();
+            StartOffline().Stop();
 
             var again = new Device();
             again.Start(FileSystem.AppDataDirectory, servers);

@@ -69,6 +69,9 @@ namespace Dralavan.Tests
             conf.CommitTransaction();
             Assert.Contains(HealthStrings.video_autojoin_heading, device.Run("tap Weekly follow-up"));
             Assert.IsNotType<VideoWebPage>(FormsHost.ShownPage);
+            var nav = (NavigationPage)Application.Current.MainPage; // another page shown over the countdown and closed
+            nav.PushAsync(new ContentPage(), false);
+            nav.PopAsync(false);
             device.Run("wait 11000");
             Assert.IsType<VideoWebPage>(FormsHost.ShownPage);
         }
@@ -88,22 +91,6 @@ namespace Dralavan.Tests
             {
                 nurse.Name = "Nina Nurse";
             }
-        }
-
-        [Fact]
-        public void AutoStartCountdownShownAgainAfterAnotherPageStillJoins()
-        {
-            Device device = OpenVideoMenu();
-            IDataHandle conf = DralavanApp.GetDralavanApp().GetPersistentProperties().GetHandle(VideoController.MODULE_ID);
-            conf.StartTransaction();
-            conf.SetValue(VideoController.CONF_AUTOSTART, true);
-            conf.CommitTransaction();
-            device.Run("tap Weekly follow-up");
-            var nav = (NavigationPage)Application.Current.MainPage; // another page shown over the countdown and closed
-            nav.PushAsync(new ContentPage(), false);
-            nav.PopAsync(false);
-            device.Run("wait 11000");
-            Assert.IsType<VideoWebPage>(FormsHost.ShownPage);
         }
 
         [Fact]
