@@ -74,6 +74,30 @@ namespace Dralavan.Tests
         }
 
         [Fact]
+        public void AuditLogOpensWithMoreDoneTransactionsHeldThanTheCacheKeepsAndListsTheSentMeasurement()
+        {
+            Device device = ModuleTests.OpenTasks();
+            device.Run("tap Weight");
+            device.Run("type #1 79.3");
+            device.Run("tap Send");
+            Until(device, () => device.Screen().Contains(HealthStrings.measure_status_ok));
+            device.Run("tap OK");
+            device.Run("back");
+            device.Run("tap Care profile");
+            device.Run("tap " + HealthStrings.history_list_title);
+            Until(device, () => History.Data.Count == 8);
+            device.Run("back");
+            device.Run("tap " + HealthStrings.history_question_title);
+            Until(device, () => device.Screen().Contains("Daily well-being"));
+            device.Run("back");
+
+            device.Run("tap " + HealthStrings.history_auditlog_title);
+            string nurse = string.Format(HealthStrings.history_audit_user, "Nina Nurse");
+            Until(device, () => device.Screen().Contains(nurse));
+            Assert.Contains(HealthStrings.history_audit_create + "\n" + HealthStrings.measure_observation_objname + "\n" + nurse, Flat(device.Screen()));
+        }
+
+        [Fact]
         public void AlarmTileRequestsAssistanceShowsItSentAndPostsTheDevicePosition()
         {
             Device device = StartAtAuthLaunch();

@@ -104,11 +104,8 @@ namespace VelriRen.Session
 
                     if (transactions[i].Timestamp == 0)  // An old success of unknown age, select to remove
                     {
-                        if (failOffTS != 0) 
-                        {
+                        if (failOff == -1) 
                             failOff = i; 
-                            failOffTS = 0;
-                        }
                     }
                     else if (transactions[i].Timestamp < failOffTS)
                     {
